@@ -16,7 +16,7 @@ public class CoinFader : MonoBehaviour
 	
 	public void  Update (){
 		if (flashRem > 0)
-			flashRem -= PreciseTime.deltaTime;
+			flashRem -= (float)PreciseTime.deltaTime;
 	}
 	
 	public void  Flash (){

@@ -735,7 +735,7 @@ public class Communications : MonoBehaviour
                 scoredataList = Helpers.SplitString("<br>", request.text);
                 if (scoredataList.get_length() != GlobalVars.highScoreCount)
                 {
-                    Array.Resize(ref scoredataList, GlobalVars.highScoreCount);
+                    System.Array.Resize(ref scoredataList, GlobalVars.highScoreCount);
                 }
                 if (song.highScoreName == null || song.highScoreName.get_length() != GlobalVars.highScoreCount)
                 {

@@ -235,7 +235,7 @@ public class Evaluation : MonoBehaviour
 		if ( GlobalVars.instance.autoOffset && !quit )
 		{
 			// Applies the adjustment built up during play; a quit round keeps the old offset.
-			GlobalVars.instance.inputOffset = GlobalVars.instance.inputOffset - GlobalVars.instance.autoOffsetAmount;
+			GlobalVars.instance.inputOffset = (float)(GlobalVars.instance.inputOffset - GlobalVars.instance.autoOffsetAmount);
 			GlobalVars.instance.SaveSettings();
 		}
 	}

@@ -101,7 +101,7 @@ public class Fader : MonoBehaviour
 	{
 		if (flashRem > 0f)
 		{
-			flashRem -= PreciseTime.deltaTime;
+			flashRem -= (float)PreciseTime.deltaTime;
 		}
 		else
 		{
@@ -110,7 +110,7 @@ public class Fader : MonoBehaviour
 		// fadeTimeTemp is 0 until Fade is called, so fading before then divides by zero.
 		if (fadeDirection == 1 && fadeAmount < 1f)
 		{
-			fadeAmount += PreciseTime.deltaTime * (1f / fadeTimeTemp);
+			fadeAmount += (float)PreciseTime.deltaTime * (1f / fadeTimeTemp);
 			if (fadeAmount >= 1f)
 			{
 				loaded = true;
@@ -126,7 +126,7 @@ public class Fader : MonoBehaviour
 		}
 		else if (fadeDirection == 0 && fadeAmount > 0f)
 		{
-			fadeAmount -= PreciseTime.deltaTime * (1f / fadeTimeTemp);
+			fadeAmount -= (float)PreciseTime.deltaTime * (1f / fadeTimeTemp);
 			if (fadeAmount <= 0f)
 			{
 				loaded = false;

@@ -67,8 +67,8 @@ public class FullScreenWarpy : PostEffectsBase
 		Vector3 vector = new Vector3(renderTexture.width, renderTexture.height);
 		// Phases accumulate per frame and wrap by one full turn, 6.28318, keeping floats small
 		// without a visible jump in a sine.
-		WarpXPhase += PreciseTime.deltaTime * WarpXTime;
-		WarpYPhase += PreciseTime.deltaTime * WarpYTime;
+		WarpXPhase += (float)PreciseTime.deltaTime * WarpXTime;
+		WarpYPhase += (float)PreciseTime.deltaTime * WarpYTime;
 		if (WarpXPhase > 6.28318f)
 		{
 			WarpXPhase -= 6.28318f;
@@ -94,7 +94,7 @@ public class FullScreenWarpy : PostEffectsBase
 		WarpyMaterial.SetFloat("_WarpXSpeed", WarpXSpeed);
 		WarpyMaterial.SetFloat("_WarpYSpeed", WarpYSpeed);
 		// Hue wraps on a 0..6 scale and is sent as a 0..1 fraction: HueShift 3 gives 0.5.
-		HueShift += PreciseTime.deltaTime * HueTime;
+		HueShift += (float)PreciseTime.deltaTime * HueTime;
 		if (HueShift > 6f)
 		{
 			HueShift -= 6f;

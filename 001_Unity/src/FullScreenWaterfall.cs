@@ -62,8 +62,8 @@ public class FullScreenWaterfall : PostEffectsBase
 		Vector3 vector = new Vector3(renderTexture.width, renderTexture.height);
 		// Repeat wrapping is forced each frame because the scroll offsets grow past 1.
 		waterTexture.wrapMode = TextureWrapMode.Repeat;
-		waterLoopX += WaterMotion.x * PreciseTime.deltaTime;
-		waterLoopY += WaterMotion.y * PreciseTime.deltaTime;
+		waterLoopX += WaterMotion.x * (float)PreciseTime.deltaTime;
+		waterLoopY += WaterMotion.y * (float)PreciseTime.deltaTime;
 		// Offsets wrap at 10000 to bound float growth; with Repeat wrapping only the fractional
 		// part matters, so the jump is invisible while the value stays whole-number aligned.
 		waterLoopX = Mathf.Repeat(waterLoopX, 10000f);

@@ -71,7 +71,9 @@ public enum LogMode {
  public enum Model{
   Unite,
   Welvovia,
-  Mobile
+  Mobile,
+  Alrovel,
+  Andamiro
  }
 
 [System.Serializable]
@@ -89,6 +91,8 @@ public enum NetworkMode{
 public enum NoteDistance{
  front,
  fronttop,
+ // Not a step of its own: the middle of the range (frames show out to it), so the steps keep their numbers.
+ midrange = fronttop,
  reartop,
  rear
 }
@@ -215,7 +219,8 @@ public enum sfxclip{
  cancelitem,
  codeentry,
  failexplode,
- levelup
+ levelup,
+ trackStart
 }
 
 [System.Serializable]

@@ -67,6 +67,9 @@ public partial class GlobalVars : MonoBehaviour {
     public int[] redemptionAmounts = new int[] {1, 2, 3, 5, 10};
     public float[] redemptionChances = new float[6];
     public int redemptionPrizeDue;
+    // The won ticket value still to count into redemptionPrizeDue (SongSelect.UpTickInterval).
+    [System.NonSerialized]
+    public static int currentTicketValue;
     public int redemptionSkillLow = 1;
     public int redemptionSkillHigh = 10;
     [System.NonSerialized]
@@ -1690,6 +1693,18 @@ public partial class GlobalVars : MonoBehaviour {
         registering = false;
     }
 
+    /// <summary>
+    /// Keeps the username of a successful login, which AttemptAutomaticLogin and the mobile menu
+    /// read back; an empty name is not stored.
+    /// </summary>
+    public virtual void TrySaveLogin(string username)
+    {
+        if(string.IsNullOrEmpty(username))
+            return;
+        SaveData.SetString("mobile-login-un", username);
+        SaveData.Save();
+    }
+
     public virtual void AutomaticLogin()
     {
         StartCoroutine(AttemptAutomaticLogin(3, 10f));
@@ -1831,7 +1846,7 @@ public partial class GlobalVars : MonoBehaviour {
                         // The username is stored before the login request so automatic login can
                         // reuse it.
                         TrySaveLogin(un);
-                        Communications.instance.DoLoginRequest(words[1].ToString() + Communications.txtStringSeparator + Communications.instance.machineID + Communications.txtStringSeparator + words[2].ToString());
+                        StartCoroutine(Login(words[1].ToString() + textStringSeparator + machineID + textStringSeparator + words[2].ToString()));
                     }
                     else if(words[1].Length > 0)
                         ShowLoginErrorPopup(words[1].ToString());
@@ -2181,6 +2196,9 @@ public partial class GlobalVars : MonoBehaviour {
         playerscreen = screen.startup;
         StartCoroutine(ClearMods());
         InvokeRepeating("CheckAlerts", 0, 0.25f);
+        // Inactivity counts in seconds toward timeAttract; the external prefs poll reschedules itself.
+        InvokeRepeating("IncreaseTimeInactive", 1, 1);
+        Invoke("LoadExternalPrefs", loadPrefsRate);
         InjectionDetector.StartDetection(OnInjectionDetected);
         pauseResumeText[0].gameObject.SetActive(false);
         pauseResumeText[1].gameObject.SetActive(false);

@@ -781,6 +781,8 @@ public class InputOptions : MonoBehaviour
         else
         {
             UpdateMenuButtons();
+            // Codes are entered on the menus, where DetectButtons fills the button log.
+            GetSecretCodes();
         }
     }
 

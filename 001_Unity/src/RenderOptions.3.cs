@@ -445,7 +445,7 @@ public partial class RenderOptions : MonoBehaviour
 						continue;
 					}
 					Color color = HelperMethods.HexToRGB(x[1]);
-					StartCoroutine(SpinFlowerLights(color, new Vector3(EffectTimeParse(x[2]), EffectTimeParse(x[3]), EffectTimeParse(x[4]))));
+					StartCoroutine(FlowerEffect(color, new Vector3(EffectTimeParse(x[2]), EffectTimeParse(x[3]), EffectTimeParse(x[4]))));
 				}
 				else if ( s == "videolightpulseratedefault" )
 				{
@@ -548,7 +548,7 @@ public partial class RenderOptions : MonoBehaviour
 						// 0.5 becomes 0.125.
 						values[0] = Mathf.Lerp(0, values[0], 0.25f);
 					}
-					StartCoroutine(EffectWaterfall(type, values, new Vector3(EffectTimeParse(x[7]), EffectTimeParse(x[8]), EffectTimeParse(x[9]))));
+					StartCoroutine(WaterfallEffect(type, values, new Vector3(EffectTimeParse(x[7]), EffectTimeParse(x[8]), EffectTimeParse(x[9]))));
 				}
 				else if ( s == "warp" )
 				{

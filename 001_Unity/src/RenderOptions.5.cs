@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System;
 
 using System.Linq;
-using toinput;
 
 public partial class RenderOptions : MonoBehaviour {
 
@@ -226,6 +225,9 @@ public partial class RenderOptions : MonoBehaviour {
 		SoundManager.instance.PlaySFX(2, sfxclip.trackStart);
 
 		SoundManager.instance.StopMusicVolume(1, 0);
+
+		// Resets the song, then starts the music and note logic once the preheat frames are done.
+		StartCoroutine(InitialSetup());
 
 		yield break;
 	}

@@ -148,19 +148,6 @@ public partial class RenderOptions : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The fade finishes before the loading screen is shown. The error and credit flags are then
-	/// cleared, so the next scene starts without stale failures.
-	/// </summary>
-	public virtual IEnumerator ForceExitGameplayLevel() {
-		AdController.ToggleTapjoyConnection(true);
-		yield return StartCoroutine(Fader.instance.WaitForFadeOut());
-		GlobalVars.instance.ShowLoadingScreen();
-		Assets.errorLoading = false;
-		InGameCredits.CreditCheckFailed = false;
-		StartCoroutine(ExitGameplayLevel());
-	}
-
-	/// <summary>
 	/// Sets up the gameplay scene in order. First the audio and UI, then the loading screen, song
 	/// data, credit check and notefield. Finally it waits for the music and sets speed and
 	/// difficulty. startReady is set last, which ends UpdateLoadingScreen.
@@ -335,19 +322,6 @@ public partial class RenderOptions : MonoBehaviour {
 		startReady = true;
 		yield return StartCoroutine(GameplayReset());
 		gameStartTime = PreciseTime.time;
-	}
-
-	public virtual IEnumerator UpdateLoadingScreen() {
-		// This local name shadows the song field. The download lookup uses the lowercased short
-		// title.
-		string song = this.song.shortTitle.ToString().ToLower();
-		while (startReady == false) {
-			float downloadProgress = AssetLoader.instance.GetSongSpecificDownloadProgress(song, GlobalVars.instance.stereoAudio);
-			LoadingScreenController.SetScreenDownloadBarProgress(downloadProgress);
-			LoadingScreenController.SetScreenDecompressBarProgress( decompressionProgress );
-			LoadingScreenController.SetScreenNoteBarProgress( writeNoteFieldProgress );
-			yield return null;
-		}
 	}
 
 	/// <summary>

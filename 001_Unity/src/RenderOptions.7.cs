@@ -148,61 +148,6 @@ public partial class RenderOptions : MonoBehaviour {
 		lastGoodTime = timeAtSongStart;
 	}
 
-	System.Collections.IEnumerator SlowNoteLogic() {
-		while (enabled) {
-			yield return slowNoteLogicWait;
-			// Work runs only once setup has finished, and under pro fail only while life remains
-			// or the music is still before the fail time.
-			if (ready && (!Evaluation.proFail || life > 0 || SoundManager.instance.musicPlayer[1].time < Evaluation.proFailTime)) {
-				thisNoteform = noteform.note;
-				lastNote = Notefield.noteInfo.Count - 1;
-				lastHold = Notefield.holdInfo.Count - 1;
-				lastDummy = Notefield.connectInfo.Count - 1;
-				notesWithoutDisplaysInProgress = 0;
-				// Scanning starts one before the next pending item, so the item just behind the
-				// cursor is still checked; Max keeps index 0 when the cursor is 0.
-				for (noteNum = Mathf.Max(0, nextNote - 1); noteNum < Notefield.noteInfo.Count; noteNum++) {
-					// In edit mode every item from the start index to the end of the list gets a
-					// visibility check, not only those up to the last index.
-					if (noteNum >= nextNote - 1 && noteNum <= lastNote || GlobalVars.editMode == true) CheckNoteVisibility(thisNoteform, noteNum);
-					if (noteNum < nextNote - 1) continue;
-					if (noteNum > lastNote) continue;
-					if (Notefield.noteInfo[noteNum].trans.gameObject.activeSelf == false) continue;
-					if (Notefield.noteInfo[noteNum].com.exploded == true) continue;
-					if (Notefield.noteInfo[noteNum].com.noteskinID != Assets.instance.noteColorsSelection) Notefield.noteInfo[noteNum].com.ChangeColors();
-				}
-				notesWithoutDisplays = notesWithoutDisplaysInProgress;
-				holdsWithoutDisplaysInProgress = 0;
-				thisNoteform = noteform.hold;
-				for (noteNum = Mathf.Max(0, nextHold - 1); noteNum < Notefield.holdInfo.Count; noteNum++) {
-					if (noteNum >= nextHold - 1 && noteNum <= lastHold || GlobalVars.editMode == true) CheckNoteVisibility(thisNoteform, noteNum);
-					if (noteNum < nextHold - 1) continue;
-					if (noteNum > lastHold) continue;
-					if (Notefield.holdInfo[noteNum].trans.gameObject.activeSelf == false) continue;
-					if (Notefield.holdInfo[noteNum].com.exploded == true) continue;
-					if (Notefield.holdInfo[noteNum].com.noteskinID != Assets.instance.noteColorsSelection) Notefield.holdInfo[noteNum].com.ChangeColors();
-				}
-				holdsWithoutDisplays = holdsWithoutDisplaysInProgress;
-				thisNoteform = noteform.connector;
-				for (noteNum = Mathf.Max(0, nextDummy - 1); noteNum < Notefield.connectInfo.Count; noteNum++) {
-					if (noteNum >= nextDummy - 1 && noteNum <= lastDummy || GlobalVars.editMode == true) CheckNoteVisibility(thisNoteform, noteNum);
-					// Miss checks reach up to ten connectors past the next connector ID, so
-					// entries a little ahead of the cursor can be marked missed.
-					if (noteNum >= nextDummy - 1 && noteNum <= Notefield.instance.nextConnectorID + 10) CheckNoteMissed(thisNoteform, noteNum);
-					if (noteNum < nextDummy - 1) continue;
-					if (noteNum > lastDummy) continue;
-					if (Notefield.connectInfo[noteNum].trans.gameObject.activeSelf == false) continue;
-					if (Notefield.connectInfo[noteNum].com.exploded == true) continue;
-					UpdateConnectorDisplay(noteNum);
-					if (Notefield.connectInfo[noteNum].com.noteskinID != Assets.instance.noteColorsSelection) Notefield.connectInfo[noteNum].com.ChangeColors();
-				}
-				// Replays add no life chart nodes, so a replay leaves the recorded chart
-				// unchanged.
-				if (!GlobalVars.replay) AddLifeChartNode();
-			}
-		}
-	}
-
 	System.Collections.IEnumerator InitialSetup() {		
 		// A running note logic loop from an earlier song is stopped before shared state is reset.
 		if (slowNoteLogicRoutine != null) {

@@ -11,7 +11,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using SimpleJSON;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 
 using UnityEngine;
-using CSProEnums;
 using CodeStage.AntiCheat.ObscuredTypes;
 using StringBuilderExtensionMethods;
 

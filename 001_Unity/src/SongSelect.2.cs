@@ -175,7 +175,7 @@ public partial class SongSelect : MonoBehaviour {
 	}
 
 	public void AudioPreviews () {
-        if (songChangeTimeRem > 0) songChangeTimeRem -= PreciseTime.deltaTime;
+        if (songChangeTimeRem > 0) songChangeTimeRem -= (float)PreciseTime.deltaTime;
         else if (songChangeTimeRem <= 0 && playSample && song.sample != null && song.sample.loadState == AudioDataLoadState.Loaded) {
            	playSample = false;
             songChangeTimeRem = 0;

@@ -122,6 +122,9 @@ public partial class SongSelect : MonoBehaviour {
 		controlLock = true;
 		redemptionSpinning = false;
 		redemptionSpun = true;
+		// The wheel stops on the ticket shown; TicketWindDown counts its value out.
+		CancelInvoke("SwitchTicket");
+		GlobalVars.currentTicketValue = ((TicketItem)selectedTicket.GetComponent(typeof(TicketItem))).ticketValue;
 		StartCoroutine(SongSelectGUI.instance.SpinReady());
 		StartCoroutine(TicketWindDown());
 	}
@@ -163,6 +166,22 @@ public partial class SongSelect : MonoBehaviour {
 		StartCoroutine(QuitRedemption());
 		StartCoroutine(InGameCredits.StartAddRedemptionCredits());
 
+	}
+
+	// Every 0.01 s from TicketWindDown: the won value moves into the prize due one ticket a call, so
+	// the prize box counts up while currentTicketValue counts down. At zero the tickets go to the
+	// dispenser (unless faked) and the prize sound plays, the jackpot sound for category 6.
+	public virtual void UpTickInterval(){
+		if (GlobalVars.currentTicketValue > 0){
+			GlobalVars.currentTicketValue--;
+			GlobalVars.instance.redemptionPrizeDue++;
+			prizeBoxDisplay.text = GlobalVars.instance.redemptionPrizeDue.ToString();
+			return;
+		}
+		CancelInvoke("UpTickInterval");
+		TicketItem wonTicket = (TicketItem)selectedTicket.GetComponent(typeof(TicketItem));
+		if (!GlobalVars.instance.fakeTicketProcessing) Redemption.ue_Tickets(wonTicket.ticketValue);
+		SoundManager.instance.PlaySFX(1, (wonTicket.ticketCategory == 6) ? sfxclip.jackpotwin : sfxclip.prizewin, 1, 0.4f);
 	}
 
 	public virtual IEnumerator QuitRedemption(){

@@ -406,7 +406,7 @@ public partial class SongSelect : MonoBehaviour {
 		guiOtherInfo.localPosition = guiOtherInfoInitialPosition + new Vector3(1200, 0, 0);
 		guiSongView.localPosition = guiSongviewInitialPosition + new Vector3(1200, 0, 0);
 
-		yield return StartCoroutine(LoadSongsAndCDs());
+		yield return StartCoroutine(LoadSongs());
 
 		StartCoroutine(SongInfo.InitializeNewSongList());
 	}

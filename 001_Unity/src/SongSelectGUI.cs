@@ -952,7 +952,7 @@ public class SongSelectGUI : MonoBehaviour
             // time 12.34 gives 0.04, which is 4% toward black.
             double time = PreciseTime.time % 0.1f;
             sortImage.color = Color.Lerp(Color.white, Color.black, (float)time);
-            sortTimeRemaining -= PreciseTime.deltaTime;
+            sortTimeRemaining -= (float)PreciseTime.deltaTime;
             if (newSortAnimation)
             {
                 yield break;
@@ -1023,7 +1023,7 @@ public class SongSelectGUI : MonoBehaviour
 
         bool playerCreditsMet = GlobalVars.instance.QueryCreditsMetCached();
         if (showTextBubbleRem > 0)
-            showTextBubbleRem -= PreciseTime.deltaTime;
+            showTextBubbleRem -= (float)PreciseTime.deltaTime;
         // Setting the time to showTextBubbleFor - textBubbleAnimateFor skips the slide-in, so the
         // bubble appears already at rest.
         if (InputOptions.instance.neonButtonsTap[10] != 0 && !playerCreditsMet)

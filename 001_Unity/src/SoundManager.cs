@@ -136,7 +136,7 @@ public class SoundManager : MonoBehaviour
 		//Fade in/out sound
 		for (int i = 0; i < musicPlayer.Length; i++) {
 			if (fadeDirection [i] != 0) {
-				fadeTimeRem [i] += PreciseTime.deltaTime * fadeDirection [i];
+				fadeTimeRem [i] += (float)PreciseTime.deltaTime * fadeDirection [i];
 
 				if (fadeTimeRem [i] < 0 && fadeDirection [i] == -1) {
 					fadeTimeRem [i] = 0;
@@ -184,6 +184,18 @@ public class SoundManager : MonoBehaviour
 		fadeTime [track] = fadetime;
 		fadeTimeRem [track] = fadeTime [track];
 		fadeDirection [track] = -1;
+	}
+
+	// Silences a track: over the given seconds as FadeOutMusic does, or at once (and stopped) for 0.
+	public void StopMusicVolume (int track, float seconds)
+	{
+		if (seconds > 0) {
+			FadeOutMusic (track, seconds);
+		} else {
+			fadeDirection [track] = 0;
+			volume [track] = 0;
+			StopMusic (track);
+		}
 	}
 
 	public void LoadMusic (musicclip mclip)
@@ -242,7 +254,7 @@ public class SoundManager : MonoBehaviour
 		yield return StartCoroutine(PlayMusic(track, 0, true, false, false, true));
 	}
 
-	public IEnumerator PlayMusic (int track, float delay, bool loop, bool fadein, bool fadeout, bool playFromStart)
+	public IEnumerator PlayMusic (int track, float delay, bool loop = false, bool fadein = false, bool fadeout = false, bool playFromStart = false)
 	{
 
 		loadMusic [track] = true;

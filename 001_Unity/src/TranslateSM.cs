@@ -3,6 +3,8 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using System.Globalization;
 using UnityEngine;
 
 [Serializable]
@@ -151,6 +153,364 @@ public partial class TranslateSM : MonoBehaviour{
 			songObject = GameSettings;
 		}
 		yield return StartCoroutine(ReadFile(preview, quick));
+	}
+	/// <summary>
+	/// Reads the chart of songFile, as the song instructions bundle gives it, into songInfo. The
+	/// header is StepMania-style "#TAG:value;" entries: a value runs to its ';', over several lines
+	/// if need be, and a tag left open ends where the next one starts. A line starting with "//" is
+	/// a comment, and tags the game does not use are skipped. With preview it stops at #NOTES, which
+	/// is all the song wheel needs; otherwise the rows after #NOTES become the notes. A line that
+	/// cannot be read is logged and leaves the song not selectable, and a song that is not
+	/// selectable gets no notes. preloaded is set in every case, since the wheel waits for it.
+	/// </summary>
+	public virtual IEnumerator ReadFile(bool preview, bool quick) {
+		// The wheel unloads the instructions once it is built, so gameplay loads them again.
+		yield return StartCoroutine(AssetLoader.instance.WaitForSongInstructionsToLoad());
+		string chart = AssetLoader.instance.GetSongInstructions(songFile);
+		string[] lines = string.IsNullOrEmpty(chart) ? new string[0] : chart.Replace("\r\n", "\n").Split('\n', '\r');
+		bool valid = true;
+		if (lines.Length == 0) valid = ChartError("no chart text");
+		
+		Dictionary<string, string> tags = new Dictionary<string, string>();
+		string tag = null;
+		StringBuilder value = new StringBuilder(40);
+		int notesLine = -1;
+		for (int i = 0; i < lines.Length; i++) {
+			string line = ChartLine(lines[i], false);
+			if (line.Length == 0) continue;
+			if (line[0] == '#') {
+				if (tag != null) tags[tag] = value.ToString();
+				tag = null;
+				int colon = line.IndexOf(':');
+				if (colon < 0) {
+					valid = ChartError("line " + (i + 1) + ": " + line);
+					continue;
+				}
+				tag = line.Substring(1, colon - 1).Trim().ToUpper();
+				if (tag == "NOTES") {
+					notesLine = i + 1;
+					break;
+				}
+				value.Length = 0;
+				line = line.Substring(colon + 1);
+			} else if (tag == null) {
+				valid = ChartError("line " + (i + 1) + ": " + line);
+				continue;
+			} else value.Append('\n');
+			int end = line.IndexOf(';');
+			value.Append(end < 0 ? line : line.Substring(0, end));
+			if (end >= 0) {
+				tags[tag] = value.ToString();
+				tag = null;
+			}
+		}
+		if (notesLine < 0 && tag != null) tags[tag] = value.ToString();
+		foreach (KeyValuePair<string, string> pair in tags)
+			if (!ReadTag(pair.Key, pair.Value.Trim(), preview)) valid = ChartError("#" + pair.Key + ":" + pair.Value);
+		
+		// Unlocks name this song and its banner, so they wait for the whole header. The wheel
+		// registers them once; gameplay gets them with the selected song.
+		string unlock;
+		if (preview && tags.TryGetValue("LEVELLOCK", out unlock)) {
+			int level;
+			if (!int.TryParse(unlock.Trim(), out level)) valid = ChartError("#LEVELLOCK:" + unlock);
+			else {
+				songInfo.levelLock = new LevelUnlockCondition(songInfo.GetUniqueName(), songInfo.bannerFileName.ToString(), level);
+				GlobalVars.instance.AddSongLevelUnlock(songInfo.levelLock);
+			}
+		}
+		if (preview && tags.TryGetValue("UNLOCKCONDITIONS", out unlock)) {
+			// Each entry is "song=percent=difficulty": a score on another song that unlocks this one.
+			songInfo.unlockConditions.Clear();
+			foreach (string entry in SplitList(unlock)) {
+				string[] condition = entry.Split('=');
+				float percent;
+				int difficulty;
+				if (condition.Length != 3 || condition[0].Trim().Length == 0 || !ReadFloat(condition[1], out percent) || !int.TryParse(condition[2].Trim(), out difficulty)) {
+					valid = ChartError("#UNLOCKCONDITIONS entry " + entry);
+					continue;
+				}
+				songInfo.unlockConditions.Add(GlobalVars.instance.AddUnlockCondition(new ScoreUnlockCondition(condition[0].Trim().ToLower(), songInfo.GetUniqueName(), songInfo.bannerFileName.ToString(), percent, difficulty)));
+			}
+		}
+		
+		// The wheel needs a title, a tempo, difficulty lists of one length (the difficulty items
+		// take both by index), a category (the song view shows the first) and the notes.
+		songInfo.selectable = valid && notesLine >= 0 && songInfo.title.Length > 0 && songInfo.bpms != null
+			&& songInfo.diffSelections.Count > 0 && songInfo.diffSelections.Count == songInfo.diffDisplays.Count
+			&& songInfo.categories.Count > 0;
+		songInfo.preloaded = true;
+		if (preview || !songInfo.selectable) yield break;
+		
+		// Notes. Rows are gathered a measure at a time, since the measure's four beats are shared
+		// out evenly over its rows. StepMania's chart fields after #NOTES end in ':' and are
+		// skipped; the end of the text ends the notes as ';' does.
+		Notefield.instance.Clear();
+		holdParent = new Note[Notefield.notePanels];
+		Notefield.holdStep = 1 / Notefield.instance.holdNotesPerBeat;
+		Notefield.connectStep = (float)Notefield.holdStep;
+		lastBeat = 0;
+		lastNoteType = -1;
+		multiHitCounter = 0;
+		measures = 0;
+		notelineList.Clear();
+		double[] holdStart = new double[Notefield.notePanels];
+		int[] holdLevel = new int[Notefield.notePanels];
+		string[] holdLyrics = new string[Notefield.notePanels];
+		for (int lane = 0; lane < Notefield.notePanels; lane++) holdStart[lane] = -1;
+		bool levelsGiven = false;
+		for (int i = notesLine; i <= lines.Length; i++) {
+			string line = i < lines.Length ? ChartLine(lines[i], true) : ";";
+			if (line.Length == 0 || line.EndsWith(":")) continue;
+			if (line != "," && line != ";") {
+				notelineList.Add(line);
+				continue;
+			}
+			for (int r = 0; r < notelineList.Count; r++) {
+				double beat = measures * 4 + 4.0 * r / notelineList.Count;
+				string lanes, levels, lyrics;
+				// A row that cannot be read still takes its place, so the rows after it keep their beats.
+				if (!ReadRow(notelineList[r], out lanes, out levels, out lyrics)) {
+					valid = ChartError("measure " + (measures + 1) + " row " + notelineList[r]);
+					continue;
+				}
+				if (levels != null) levelsGiven = true;
+				for (int lane = 0; lane < Notefield.notePanels; lane++) {
+					// A note's level is the digit under its lane; -1 when the row gives none.
+					int level = levels == null ? -1 : levels[lane] - '0';
+					if (lanes[lane] == '1') {
+						StartCoroutine(CreateNote(lane, beat, level, lyrics));
+						lastBeat = beat;
+					} else if (lanes[lane] == '2') {
+						if (holdStart[lane] >= 0) valid = ChartError("hold in lane " + lane + " at beat " + beat + " starts inside another");
+						else {
+							holdStart[lane] = beat;
+							holdLevel[lane] = level;
+							holdLyrics[lane] = lyrics;
+						}
+					} else if (lanes[lane] == '3') {
+						if (holdStart[lane] < 0) valid = ChartError("hold in lane " + lane + " ends at beat " + beat + " without a start");
+						else {
+							CreateHold(lane, holdStart[lane], beat, holdLevel[lane], holdLyrics[lane]);
+							holdStart[lane] = -1;
+						}
+					}
+				}
+			}
+			notelineList.Clear();
+			measures++;
+			if (!quick) yield return null;
+			if (line == ";") break;
+		}
+		for (int lane = 0; lane < Notefield.notePanels; lane++)
+			if (holdStart[lane] >= 0) valid = ChartError("hold in lane " + lane + " from beat " + holdStart[lane] + " never ends");
+		totalMeasures = measures;
+		totalNotes = Notefield.instance.noteCount + Notefield.instance.holdNoteCount;
+		// A chart without levels gets them from the spacing of its notes.
+		if (!levelsGiven) yield return StartCoroutine(AssignNoteDifficulty5());
+		if (!valid) songInfo.selectable = false;
+		songInfo.loaded = true;
+	}
+	
+	/// <summary>
+	/// Takes one header tag into songInfo and returns false when its value cannot be read. Tags
+	/// named after a SongInfo field fill that field. #OFFSET is left alone outside preview, because
+	/// RenderOptions.Start has already added the player's offset to the selected song's. Tags the
+	/// game has no use for are skipped.
+	/// </summary>
+	public virtual bool ReadTag(string tag, string value, bool preview) {
+		switch (tag) {
+			case "TITLE": return SetText(songInfo.title, value);
+			case "SHORTTITLE": return SetText(songInfo.shortTitle, value);
+			case "SUPERTITLE": return SetText(songInfo.supertitle, value);
+			case "SUBTITLE": return SetText(songInfo.subtitle, value);
+			case "ARTIST": return SetText(songInfo.artist, value);
+			case "CREDIT": return SetText(songInfo.credit, value);
+			case "EXTRACREDIT": return SetText(songInfo.extraCredit, value);
+			case "COPYRIGHT": return SetText(songInfo.copyright, value);
+			case "LYRICS": return SetText(songInfo.lyrics, value);
+			case "COMPOSERS": return SetText(songInfo.composers, value);
+			case "GENRE": return SetText(songInfo.genre, value);
+			case "SUPERGENRE": return SetText(songInfo.superGenre, value);
+			case "THEME": return SetText(songInfo.theme, value);
+			case "BIO": return SetText(songInfo.bio, value);
+			case "MUSIC": return SetText(songInfo.musicFileName, value);
+			case "SAMPLEFILENAME": return SetText(songInfo.sampleFileName, value);
+			case "BANNER": return SetText(songInfo.bannerFileName, value);
+			case "CDTITLE": return SetText(songInfo.cdFileName, value);
+			case "ITUNES": return SetText(songInfo.itunes, value);
+			case "APPLEMUSIC": return SetText(songInfo.applemusic, value);
+			case "AMAZON": return SetText(songInfo.amazon, value);
+			case "SPOTIFY": return SetText(songInfo.spotify, value);
+			case "BEATPORT": return SetText(songInfo.beatport, value);
+			case "BANDCAMP": return SetText(songInfo.bandcamp, value);
+			case "GOOGLEPLAYMUSIC": return SetText(songInfo.googleplaymusic, value);
+			case "OFFSET": return !preview || ReadFloat(value, out songInfo.musicOffset);
+			case "SAMPLESTART": return ReadFloat(value, out songInfo.sampleStart);
+			case "SAMPLELENGTH": return ReadFloat(value, out songInfo.sampleLength);
+			case "VIDEOOFFSET": return ReadFloat(value, out songInfo.videoOffset);
+			case "REQUIRESGOLD": songInfo.requiresGold = Helpers.Str2Bool(value); return true;
+			case "MANUALDIFFICULTY": songInfo.manualDifficulty = Helpers.Str2Bool(value); return true;
+			case "CREDITS": {
+				int credits;
+				if (!int.TryParse(value, out credits)) return false;
+				songInfo.credits = credits;
+				return true;
+			}
+			case "REGION": return Enum.TryParse<Region>(value, true, out songInfo.region);
+			case "CATEGORIES":
+				songInfo.categories.Clear();
+				songInfo.categories.AddRange(SplitList(value));
+				return true;
+			case "DIFFSELECTIONS": return ReadIntList(value, songInfo.diffSelections);
+			case "DIFFICULTIES": return ReadIntList(value, songInfo.diffDisplays);
+			case "BPMS": {
+				// "beat=bpm" rows; the first gives the opening tempo.
+				List<string> rows = SplitList(value);
+				if (rows.Count == 0) return false;
+				float[,] bpms = new float[rows.Count, 2];
+				for (int i = 0; i < rows.Count; i++) {
+					string[] row = rows[i].Split('=');
+					if (row.Length != 2 || !ReadFloat(row[0], out bpms[i, 0]) || !ReadFloat(row[1], out bpms[i, 1]) || bpms[i, 1] <= 0) return false;
+				}
+				songInfo.bpms = bpms;
+				songInfo.bpm = bpms[0, 1];
+				return true;
+			}
+			case "EFFECTS": {
+				// One "beat=command" a line; a command is the comma-separated list that
+				// RenderOptions.DisplayEffects reads, so the lines, not commas, part the entries.
+				SortedList<float, string> effects = new SortedList<float, string>();
+				foreach (string line in value.Split('\n')) {
+					string effect = line.Trim();
+					if (effect.Length == 0) continue;
+					int equals = effect.IndexOf('=');
+					float beat;
+					if (equals < 0 || !ReadFloat(effect.Substring(0, equals), out beat) || effects.ContainsKey(beat) || effect.Substring(equals + 1).Trim().Length == 0) return false;
+					effects.Add(beat, effect.Substring(equals + 1).Trim());
+				}
+				songInfo.effectList = effects;
+				return true;
+			}
+			default: return true;
+		}
+	}
+	
+	/// <summary>
+	/// A note row: five lane characters ('0' none, '1' tap, '2' hold start, '3' hold end), then
+	/// optionally five digits giving the level 0-9 of the note above each, then optionally the
+	/// lyrics shown on the notes that start on the row, each part after a space. For example
+	/// "10020 30050 la" is a level-3 tap in lane 0 and a level-5 hold start in lane 3, both "la".
+	/// </summary>
+	public virtual bool ReadRow(string row, out string lanes, out string levels, out string lyrics) {
+		lanes = null;
+		levels = null;
+		lyrics = null;
+		if (row.Length < 5 || row.Substring(0, 5).Trim('0', '1', '2', '3').Length > 0 || (row.Length > 5 && !char.IsWhiteSpace(row[5]))) return false;
+		lanes = row.Substring(0, 5);
+		string rest = row.Substring(5).Trim();
+		if (rest.Length >= 5 && rest.Substring(0, 5).Trim('0', '1', '2', '3', '4', '5', '6', '7', '8', '9').Length == 0 && (rest.Length == 5 || char.IsWhiteSpace(rest[5]))) {
+			levels = rest.Substring(0, 5);
+			rest = rest.Substring(5).Trim();
+		}
+		if (rest.Length > 0) lyrics = rest;
+		return true;
+	}
+	
+	/// <summary>
+	/// A hold from start to end: its opening hold note, one every Notefield.holdStep beats, and the
+	/// last one on the end beat, with connectors spread over the gap between each pair. Only the
+	/// opening note carries the lyrics.
+	/// </summary>
+	public virtual void CreateHold(int notetype, double start, double end, int notedifficulty, string lyrics) {
+		CreateHoldNote(notetype, start, true, notedifficulty, false, lyrics);
+		double from = start;
+		for (double at = start + Notefield.holdStep; at < end - 0.0001; at += Notefield.holdStep) {
+			CreateHoldConnectors(notetype, from, at);
+			CreateHoldNote(notetype, at, false, notedifficulty, false, null);
+			from = at;
+		}
+		CreateHoldConnectors(notetype, from, end);
+		CreateHoldNote(notetype, end, false, notedifficulty, true, null);
+	}
+	
+	/// <summary>
+	/// numConnectorsPerHoldPair connectors evenly over from..to, each told the beats of the whole
+	/// gap (RenderOptions.UpdateConnectorDisplay divides that by the connector count).
+	/// </summary>
+	public virtual void CreateHoldConnectors(int notetype, double from, double to) {
+		int count = (int)Notefield.instance.numConnectorsPerHoldPair;
+		for (int c = 0; c < count; c++)
+			CreateHoldConnector(notetype, from + (to - from) * c / count, (float)(to - from), null);
+	}
+	
+	/// <summary>
+	/// Finishes the note field that ReadFile wrote, for play. Holds and connectors are put in time
+	/// order like the taps already are: a hold is written when its end is read, so a long hold
+	/// would otherwise follow shorter ones that start after it. The difficulty lists are the song's
+	/// when the chart gives them, else those that CalculateDifficulty2 worked out. The hold notes per
+	/// second follow the opening tempo.
+	/// </summary>
+	public virtual IEnumerator WriteNotefield() {
+		NoteComparer byTime = new NoteComparer();
+		Notefield.holdInfo.Sort(byTime);
+		Notefield.connectInfo.Sort(byTime);
+		for (int i = 0; i < Notefield.holdInfo.Count; i++) Notefield.holdInfo[i].com.index = i;
+		for (int i = 0; i < Notefield.connectInfo.Count; i++) Notefield.connectInfo[i].com.index = i;
+		if (song.diffSelections.Count > 0) {
+			Notefield.instance.diffSelections.Clear();
+			Notefield.instance.diffSelections.AddRange(song.diffSelections);
+			Notefield.instance.diffDisplay.Clear();
+			Notefield.instance.diffDisplay.AddRange(song.diffDisplays);
+		}
+		Notefield.instance.holdNotesPerSecond = Notefield.instance.holdNotesPerBeat * song.bpm / 60;
+		yield break;
+	}
+	
+	private bool ChartError(string what) {
+		Debug.LogWarning("TranslateSM | ReadFile | " + songFile + ": cannot read " + what);
+		return false;
+	}
+	
+	/// <summary>
+	/// Trims a line and drops a comment: a whole line from "//" in the header, where store links
+	/// hold "//", and anything from "//" among the notes.
+	/// </summary>
+	private static string ChartLine(string line, bool notes) {
+		line = line.Trim();
+		int comment = line.IndexOf("//");
+		if (comment == 0 || (notes && comment > 0)) line = line.Substring(0, comment).Trim();
+		return line;
+	}
+	
+	private static bool SetText(StringBuilder field, string value) {
+		field.Length = 0;
+		field.Append(value);
+		return true;
+	}
+	
+	private static bool ReadFloat(string text, out float result) {
+		return float.TryParse(text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out result);
+	}
+	
+	/// <summary>
+	/// Entries parted by commas or line breaks, trimmed, empty ones left out.
+	/// </summary>
+	private static List<string> SplitList(string value) {
+		List<string> entries = new List<string>();
+		foreach (string entry in value.Split(',', '\n'))
+			if (entry.Trim().Length > 0) entries.Add(entry.Trim());
+		return entries;
+	}
+	
+	private static bool ReadIntList(string value, List<int> list) {
+		list.Clear();
+		foreach (string entry in SplitList(value)) {
+			int number;
+			if (!int.TryParse(entry, out number)) return false;
+			list.Add(number);
+		}
+		return true;
 	}
 	public virtual void WriteFile(string file, float tension) { 
 		StreamWriter sw = File.CreateText(file);

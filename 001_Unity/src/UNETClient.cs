@@ -265,7 +265,7 @@ public class UNETClient : NetworkManager {
 	public void JoinOrCreateRoom(string roomName)
 	{
 		// -1 is sent when timerSelect is 0; otherwise remaining time plus timerDifficulty.
-		float timeRemaining = GlobalVars.instance.timerSelect == 0 ? -1 : GlobalVars.timerRemaining + GlobalVars.timerDifficulty;
+		float timeRemaining = GlobalVars.instance.timerSelect == 0 ? -1 : (float)(GlobalVars.timerRemaining + GlobalVars.timerDifficulty);
 		if (client != null)
 		{
 			NFMMessages.JoinOrCreateRoomMessage msg = new NFMMessages.JoinOrCreateRoomMessage();

@@ -86,7 +86,7 @@ public class UNETPlayer : NetworkBehaviour {
 		// In a local lobby with a venue timer running, the countdown is clamped to whichever of
 		// the two ends first.
 		if (currentGame.IsLocalLobby(GlobalVars.venueID) && GlobalVars.instance.timerSelect != 0 && currentGame.gatherTimeRemaining > GlobalVars.timerRemaining)
-			SongSelect.timeUntilMultiGame = GlobalVars.timerRemaining;
+			SongSelect.timeUntilMultiGame = (float)GlobalVars.timerRemaining;
 	}
 
 	public virtual void SendPlayerInfo(string playerUserIn, string playerNameIn, int playerSongCountIn, float playerBestScoreIn, float playerBestPercentIn, float playerGameScoreIn, float playerNoteScoreIn, int playerLevelIn, int playerDifficultyIn, int playerDifficultyCategoryIn, int venueIDIn, string venueUserIn, string venueNameIn, string venuePlayerIn, bool playerAvatarCustomIn) {

@@ -1,18 +1,153 @@
-// Stand-in for the Unity engine (not the engine itself): Component, Behaviour, MonoBehaviour.
+// Stand-in for the Unity engine (not the engine itself): Component, Behaviour, MonoBehaviour (coroutines, Invoke, messages).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public class Component : Object
 	{
-		public GameObject gameObject;
-		public Transform transform { get { return gameObject == null ? null : gameObject.transform; } }
+		internal GameObject m_GameObject;
+
+		public GameObject gameObject { get { return m_GameObject; } }
+
+		public Transform transform { get { return m_GameObject is null ? null : m_GameObject.m_Transform; } }
+
+		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
+
+		public bool CompareTag(string tag) { return m_GameObject.CompareTag(tag); }
+
+		public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
+
+		public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
+
+		public Component GetComponent(string type) { return m_GameObject.GetComponent(type); }
+
+		public Component[] GetComponents(Type type) { return m_GameObject.GetComponents(type); }
+
+		public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
+
+		public void GetComponents<T>(List<T> results) { m_GameObject.GetComponents(results); }
+
+		public Component GetComponentInChildren(Type t) { return m_GameObject.GetComponentInChildren(t, false); }
+
+		public Component GetComponentInChildren(Type t, bool includeInactive) { return m_GameObject.GetComponentInChildren(t, includeInactive); }
+
+		public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(false); }
+
+		public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
+
+		public Component[] GetComponentsInChildren(Type t) { return m_GameObject.GetComponentsInChildren(t, false); }
+
+		public Component[] GetComponentsInChildren(Type t, bool includeInactive) { return m_GameObject.GetComponentsInChildren(t, includeInactive); }
+
+		public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
+
+		public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
+
+		public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { m_GameObject.GetComponentsInChildren(includeInactive, result); }
+
+		public void GetComponentsInChildren<T>(List<T> results) { m_GameObject.GetComponentsInChildren(false, results); }
+
+		public Component GetComponentInParent(Type t) { return m_GameObject.GetComponentInParent(t); }
+
+		public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
+
+		public Component[] GetComponentsInParent(Type t) { return m_GameObject.GetComponentsInParent(t, false); }
+
+		public Component[] GetComponentsInParent(Type t, bool includeInactive) { return m_GameObject.GetComponentsInParent(t, includeInactive); }
+
+		public T[] GetComponentsInParent<T>() { return m_GameObject.GetComponentsInParent<T>(false); }
+
+		public T[] GetComponentsInParent<T>(bool includeInactive) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
+
+		public void SendMessage(string methodName) { m_GameObject.SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+
+		public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
+
+		public void SendMessage(string methodName, SendMessageOptions options) { m_GameObject.SendMessage(methodName, null, options); }
+
+		public void SendMessage(string methodName, object value, SendMessageOptions options) { m_GameObject.SendMessage(methodName, value, options); }
+
+		public void SendMessageUpwards(string methodName) { m_GameObject.SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
+
+		public void SendMessageUpwards(string methodName, object value) { m_GameObject.SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
+
+		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { m_GameObject.SendMessageUpwards(methodName, value, options); }
+
+		public void BroadcastMessage(string methodName) { m_GameObject.BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+
+		public void BroadcastMessage(string methodName, object parameter) { m_GameObject.BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
+
+		public void BroadcastMessage(string methodName, SendMessageOptions options) { m_GameObject.BroadcastMessage(methodName, null, options); }
+
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { m_GameObject.BroadcastMessage(methodName, parameter, options); }
 	}
 
 	public class Behaviour : Component
 	{
-		public bool enabled = true;
+		internal bool m_Enabled = true;
+
+		public bool enabled
+		{
+			get { return m_Enabled; }
+			set
+			{
+				if (m_Enabled == value) return;
+				m_Enabled = value;
+				if (this is MonoBehaviour mb) Engine.RefreshBehaviour(mb);
+			}
+		}
+
+		public bool isActiveAndEnabled { get { return m_Enabled && m_GameObject is not null && m_GameObject.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
 	{
+		// Lifecycle state kept by the stand-in's frame loop.
+		internal bool m_Awoken;
+		internal bool m_OnEnableCalled;
+		internal bool m_Started;
+		internal bool m_StartQueued;
+
+		public bool useGUILayout { get; set; } = true;
+
+		public static void print(object message) { Debug.Log(message); }
+
+		// ---- coroutines ----
+
+		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine, null); }
+
+		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return Engine.StartCoroutine(this, routine, null); }
+
+		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			IEnumerator routine = Engine.CallCoroutineMethod(this, methodName, value);
+			return routine == null ? null : Engine.StartCoroutine(this, routine, methodName);
+		}
+
+		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, c => ReferenceEquals(c.m_Routine, routine)); }
+
+		public void StopCoroutine(Coroutine routine) { if (routine is not null) Engine.StopCoroutines(this, c => ReferenceEquals(c, routine)); }
+
+		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, c => c.m_MethodName == methodName); }
+
+		public void StopAllCoroutines() { Engine.StopCoroutines(this, c => true); }
+
+		// ---- Invoke ----
+
+		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
+
+		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
+
+		public void CancelInvoke() { Engine.CancelInvoke(this, null); }
+
+		public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
+
+		public bool IsInvoking() { return Engine.IsInvoking(this, null); }
+
+		public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
 	}
 }

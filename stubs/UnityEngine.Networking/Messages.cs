@@ -1,0 +1,44 @@
+// Stand-in for the Unity engine's networking layer (UNET), not the engine itself: MessageBase, NetworkMessage, MsgType.
+namespace UnityEngine.Networking
+{
+	public abstract class MessageBase
+	{
+		public virtual void Deserialize(NetworkReader reader) { }
+
+		public virtual void Serialize(NetworkWriter writer) { }
+	}
+
+	public delegate void NetworkMessageDelegate(NetworkMessage netMsg);
+
+	public class NetworkMessage
+	{
+		public short msgType;
+		public NetworkConnection conn;
+		public NetworkReader reader;
+		public int channelId;
+
+		public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
+		{
+			TMsg msg = new TMsg();
+			msg.Deserialize(reader);
+			return msg;
+		}
+
+		public void ReadMessage<TMsg>(TMsg msg) where TMsg : MessageBase
+		{
+			msg.Deserialize(reader);
+		}
+	}
+
+	// The engine's own message ids; the game's start above Highest.
+	public class MsgType
+	{
+		public const short Rpc = 2;
+		public const short UpdateVars = 8;
+		public const short SyncList = 9;
+		public const short Connect = 32;
+		public const short Disconnect = 33;
+		public const short Error = 34;
+		public const short Highest = 47;
+	}
+}

@@ -1,0 +1,92 @@
+// Stand-in for the Unity engine's networking layer (UNET), not the engine itself: NetworkManager (client side).
+// StartClient connects a NetworkClient that never reaches a machine; see NetworkClient for how the host or a
+// test completes the connection, hands it messages and drops it.
+namespace UnityEngine.Networking
+{
+	public class NetworkManager : MonoBehaviour
+	{
+		public static NetworkManager singleton;
+
+		public string networkAddress = "localhost";
+		public int networkPort = 7777;
+		public bool dontDestroyOnLoad = true;
+		public NetworkClient client;
+		public bool isNetworkActive;
+
+		protected void Awake()
+		{
+			if (singleton != null && singleton != this)
+				return;
+			singleton = this;
+			if (dontDestroyOnLoad)
+				DontDestroyOnLoad(gameObject);
+		}
+
+		// A client made earlier is connected again and keeps the handlers registered on it.
+		public NetworkClient StartClient()
+		{
+			if (singleton == null)
+				singleton = this;
+			if (client == null)
+			{
+				client = new NetworkClient();
+				client.RegisterHandler(MsgType.Connect, OnClientConnectInternal);
+				client.RegisterHandler(MsgType.Disconnect, OnClientDisconnectInternal);
+				client.RegisterHandler(MsgType.Error, OnClientErrorInternal);
+			}
+			client.Connect(networkAddress, networkPort);
+			isNetworkActive = true;
+			OnStartClient(client);
+			return client;
+		}
+
+		public void StopClient()
+		{
+			OnStopClient();
+			if (client != null)
+			{
+				client.Disconnect();
+				client.Shutdown();
+				client = null;
+			}
+			isNetworkActive = false;
+		}
+
+		void OnClientConnectInternal(NetworkMessage netMsg)
+		{
+			OnClientConnect(netMsg.conn);
+		}
+
+		void OnClientDisconnectInternal(NetworkMessage netMsg)
+		{
+			OnClientDisconnect(netMsg.conn);
+		}
+
+		void OnClientErrorInternal(NetworkMessage netMsg)
+		{
+			OnClientError(netMsg.conn, netMsg.reader.ReadUInt16());
+		}
+
+		public virtual void OnClientConnect(NetworkConnection conn)
+		{
+			conn.isReady = true;
+		}
+
+		public virtual void OnClientDisconnect(NetworkConnection conn)
+		{
+			StopClient();
+		}
+
+		public virtual void OnClientError(NetworkConnection conn, int errorCode)
+		{
+		}
+
+		public virtual void OnStartClient(NetworkClient client)
+		{
+		}
+
+		public virtual void OnStopClient()
+		{
+		}
+	}
+}

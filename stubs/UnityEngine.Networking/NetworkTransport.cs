@@ -1,0 +1,31 @@
+// Stand-in for the Unity engine's networking layer (UNET), not the engine itself: NetworkTransport, NetworkServer,
+// NetworkCRC. No transport runs here and this process is never the server.
+using System.Collections.Generic;
+
+namespace UnityEngine.Networking
+{
+	public class NetworkTransport
+	{
+		// Round-trip time in milliseconds: nothing travels, so none passes.
+		public static int GetCurrentRtt(int hostId, int connectionId, out byte error)
+		{
+			error = 0;
+			return 0;
+		}
+	}
+
+	public class NetworkServer
+	{
+		public static bool active { get { return false; } }
+	}
+
+	public class NetworkCRC
+	{
+		public static readonly Dictionary<string, int> scripts = new Dictionary<string, int>();
+
+		public static void RegisterBehaviour(string name, int channel)
+		{
+			scripts[name] = channel;
+		}
+	}
+}

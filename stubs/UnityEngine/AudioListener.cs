@@ -1,0 +1,61 @@
+// Stand-in for the Unity engine (not the engine itself): AudioListener, AudioSettings and AudioConfiguration.
+namespace UnityEngine
+{
+	public class AudioListener : Behaviour
+	{
+		static bool s_Pause;
+
+		public static float volume = 1f;
+
+		// Pausing freezes every AudioSource that does not ignore the listener's pause.
+		public static bool pause
+		{
+			get { return s_Pause; }
+			set
+			{
+				if (value == s_Pause) return;
+				AudioSource.RebaseAll();
+				s_Pause = value;
+			}
+		}
+	}
+
+	public enum AudioSpeakerMode { Raw = 0, Mono = 1, Stereo = 2, Quad = 3, Surround = 4, Mode5point1 = 5, Mode7point1 = 6, Prologic = 7 }
+
+	public struct AudioConfiguration
+	{
+		public AudioSpeakerMode speakerMode;
+		public int dspBufferSize;
+		public int sampleRate;
+		public int numRealVoices;
+		public int numVirtualVoices;
+	}
+
+	public sealed class AudioSettings
+	{
+		static AudioConfiguration s_Config = new AudioConfiguration
+		{
+			speakerMode = AudioSpeakerMode.Stereo,
+			dspBufferSize = 1024,
+			sampleRate = 44100,
+			numRealVoices = 32,
+			numVirtualVoices = 512
+		};
+
+		public static int outputSampleRate { get { return s_Config.sampleRate; } }
+
+		public static AudioConfiguration GetConfiguration() { return s_Config; }
+
+		public static bool Reset(AudioConfiguration config)
+		{
+			s_Config = config;
+			return true;
+		}
+
+		public static void GetDSPBufferSize(out int bufferLength, out int numBuffers)
+		{
+			bufferLength = s_Config.dspBufferSize;
+			numBuffers = 4;
+		}
+	}
+}

@@ -1,0 +1,32 @@
+// Stand-in for the Unity engine (not the engine itself): UnityEvent and UnityAction, with working listeners.
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+
+	public class UnityEvent
+	{
+		List<UnityAction> listeners = new List<UnityAction>();
+
+		public void AddListener(UnityAction call) { listeners.Add(call); }
+
+		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
+
+		// A copy with the same listeners, for a component copied by Instantiate.
+		internal UnityEvent Copy()
+		{
+			UnityEvent copy = (UnityEvent)MemberwiseClone();
+			copy.listeners = new List<UnityAction>(listeners);
+			return copy;
+		}
+
+		public void Invoke()
+		{
+			foreach (UnityAction call in listeners.ToArray())
+			{
+				call();
+			}
+		}
+	}
+}

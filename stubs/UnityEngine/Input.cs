@@ -1,0 +1,423 @@
+// Stand-in for the Unity engine (not the engine itself): Input as state that the host or a test sets (see EngineHost).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public static class Input
+	{
+		// Held keys (mouse buttons are KeyCode.Mouse0..6), and what was pressed/released since the last frame began.
+		internal static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
+		internal static readonly HashSet<KeyCode> s_PendingDown = new HashSet<KeyCode>(), s_PendingUp = new HashSet<KeyCode>();
+		static HashSet<KeyCode> s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
+		internal static readonly HashSet<string> s_HeldButtons = new HashSet<string>();
+		internal static readonly HashSet<string> s_PendingButtonDown = new HashSet<string>(), s_PendingButtonUp = new HashSet<string>();
+		static HashSet<string> s_ButtonDown = new HashSet<string>(), s_ButtonUp = new HashSet<string>();
+		internal static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
+		internal static Touch[] s_Touches = new Touch[0];
+		internal static string s_PendingString = "";
+		static string s_String = "";
+
+		internal static void Reset()
+		{
+			s_Held.Clear(); s_PendingDown.Clear(); s_PendingUp.Clear(); s_Down.Clear(); s_Up.Clear();
+			s_HeldButtons.Clear(); s_PendingButtonDown.Clear(); s_PendingButtonUp.Clear(); s_ButtonDown.Clear(); s_ButtonUp.Clear();
+			s_Axes.Clear();
+			s_Touches = new Touch[0];
+			s_PendingString = s_String = "";
+			mousePosition = Vector3.zero;
+			multiTouchEnabled = true;
+		}
+
+		/// <summary>At the start of each frame: what was pressed/released since the last frame becomes this frame's Down/Up.</summary>
+		internal static void NextFrame()
+		{
+			s_Down = new HashSet<KeyCode>(s_PendingDown); s_PendingDown.Clear();
+			s_Up = new HashSet<KeyCode>(s_PendingUp); s_PendingUp.Clear();
+			s_ButtonDown = new HashSet<string>(s_PendingButtonDown); s_PendingButtonDown.Clear();
+			s_ButtonUp = new HashSet<string>(s_PendingButtonUp); s_PendingButtonUp.Clear();
+			s_String = s_PendingString; s_PendingString = "";
+		}
+
+		public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
+
+		public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
+
+		public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key); }
+
+		public static bool GetKey(string name) { return s_Held.Contains(KeyFromName(name)); }
+
+		public static bool GetKeyDown(string name) { return s_Down.Contains(KeyFromName(name)); }
+
+		public static bool GetKeyUp(string name) { return s_Up.Contains(KeyFromName(name)); }
+
+		public static bool GetButton(string buttonName) { return s_HeldButtons.Contains(buttonName); }
+
+		public static bool GetButtonDown(string buttonName) { return s_ButtonDown.Contains(buttonName); }
+
+		public static bool GetButtonUp(string buttonName) { return s_ButtonUp.Contains(buttonName); }
+
+		public static float GetAxis(string axisName) { float v; return s_Axes.TryGetValue(axisName, out v) ? v : 0f; }
+
+		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
+
+		public static bool GetMouseButton(int button) { return s_Held.Contains(KeyCode.Mouse0 + button); }
+
+		public static bool GetMouseButtonDown(int button) { return s_Down.Contains(KeyCode.Mouse0 + button); }
+
+		public static bool GetMouseButtonUp(int button) { return s_Up.Contains(KeyCode.Mouse0 + button); }
+
+		public static bool anyKey { get { return s_Held.Count > 0 || s_HeldButtons.Count > 0; } }
+
+		public static bool anyKeyDown { get { return s_Down.Count > 0 || s_ButtonDown.Count > 0; } }
+
+		public static string inputString { get { return s_String; } }
+
+		public static Vector3 mousePosition { get; internal set; }
+
+		public static bool mousePresent { get { return true; } }
+
+		public static bool multiTouchEnabled { get; set; } = true;
+
+		public static bool touchSupported { get { return true; } }
+
+		public static int touchCount { get { return s_Touches.Length; } }
+
+		public static Touch[] touches { get { return (Touch[])s_Touches.Clone(); } }
+
+		public static Touch GetTouch(int index) { return s_Touches[index]; }
+
+		public static void ResetInputAxes() { s_Axes.Clear(); s_Held.Clear(); s_HeldButtons.Clear(); }
+
+		public static string[] GetJoystickNames() { return new string[0]; }
+
+		/// <summary>Unity's key names ("a", "1", "space", "left shift", "up", "[1]", "f1", "joystick button 0", "mouse 0"...).</summary>
+		internal static KeyCode KeyFromName(string name)
+		{
+			string n = (name ?? "").Trim().ToLowerInvariant();
+			if (n.Length == 1)
+			{
+				char ch = n[0];
+				if (ch >= 'a' && ch <= 'z') return KeyCode.A + (ch - 'a');
+				if (ch >= '0' && ch <= '9') return KeyCode.Alpha0 + (ch - '0');
+				return (KeyCode)ch;
+			}
+			if (n.Length == 3 && n[0] == '[' && n[2] == ']' && char.IsDigit(n[1])) return KeyCode.Keypad0 + (n[1] - '0');
+			if (n.StartsWith("f") && int.TryParse(n.Substring(1), out int f) && f >= 1 && f <= 15) return KeyCode.F1 + (f - 1);
+			if (n.StartsWith("mouse ") && int.TryParse(n.Substring(6), out int m)) return KeyCode.Mouse0 + m;
+			if (n.StartsWith("joystick button ") && int.TryParse(n.Substring(16), out int jb)) return KeyCode.JoystickButton0 + jb;
+			if (n.StartsWith("joystick "))
+			{
+				string[] parts = n.Split(' ');
+				if (parts.Length == 4 && int.TryParse(parts[1], out int j) && int.TryParse(parts[3], out int b))
+					return KeyCode.Joystick1Button0 + (j - 1) * 20 + b;
+			}
+			switch (n)
+			{
+				case "space": return KeyCode.Space;
+				case "escape": return KeyCode.Escape;
+				case "return": return KeyCode.Return;
+				case "enter": return KeyCode.KeypadEnter;
+				case "tab": return KeyCode.Tab;
+				case "backspace": return KeyCode.Backspace;
+				case "delete": return KeyCode.Delete;
+				case "insert": return KeyCode.Insert;
+				case "home": return KeyCode.Home;
+				case "end": return KeyCode.End;
+				case "page up": return KeyCode.PageUp;
+				case "page down": return KeyCode.PageDown;
+				case "up": return KeyCode.UpArrow;
+				case "down": return KeyCode.DownArrow;
+				case "left": return KeyCode.LeftArrow;
+				case "right": return KeyCode.RightArrow;
+				case "left shift": return KeyCode.LeftShift;
+				case "right shift": return KeyCode.RightShift;
+				case "left ctrl": return KeyCode.LeftControl;
+				case "right ctrl": return KeyCode.RightControl;
+				case "left alt": return KeyCode.LeftAlt;
+				case "right alt": return KeyCode.RightAlt;
+				case "left cmd": return KeyCode.LeftCommand;
+				case "right cmd": return KeyCode.RightCommand;
+				case "[+]": return KeyCode.KeypadPlus;
+				case "[-]": return KeyCode.KeypadMinus;
+				case "[*]": return KeyCode.KeypadMultiply;
+				case "[/]": return KeyCode.KeypadDivide;
+				case "[.]": return KeyCode.KeypadPeriod;
+			}
+			throw new System.ArgumentException("Input Key named: " + name + " is unknown");
+		}
+	}
+
+	public enum TouchPhase
+	{
+		Began = 0,
+		Moved = 1,
+		Stationary = 2,
+		Ended = 3,
+		Canceled = 4
+	}
+
+	public enum TouchType
+	{
+		Direct = 0,
+		Indirect = 1,
+		Stylus = 2
+	}
+
+	public struct Touch
+	{
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 rawPosition { get; set; }
+		public Vector2 deltaPosition { get; set; }
+		public float deltaTime { get; set; }
+		public int tapCount { get; set; }
+		public TouchPhase phase { get; set; }
+		public float pressure { get; set; }
+		public TouchType type { get; set; }
+	}
+
+	public enum KeyCode
+	{
+		None = 0,
+		Backspace = 8,
+		Delete = 127,
+		Tab = 9,
+		Clear = 12,
+		Return = 13,
+		Pause = 19,
+		Escape = 27,
+		Space = 32,
+		Keypad0 = 256,
+		Keypad1 = 257,
+		Keypad2 = 258,
+		Keypad3 = 259,
+		Keypad4 = 260,
+		Keypad5 = 261,
+		Keypad6 = 262,
+		Keypad7 = 263,
+		Keypad8 = 264,
+		Keypad9 = 265,
+		KeypadPeriod = 266,
+		KeypadDivide = 267,
+		KeypadMultiply = 268,
+		KeypadMinus = 269,
+		KeypadPlus = 270,
+		KeypadEnter = 271,
+		KeypadEquals = 272,
+		UpArrow = 273,
+		DownArrow = 274,
+		RightArrow = 275,
+		LeftArrow = 276,
+		Insert = 277,
+		Home = 278,
+		End = 279,
+		PageUp = 280,
+		PageDown = 281,
+		F1 = 282,
+		F2 = 283,
+		F3 = 284,
+		F4 = 285,
+		F5 = 286,
+		F6 = 287,
+		F7 = 288,
+		F8 = 289,
+		F9 = 290,
+		F10 = 291,
+		F11 = 292,
+		F12 = 293,
+		F13 = 294,
+		F14 = 295,
+		F15 = 296,
+		Alpha0 = 48,
+		Alpha1 = 49,
+		Alpha2 = 50,
+		Alpha3 = 51,
+		Alpha4 = 52,
+		Alpha5 = 53,
+		Alpha6 = 54,
+		Alpha7 = 55,
+		Alpha8 = 56,
+		Alpha9 = 57,
+		Exclaim = 33,
+		DoubleQuote = 34,
+		Hash = 35,
+		Dollar = 36,
+		Ampersand = 38,
+		Quote = 39,
+		LeftParen = 40,
+		RightParen = 41,
+		Asterisk = 42,
+		Plus = 43,
+		Comma = 44,
+		Minus = 45,
+		Period = 46,
+		Slash = 47,
+		Colon = 58,
+		Semicolon = 59,
+		Less = 60,
+		Equals = 61,
+		Greater = 62,
+		Question = 63,
+		At = 64,
+		LeftBracket = 91,
+		Backslash = 92,
+		RightBracket = 93,
+		Caret = 94,
+		Underscore = 95,
+		BackQuote = 96,
+		A = 97,
+		B = 98,
+		C = 99,
+		D = 100,
+		E = 101,
+		F = 102,
+		G = 103,
+		H = 104,
+		I = 105,
+		J = 106,
+		K = 107,
+		L = 108,
+		M = 109,
+		N = 110,
+		O = 111,
+		P = 112,
+		Q = 113,
+		R = 114,
+		S = 115,
+		T = 116,
+		U = 117,
+		V = 118,
+		W = 119,
+		X = 120,
+		Y = 121,
+		Z = 122,
+		Numlock = 300,
+		CapsLock = 301,
+		ScrollLock = 302,
+		RightShift = 303,
+		LeftShift = 304,
+		RightControl = 305,
+		LeftControl = 306,
+		RightAlt = 307,
+		LeftAlt = 308,
+		RightApple = 309,
+		RightCommand = 309,
+		LeftApple = 310,
+		LeftCommand = 310,
+		LeftWindows = 311,
+		RightWindows = 312,
+		AltGr = 313,
+		Help = 315,
+		Print = 316,
+		SysReq = 317,
+		Break = 318,
+		Menu = 319,
+		Mouse0 = 323,
+		Mouse1 = 324,
+		Mouse2 = 325,
+		Mouse3 = 326,
+		Mouse4 = 327,
+		Mouse5 = 328,
+		Mouse6 = 329,
+		JoystickButton0 = 330,
+		JoystickButton1 = 331,
+		JoystickButton2 = 332,
+		JoystickButton3 = 333,
+		JoystickButton4 = 334,
+		JoystickButton5 = 335,
+		JoystickButton6 = 336,
+		JoystickButton7 = 337,
+		JoystickButton8 = 338,
+		JoystickButton9 = 339,
+		JoystickButton10 = 340,
+		JoystickButton11 = 341,
+		JoystickButton12 = 342,
+		JoystickButton13 = 343,
+		JoystickButton14 = 344,
+		JoystickButton15 = 345,
+		JoystickButton16 = 346,
+		JoystickButton17 = 347,
+		JoystickButton18 = 348,
+		JoystickButton19 = 349,
+		Joystick1Button0 = 350,
+		Joystick1Button1 = 351,
+		Joystick1Button2 = 352,
+		Joystick1Button3 = 353,
+		Joystick1Button4 = 354,
+		Joystick1Button5 = 355,
+		Joystick1Button6 = 356,
+		Joystick1Button7 = 357,
+		Joystick1Button8 = 358,
+		Joystick1Button9 = 359,
+		Joystick1Button10 = 360,
+		Joystick1Button11 = 361,
+		Joystick1Button12 = 362,
+		Joystick1Button13 = 363,
+		Joystick1Button14 = 364,
+		Joystick1Button15 = 365,
+		Joystick1Button16 = 366,
+		Joystick1Button17 = 367,
+		Joystick1Button18 = 368,
+		Joystick1Button19 = 369,
+		Joystick2Button0 = 370,
+		Joystick2Button1 = 371,
+		Joystick2Button2 = 372,
+		Joystick2Button3 = 373,
+		Joystick2Button4 = 374,
+		Joystick2Button5 = 375,
+		Joystick2Button6 = 376,
+		Joystick2Button7 = 377,
+		Joystick2Button8 = 378,
+		Joystick2Button9 = 379,
+		Joystick2Button10 = 380,
+		Joystick2Button11 = 381,
+		Joystick2Button12 = 382,
+		Joystick2Button13 = 383,
+		Joystick2Button14 = 384,
+		Joystick2Button15 = 385,
+		Joystick2Button16 = 386,
+		Joystick2Button17 = 387,
+		Joystick2Button18 = 388,
+		Joystick2Button19 = 389,
+		Joystick3Button0 = 390,
+		Joystick3Button1 = 391,
+		Joystick3Button2 = 392,
+		Joystick3Button3 = 393,
+		Joystick3Button4 = 394,
+		Joystick3Button5 = 395,
+		Joystick3Button6 = 396,
+		Joystick3Button7 = 397,
+		Joystick3Button8 = 398,
+		Joystick3Button9 = 399,
+		Joystick3Button10 = 400,
+		Joystick3Button11 = 401,
+		Joystick3Button12 = 402,
+		Joystick3Button13 = 403,
+		Joystick3Button14 = 404,
+		Joystick3Button15 = 405,
+		Joystick3Button16 = 406,
+		Joystick3Button17 = 407,
+		Joystick3Button18 = 408,
+		Joystick3Button19 = 409,
+		Joystick4Button0 = 410,
+		Joystick4Button1 = 411,
+		Joystick4Button2 = 412,
+		Joystick4Button3 = 413,
+		Joystick4Button4 = 414,
+		Joystick4Button5 = 415,
+		Joystick4Button6 = 416,
+		Joystick4Button7 = 417,
+		Joystick4Button8 = 418,
+		Joystick4Button9 = 419,
+		Joystick4Button10 = 420,
+		Joystick4Button11 = 421,
+		Joystick4Button12 = 422,
+		Joystick4Button13 = 423,
+		Joystick4Button14 = 424,
+		Joystick4Button15 = 425,
+		Joystick4Button16 = 426,
+		Joystick4Button17 = 427,
+		Joystick4Button18 = 428,
+		Joystick4Button19 = 429
+	}
+}

@@ -1,0 +1,178 @@
+// Stand-in for the Unity engine (not the engine itself): Matrix4x4 with working maths (column vectors, as Unity).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Matrix4x4 : IEquatable<Matrix4x4>
+	{
+		public float m00, m10, m20, m30;
+		public float m01, m11, m21, m31;
+		public float m02, m12, m22, m32;
+		public float m03, m13, m23, m33;
+
+		public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
+		{
+			m00 = column0.x; m01 = column1.x; m02 = column2.x; m03 = column3.x;
+			m10 = column0.y; m11 = column1.y; m12 = column2.y; m13 = column3.y;
+			m20 = column0.z; m21 = column1.z; m22 = column2.z; m23 = column3.z;
+			m30 = column0.w; m31 = column1.w; m32 = column2.w; m33 = column3.w;
+		}
+
+		public float this[int row, int column]
+		{
+			get { return this[row + column * 4]; }
+			set { this[row + column * 4] = value; }
+		}
+
+		// Column-major index, as Unity's.
+		public float this[int index]
+		{
+			get
+			{
+				switch (index)
+				{
+					case 0: return m00;
+					case 1: return m10;
+					case 2: return m20;
+					case 3: return m30;
+					case 4: return m01;
+					case 5: return m11;
+					case 6: return m21;
+					case 7: return m31;
+					case 8: return m02;
+					case 9: return m12;
+					case 10: return m22;
+					case 11: return m32;
+					case 12: return m03;
+					case 13: return m13;
+					case 14: return m23;
+					case 15: return m33;
+					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+				}
+			}
+			set
+			{
+				switch (index)
+				{
+					case 0: m00 = value; break;
+					case 1: m10 = value; break;
+					case 2: m20 = value; break;
+					case 3: m30 = value; break;
+					case 4: m01 = value; break;
+					case 5: m11 = value; break;
+					case 6: m21 = value; break;
+					case 7: m31 = value; break;
+					case 8: m02 = value; break;
+					case 9: m12 = value; break;
+					case 10: m22 = value; break;
+					case 11: m32 = value; break;
+					case 12: m03 = value; break;
+					case 13: m13 = value; break;
+					case 14: m23 = value; break;
+					case 15: m33 = value; break;
+					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+				}
+			}
+		}
+
+		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
+		public static Matrix4x4 identity
+		{
+			get { return new Matrix4x4(new Vector4(1f, 0f, 0f, 0f), new Vector4(0f, 1f, 0f, 0f), new Vector4(0f, 0f, 1f, 0f), new Vector4(0f, 0f, 0f, 1f)); }
+		}
+
+		public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
+		public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
+
+		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+		{
+			Vector3 c0 = q * new Vector3(s.x, 0f, 0f);
+			Vector3 c1 = q * new Vector3(0f, s.y, 0f);
+			Vector3 c2 = q * new Vector3(0f, 0f, s.z);
+			return new Matrix4x4(new Vector4(c0.x, c0.y, c0.z, 0f), new Vector4(c1.x, c1.y, c1.z, 0f), new Vector4(c2.x, c2.y, c2.z, 0f), new Vector4(pos.x, pos.y, pos.z, 1f));
+		}
+
+
+		public Matrix4x4 inverse { get { return Inverse(this); } }
+
+		public static Matrix4x4 Inverse(Matrix4x4 m)
+		{
+			// Gauss-Jordan elimination with partial pivoting; a singular matrix gives zero, as Unity.
+			float[,] a = new float[4, 8];
+			for (int r = 0; r < 4; r++)
+			{
+				for (int c = 0; c < 4; c++) a[r, c] = m[r, c];
+				a[r, 4 + r] = 1f;
+			}
+			for (int col = 0; col < 4; col++)
+			{
+				int pivot = col;
+				for (int r = col + 1; r < 4; r++)
+					if (Math.Abs(a[r, col]) > Math.Abs(a[pivot, col])) pivot = r;
+				if (Math.Abs(a[pivot, col]) < 1E-12f) return zero;
+				if (pivot != col)
+					for (int c = 0; c < 8; c++) { float t = a[col, c]; a[col, c] = a[pivot, c]; a[pivot, c] = t; }
+				float div = a[col, col];
+				for (int c = 0; c < 8; c++) a[col, c] /= div;
+				for (int r = 0; r < 4; r++)
+				{
+					if (r == col) continue;
+					float f = a[r, col];
+					if (f == 0f) continue;
+					for (int c = 0; c < 8; c++) a[r, c] -= f * a[col, c];
+				}
+			}
+			Matrix4x4 result = new Matrix4x4();
+			for (int r = 0; r < 4; r++)
+				for (int c = 0; c < 4; c++)
+					result[r, c] = a[r, 4 + c];
+			return result;
+		}
+
+		public Vector3 MultiplyPoint(Vector3 point)
+		{
+			float x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
+			float y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
+			float z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
+			float w = 1f / (m30 * point.x + m31 * point.y + m32 * point.z + m33);
+			return new Vector3(x * w, y * w, z * w);
+		}
+
+		public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
+		{
+			Matrix4x4 m = new Matrix4x4();
+			for (int r = 0; r < 4; r++)
+				for (int c = 0; c < 4; c++)
+					m[r, c] = lhs[r, 0] * rhs[0, c] + lhs[r, 1] * rhs[1, c] + lhs[r, 2] * rhs[2, c] + lhs[r, 3] * rhs[3, c];
+			return m;
+		}
+		public static Vector4 operator *(Matrix4x4 lhs, Vector4 v)
+		{
+			return new Vector4(
+				lhs.m00 * v.x + lhs.m01 * v.y + lhs.m02 * v.z + lhs.m03 * v.w,
+				lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
+				lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
+				lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
+		}
+		public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs)
+		{
+			for (int i = 0; i < 16; i++) if (lhs[i] != rhs[i]) return false;
+			return true;
+		}
+		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) { return !(lhs == rhs); }
+
+		public bool Equals(Matrix4x4 other) { return this == other; }
+		public override bool Equals(object other) { return other is Matrix4x4 && Equals((Matrix4x4)other); }
+		public override int GetHashCode() { return GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1); }
+
+		public override string ToString()
+		{
+			string s = "";
+			for (int r = 0; r < 4; r++)
+				s += this[r, 0].ToString("F5", CultureInfo.InvariantCulture) + "\t" + this[r, 1].ToString("F5", CultureInfo.InvariantCulture) + "\t" + this[r, 2].ToString("F5", CultureInfo.InvariantCulture) + "\t" + this[r, 3].ToString("F5", CultureInfo.InvariantCulture) + "\n";
+			return s;
+		}
+	}
+}

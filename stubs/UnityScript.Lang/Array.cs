@@ -1,0 +1,45 @@
+// Replacement for UnityScript.Lang.Array (the UnityScript runtime): the untyped, growable array of UnityScript.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityScript.Lang
+{
+	[Serializable]
+	public class Array : IEnumerable
+	{
+		private List<object> items;
+
+		public Array(params object[] values)
+		{
+			items = new List<object>(values);
+		}
+
+		public int length
+		{
+			get { return items.Count; }
+		}
+
+		public object this[int index]
+		{
+			get { return items[index]; }
+			set { items[index] = value; }
+		}
+
+		// A built-in array of the given element type with the same items in the same order.
+		public System.Array ToBuiltin(Type type)
+		{
+			System.Array result = System.Array.CreateInstance(type, items.Count);
+			for (int i = 0; i < items.Count; i++)
+			{
+				result.SetValue(items[i], i);
+			}
+			return result;
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			return items.GetEnumerator();
+		}
+	}
+}
