@@ -75,7 +75,7 @@ public class SoundManager : MonoBehaviour
 
 
 			//Restore to normal sound
-			musicLowPass.cutoffFrequency = musicLowPass.cutoffFrequency + 20000 * (PreciseTime.deltaTime / restoreEQTime);
+			musicLowPass.cutoffFrequency = musicLowPass.cutoffFrequency + 20000 * (float)(PreciseTime.deltaTime / restoreEQTime);
 			if (musicLowPass.cutoffFrequency >= 20000)
 				RestoreEQ();
 	}

@@ -37,8 +37,8 @@ namespace CielaSpike.Unity.Barcode
 		}
 	}
 
-	// Once StartDecoding runs as a coroutine, each frame's picture is decoded and Result tells what
-	// the latest frame held, until StopDecoding.
+	// Once StartDecoding runs as a coroutine, each new picture of the camera is decoded and Result
+	// tells what the latest one held, until StopDecoding.
 	public class WebCamDecoder : MonoBehaviour
 	{
 		public DecodeOptions Options = new DecodeOptions();
@@ -65,7 +65,7 @@ namespace CielaSpike.Unity.Barcode
 			decoding = true;
 			while (decoding)
 			{
-				if (texture != null && texture.isPlaying)
+				if (texture != null && texture.isPlaying && texture.didUpdateThisFrame)
 				{
 					Decode(reader, texture.GetPixels32(), texture.width, texture.height);
 				}

@@ -21,7 +21,6 @@ namespace UnityEngine
 		public float volume = 1f;
 		public bool mute;
 		public float panStereo;
-		public bool playOnAwake = true;
 		public bool ignoreListenerPause;
 
 		static double Clock { get { return Time.unscaledTime; } }

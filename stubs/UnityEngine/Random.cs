@@ -39,7 +39,5 @@ namespace UnityEngine
 			if (min > max) return (int)(min - Next() % (uint)((long)min - max));
 			return min;
 		}
-
-
 	}
 }

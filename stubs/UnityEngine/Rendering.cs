@@ -5,9 +5,11 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		// Never changed in place, so a copy made by Instantiate cannot change the original's list.
+		// Never changed in place, so a copy made by Instantiate cannot change the original's list;
+		// a copy is not the owner of the original's own materials, so it makes its own.
+		readonly object m_Id = new object();
 		Material[] m_Materials = new Material[0];
-		bool m_OwnMaterials;
+		object m_MaterialsOwner;
 
 		public bool enabled = true;
 		/// <summary>The world-space box of what is drawn; nothing is measured, so it is what the host or a test sets.</summary>
@@ -24,28 +26,28 @@ namespace UnityEngine
 				Material[] list = m_Materials.Length == 0 ? new Material[1] : (Material[])m_Materials.Clone();
 				list[0] = value;
 				m_Materials = list;
-				m_OwnMaterials = false;
+				m_MaterialsOwner = null;
 			}
 		}
 
 		public Material[] sharedMaterials
 		{
 			get { return (Material[])m_Materials.Clone(); }
-			set { m_Materials = (Material[])value.Clone(); m_OwnMaterials = false; }
+			set { m_Materials = (Material[])value.Clone(); m_MaterialsOwner = null; }
 		}
 
 		/// <summary>As in the engine, the first use gives this renderer its own copies of its shared materials.</summary>
 		public Material material
 		{
 			get { return materials.Length > 0 ? m_Materials[0] : null; }
-			set { sharedMaterial = value; m_OwnMaterials = true; }
+			set { sharedMaterial = value; m_MaterialsOwner = m_Id; }
 		}
 
 		public Material[] materials
 		{
 			get
 			{
-				if (!m_OwnMaterials)
+				if (!ReferenceEquals(m_MaterialsOwner, m_Id))
 				{
 					Material[] list = new Material[m_Materials.Length];
 					for (int i = 0; i < list.Length; i++)
@@ -53,11 +55,11 @@ namespace UnityEngine
 						list[i] = m_Materials[i] == null ? null : new Material(m_Materials[i]);
 					}
 					m_Materials = list;
-					m_OwnMaterials = true;
+					m_MaterialsOwner = m_Id;
 				}
 				return (Material[])m_Materials.Clone();
 			}
-			set { sharedMaterials = value; m_OwnMaterials = true; }
+			set { sharedMaterials = value; m_MaterialsOwner = m_Id; }
 		}
 	}
 
@@ -116,6 +118,8 @@ namespace UnityEngine
 
 		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
 
+		public Vector2 mainTextureScale { get { return Get("_MainTex scale", Vector2.one); } set { Set("_MainTex scale", value); } }
+
 		public void SetFloat(string name, float value) { Set(name, value); }
 
 		public void SetColor(string name, Color value) { Set(name, value); }
@@ -173,24 +177,25 @@ namespace UnityEngine
 
 	public class MeshFilter : Component
 	{
+		readonly object m_Id = new object();
 		Mesh m_Mesh;
-		bool m_OwnMesh;
+		object m_MeshOwner;
 
-		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; m_OwnMesh = false; } }
+		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; m_MeshOwner = null; } }
 
 		/// <summary>As in the engine, the first use gives this object its own copy of the shared mesh.</summary>
 		public Mesh mesh
 		{
 			get
 			{
-				if (!m_OwnMesh && m_Mesh != null)
+				if (!ReferenceEquals(m_MeshOwner, m_Id) && m_Mesh != null)
 				{
 					m_Mesh = m_Mesh.Copy();
-					m_OwnMesh = true;
+					m_MeshOwner = m_Id;
 				}
 				return m_Mesh;
 			}
-			set { m_Mesh = value; m_OwnMesh = true; }
+			set { m_Mesh = value; m_MeshOwner = m_Id; }
 		}
 	}
 

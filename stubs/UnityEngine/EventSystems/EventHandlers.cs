@@ -25,6 +25,11 @@ namespace UnityEngine.EventSystems
 		void OnEndDrag(PointerEventData eventData);
 	}
 
+	public interface IScrollHandler : IEventSystemHandler
+	{
+		void OnScroll(PointerEventData eventData);
+	}
+
 	public static class ExecuteEvents
 	{
 		public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);

@@ -7,19 +7,11 @@ namespace UnityEngine.Events
 
 	public class UnityEvent
 	{
-		List<UnityAction> listeners = new List<UnityAction>();
+		readonly List<UnityAction> listeners = new List<UnityAction>();
 
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 
 		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-
-		// A copy with the same listeners, for a component copied by Instantiate.
-		internal UnityEvent Copy()
-		{
-			UnityEvent copy = (UnityEvent)MemberwiseClone();
-			copy.listeners = new List<UnityAction>(listeners);
-			return copy;
-		}
 
 		public void Invoke()
 		{

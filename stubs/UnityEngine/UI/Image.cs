@@ -3,7 +3,11 @@ namespace UnityEngine.UI
 {
 	public class Image : MaskableGraphic
 	{
+		float m_FillAmount = 1f;
+
 		public Sprite sprite;
+
+		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
 	}
 
 	public class RawImage : MaskableGraphic

@@ -15,25 +15,11 @@ namespace UnityEngine.UI
 		{
 		}
 
-		ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-		Button m_OnClickOwner;
-
 		/// <summary>
-		/// What the button calls when pressed: the host or a test wires and presses it. A button
-		/// copied by Instantiate starts with the same listeners but keeps its own list.
+		/// What the button calls when pressed: the host or a test wires and presses it. As in the
+		/// engine, a copy made by Instantiate starts without the listeners added at run time.
 		/// </summary>
-		public ButtonClickedEvent onClick
-		{
-			get
-			{
-				if (!ReferenceEquals(m_OnClickOwner, this))
-				{
-					m_OnClick = (ButtonClickedEvent)m_OnClick.Copy();
-					m_OnClickOwner = this;
-				}
-				return m_OnClick;
-			}
-		}
+		public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 	}
 
 	public class Slider : Selectable
@@ -65,7 +51,7 @@ namespace UnityEngine.UI
 	}
 
 	/// <summary>Drags handed on to the scroll view; nothing scrolls, as nothing is laid out.</summary>
-	public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+	public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
 	{
 		public virtual void OnBeginDrag(PointerEventData eventData)
 		{
@@ -76,6 +62,10 @@ namespace UnityEngine.UI
 		}
 
 		public virtual void OnEndDrag(PointerEventData eventData)
+		{
+		}
+
+		public virtual void OnScroll(PointerEventData data)
 		{
 		}
 	}
