@@ -285,7 +285,8 @@ public partial class TranslateSM : MonoBehaviour{
 						if (holdStart[lane] >= 0) valid = ChartError("hold in lane " + lane + " at beat " + beat + " starts inside another");
 						else {
 							holdStart[lane] = beat;
-							holdLevel[lane] = level;
+							// Without a level a hold plays at every level, as the short CreateHoldNote gives.
+							holdLevel[lane] = level < 0 ? 0 : level;
 							holdLyrics[lane] = lyrics;
 						}
 					} else if (lanes[lane] == '3') {

@@ -51,7 +51,7 @@ namespace CielaSpike.Unity.Barcode
 		{
 			BarcodeReaderGeneric reader = new BarcodeReaderGeneric();
 			reader.AutoRotate = Options.AutoRotate;
-			reader.TryInverted = Options.TryInverted;
+			reader.Options.TryInverted = Options.TryInverted;
 			reader.Options.TryHarder = Options.TryHarder;
 			if (Options.PossibleTypes != null)
 			{

@@ -133,7 +133,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
 		public static implicit operator string(ObscuredString obscured)
 		{
-			return obscured == null ? null : obscured.value;
+			return ReferenceEquals(obscured, null) ? null : obscured.value;
 		}
 
 		public static bool operator ==(ObscuredString a, ObscuredString b)

@@ -7,8 +7,6 @@ namespace Facebook.Unity
 
 	public delegate void InitDelegate();
 
-	public delegate void HideUnityDelegate(bool isUnityShown);
-
 	public interface IResult
 	{
 		string Error { get; }
@@ -47,17 +45,13 @@ namespace Facebook.Unity
 			get { return false; }
 		}
 
-		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null)
+		public static void Init(InitDelegate onInitComplete = null)
 		{
 			IsInitialized = true;
 			if (onInitComplete != null)
 			{
 				onInitComplete();
 			}
-		}
-
-		public static void ActivateApp()
-		{
 		}
 
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
@@ -73,10 +67,6 @@ namespace Facebook.Unity
 		}
 
 		public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
-		{
-		}
-
-		public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null)
 		{
 		}
 

@@ -1,12 +1,8 @@
 // Stand-in for the Unity engine (not the engine itself): Camera, a holder of its settings; nothing is rendered.
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		static readonly List<Camera> cameras = new List<Camera>();
-
 		bool m_CustomProjection;
 		Matrix4x4 m_Projection;
 
@@ -16,18 +12,16 @@ namespace UnityEngine
 		public float farClipPlane = 1000f;
 		public RenderingPath actualRenderingPath = RenderingPath.Forward;
 
-		public Camera()
-		{
-			cameras.Add(this);
-		}
-
 		/// <summary>The first enabled camera, on an active object, tagged "MainCamera".</summary>
 		public static Camera main
 		{
 			get
 			{
-				cameras.RemoveAll(c => c == null);
-				return cameras.Find(c => c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera");
+				foreach (Camera c in FindObjectsOfType<Camera>())
+				{
+					if (c.enabled && c.CompareTag("MainCamera")) return c;
+				}
+				return null;
 			}
 		}
 

@@ -65,7 +65,7 @@ namespace UnityEngine.UI
 		{
 		}
 
-		public virtual void OnScroll(PointerEventData data)
+		public virtual void OnScroll(PointerEventData eventData)
 		{
 		}
 	}
