@@ -1012,14 +1012,9 @@ public class Communications : MonoBehaviour
         hssb.Append("&LOG=0");
         yield return StartCoroutine_Auto(UpdateNextGameIDToPost());
         StartCoroutine_Auto(SaveAndUpdateGamescore(hssb.ToString()));
-        if (!SaveData.HasKey("Games"))
-        {
-            SaveData.SetInt("Games", 0);
-        }
-        else
-        {
-            SaveData.SetInt("Games", SaveData.GetInt("Games") + 1);
-        }
+        // The game goes into the local game log under the number just posted, and LocalSave
+        // counts it; LogSync later posts from that log whatever the server did not get.
+        LocalSave(GlobalVars.instance.gamesSinceStartup, GlobalVars.machineID, GlobalVars.venueID, GlobalVars.numVersion, lastPlayerID, lastTitle, lastScoreSet, lastScorePercentSet, lastNotesHit, lastNotesTruePerfect, lastNotesPerfect, lastNotesMissed, lastMaxCombo, lastAccuracy, lastFirstDifficulty, lastLastDifficulty, lastBeginner, lastMods[0], lastMods[1], lastMods[2], lastFails, lastAbandoned, lastQuit, lastSelected, lastPaid, income, lastTimeStamp, GlobalVars.instance.inputOffset, GlobalVars.instance.userOffset, lastMultiStatus, string.Empty);
         lastSaveData = hssb.ToString();
     }
 

@@ -1340,6 +1340,8 @@ public partial class GlobalVars : MonoBehaviour {
     {
         if(installingUpdate)
             return;
+        // An update pack's prefs.txt is applied here (LoadPrefs logs its lines as CheckUpdate's).
+        LoadPrefsUpdates();
     }
 
     public virtual string GetCoinName(bool caps)

@@ -784,6 +784,8 @@ public class InputOptions : MonoBehaviour
             // Codes are entered on the menus, where DetectButtons fills the button log.
             GetSecretCodes();
         }
+        // The developer keys (Shift/Ctrl combinations) are read in every scene.
+        GetDebugKeys();
     }
 
     /// <summary>

@@ -302,10 +302,11 @@ public class UNETGame : NetworkBehaviour
                 int index = sorted.Count;
                 for (int j = 0; j < sorted.Count; j++)
                 {
-                    // The insert position becomes the last index whose entry compares lower than
-                    // the new stat, or the end if none does.
+                    // The insert position is the first index whose entry compares lower than the
+                    // new stat, or the end if none does, so the list runs highest first.
                     if (sorted[j].CompareTo(connectedPlayers[i].stat) < 0){
                         index = j;
+                        break;
                     }
                 }
                 sorted.Insert(index, connectedPlayers[i].stat);

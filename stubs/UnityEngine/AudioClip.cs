@@ -32,6 +32,17 @@ namespace UnityEngine
 			return true;
 		}
 
+		// A clip made by code: lengthSamples samples per channel, silent.
+		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+		{
+			AudioClip clip = new AudioClip();
+			clip.name = name;
+			clip.m_Samples = lengthSamples;
+			clip.m_Channels = channels;
+			clip.m_Frequency = frequency;
+			return clip;
+		}
+
 		// A clip from a file's bytes. A file that is neither WAV nor Ogg Vorbis gives an empty clip.
 		internal static AudioClip FromFile(string name, byte[] data)
 		{

@@ -162,7 +162,9 @@ namespace UnityEngine
 				return go.AddComponent(type);
 			}
 			Object o;
-			if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+			if (type == typeof(Material))
+				o = new Material((Shader)null);
+			else if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
 				o = (Object)Activator.CreateInstance(type, true);
 			else
 			{

@@ -12,10 +12,11 @@ namespace Unity
             // The count is read as 16 bits to match the ushort count the writer sends, so lists
             // longer than 65535 can't be sent.
             ushort num = reader.ReadUInt16();
+            instance.Clear();
             for (ushort i = 0; i < num; i = (ushort) (i + 1))
             {
-                // Items are added with AddInternal as they are read, so the order matches the
-                // writer's.
+                // The list read replaces the old contents: it is cleared first and the items are
+                // added with AddInternal as they are read, so the order matches the writer's.
                 instance.AddInternal(instance.DeserializeItem(reader));
             }
         }

@@ -10,7 +10,15 @@ namespace UnityEngine.UI
 
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
 
-		public virtual Material material { get; set; }
+		Material m_Material;
+		static Material s_DefaultGraphicMaterial;
+
+		public static Material defaultGraphicMaterial { get { return s_DefaultGraphicMaterial ?? (s_DefaultGraphicMaterial = new Material((Shader)null) { name = "Default UI Material" }); } }
+
+		public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
+
+		// As in Unity, a graphic with no material of its own reads the default one.
+		public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { m_Material = value; } }
 
 		// RequireComponent gives the object a RectTransform in place of its Transform.
 		public RectTransform rectTransform { get { return transform as RectTransform; } }

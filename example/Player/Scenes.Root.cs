@@ -1,0 +1,126 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+
+/// <summary>
+/// The root that lives across scenes: one GameObject with the game's singletons (their Awake order is the
+/// order of the components: GlobalVars before Software, whose Awake reads it), their UI under a canvas, and
+/// "Game Settings" (the selected song and its evaluation, found by that name in scenes 2, 3 and 4).
+/// It is made with the title, where Communications.Start cannot find "Startup" yet; Communications.Setup
+/// runs Start again from the startup scene.
+/// </summary>
+public static partial class Scenes
+{
+	/// <summary>The root that lives across scenes (null until the first scene is built).</summary>
+	public static GameObject root;
+
+	/// <summary>"Game Settings": SongInfo (the selected song) and Evaluation.</summary>
+	public static GameObject gameSettings;
+
+	static void BuildRoot()
+	{
+		root = Create("Root", null,
+			typeof(PreciseTime), typeof(GlobalVars), typeof(SoundManager), typeof(InputOptions), typeof(SongOptions),
+			typeof(Fader), typeof(Assets), typeof(AssetLoader), typeof(AssetBundleManager), typeof(Communications),
+			typeof(Software), typeof(IAPController), typeof(AdController), typeof(UNETClient), typeof(UILog),
+			typeof(Lang), typeof(NoteObjectPools), typeof(Notefield), typeof(UTF));
+		Transform t = root.transform;
+		Transform ui = Create("Canvas", t, typeof(RectTransform), typeof(Canvas)).transform;
+
+		gameSettings = Create("Game Settings", t, typeof(SongInfo), typeof(Evaluation));
+		SongInfo song = gameSettings.GetComponent<SongInfo>();
+		gameSettings.GetComponent<Evaluation>().song = song;
+
+		GlobalVars vars = root.GetComponent<GlobalVars>();
+		vars.song = song;
+		vars.majorVersion = "1";
+		vars.gameVersion = "1.0.0";
+		// The web host is the one the game's own addresses name; with no server there, the game runs offline.
+		vars.webPrefixURL = "https://";
+		vars.baseURL = "game-server.example/neonfm";
+		vars.languageFonts = Blanks<TMP_FontAsset>("font", Enum.GetValues(typeof(Localization)).Length);
+		vars.coinNameText = new string[] { "gen_cur_coin", "gen_cur_token", "gen_cur_tap", "gen_cur_swipe", "gen_cur_quarter", "gen_cur_dollar" };
+		vars.unlitMaterial3D = Blanks<Material>("unlit3D", 1);
+		vars.unlitMaterial2D = Blanks<Material>("unlit2D", 1);
+		// Timing (fractions of the miss window) and life, per difficulty band of Notefield.difficultyThresholds.
+		vars.timingPerfectTrue = 0.02f;
+		vars.timingPerfect = 0.25f;
+		vars.timingGood = 0.5f;
+		vars.timingBad = 0.75f;
+		vars.timingMiss = 1f;
+		vars.timingWindows = new float[5];
+		vars.hitWindowMult = new float[] { 1.5f, 1.3f, 1.2f, 1.1f, 1f, 1f };
+		vars.lifeLoss = new float[] { 8, 6, 5, 4, 3, 3, 3 };
+		vars.lifeGain = new float[] { 20, 20, 20, 20, 20, 20, 20 };
+		// The coin menu's texts sit in its panel (UpdateCoinMenu hides the panel through their parent).
+		Transform coinMenu = Create("CoinMenu", ui, typeof(RectTransform)).transform;
+		foreach (TextMeshProUGUI text in new TextMeshProUGUI[] { vars.coinMenuText, vars.coinMenuMinimumText, vars.coinMenuExtraText, vars.coinMenuSongText })
+			text.transform.SetParent(coinMenu, false);
+		vars.mobilePauseIcons = Parts("mobilePauseIcon", ui, 2);
+		vars.playerGamescoreTextPlatforms = Parts<TextMeshProUGUI>("playerGamescoreText", ui, 2);
+		vars.xpTextPlatforms = Parts<TextMeshProUGUI>("xpText", ui, 2);
+		vars.medalImagePlatforms = Parts<Image>("medalImage", ui, 2);
+		vars.medalTextPlatforms = Parts<TextMeshProUGUI>("medalText", ui, 2);
+		vars.xpRemainingTextPlatforms = Parts<TextMeshProUGUI>("xpRemainingText", ui, 2);
+		vars.mods = Parts("mod", ui, 5);
+		foreach (GameObject mod in vars.mods)
+			mod.AddComponent<Image>();
+		vars.modsImages = Blanks<Sprite>("modImage", 5);
+		vars.logoSplash = Parts<Image>("logoSplash", ui, 2);
+		vars.pauseResumeText = Parts<TextMeshProUGUI>("pauseResumeText", ui, 2);
+		vars.loadingObject = Parts<Image>("loadingObject", ui, 2);
+		vars.comingSoonItems = Parts<Transform>("comingSoonItem", ui, 3);
+		vars.comingSoonDates = Parts<TextMeshProUGUI>("comingSoonDate", ui, 3);
+		vars.comingSoonGenres = Parts<TextMeshProUGUI>("comingSoonGenre", ui, 3);
+		vars.comingSoonTitles = Parts<TextMeshProUGUI>("comingSoonTitle", ui, 3);
+		vars.comingSoonArtists = Parts<TextMeshProUGUI>("comingSoonArtist", ui, 3);
+		vars.comingSoonBanners = Parts<RawImage>("comingSoonBanner", ui, 3);
+
+		SoundManager sound = root.GetComponent<SoundManager>();
+		sound.musicPlayer = Parts<AudioSource>("musicPlayer", t, 2);
+		sound.sfxPlayer = Parts<AudioSource>("sfxPlayer", t, 3);
+		sound.sfxBank = Blanks<AudioClip>("sfx", Enum.GetValues(typeof(sfxclip)).Length);
+		sound.musicBank = Blanks<AudioClip>("music", Enum.GetValues(typeof(musicclip)).Length);
+
+		root.GetComponent<InputOptions>().song = song;
+		root.GetComponent<Communications>().song = song;
+
+		Assets assets = root.GetComponent<Assets>();
+		assets.song = song;
+		Color[] lanes = new Color[] { Color.red, Color.yellow, Color.green, Color.cyan, Color.blue };
+		assets.noteColorsNeon = lanes;
+		assets.noteColorsHero = lanes;
+		assets.noteColorsPopn = lanes;
+		assets.noteColorsBM = lanes;
+		assets.noteColorsPump = lanes;
+		assets.noteColorsO2 = lanes;
+		assets.noteColorsNote = lanes;
+		assets.noteColorsRainbow = lanes;
+		assets.noteColorsExperiment = lanes;
+		assets.noteColors = lanes;
+		assets.tubeTimingColors = new Color[] { Color.white, Color.cyan, Color.red };
+		assets.medalColors = new Color[] { Color.white, Color.cyan, Color.yellow, Color.magenta };
+		assets.skinTextures = Blanks<Texture2D>("skin", assets.noteColorsMax + 1);
+		assets.videoMaterial = Blanks<Material>("video", 3);
+		assets.billboardMaterial = Blanks<Material>("billboard", 3);
+		assets.worldMaterial = Blanks<Material>("world", 4);
+		assets.difficultySprites = Blanks<Sprite>("difficulty", 8);
+		assets.difficultyBanner = Blanks<Texture2D>("difficultyBanner", 8);
+		assets.loadingScreens = Blanks<Sprite>("loadingScreen", 4);
+		assets.categoryImage = Blanks<Sprite>("category", 8);
+		assets.medalSprites = Blanks<Sprite>("medal", 5);
+		// The song wheel's tags (new, free, popular, bought...), copied onto its items.
+		assets.textItems = Prefabs("textItem", 7);
+
+		// UILog's console is hidden, as in a release build.
+		t.Find("logText").gameObject.SetActive(false);
+
+		// Fader draws through a GUITexture on each of its two overlays.
+		Fader fader = root.GetComponent<Fader>();
+		fader.blackFade.AddComponent<GUITexture>();
+		fader.flashFade.AddComponent<GUITexture>();
+		fader.fadeColor = Color.black;
+		fader.flashColor = Color.white;
+	}
+}
