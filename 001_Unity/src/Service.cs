@@ -3020,7 +3020,7 @@ public class Service : MonoBehaviour
 		text = RuntimeServices.op_Addition(text, "\n");
 		text = RuntimeServices.op_Addition(text, RuntimeServices.op_Addition(RuntimeServices.op_Addition(Title("Note scroll method"), (object)GlobalVars.instance.noteMoveMethod), Directions("^ KP4 KP5 KP6")));
 		text = RuntimeServices.op_Addition(text, "\n");
-		return text;
+		return StripPass(text);
 	}
 
 	public virtual string GetVsync()

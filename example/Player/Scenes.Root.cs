@@ -24,8 +24,10 @@ public static partial class Scenes
 			typeof(PreciseTime), typeof(GlobalVars), typeof(SoundManager), typeof(InputOptions), typeof(SongOptions),
 			typeof(Fader), typeof(Assets), typeof(AssetLoader), typeof(AssetBundleManager), typeof(Communications),
 			typeof(Software), typeof(IAPController), typeof(AdController), typeof(UNETClient), typeof(UILog),
-			typeof(Lang), typeof(NoteObjectPools), typeof(Notefield), typeof(UTF));
+			typeof(Lang), typeof(NoteObjectPools), typeof(Notefield), typeof(QRManager), typeof(UTF));
 		Transform t = root.transform;
+		// The ad SDK's object, which AdController finds by its tag and switches off during play.
+		Create("Tapjoy", t).tag = "Tapjoy";
 		Transform ui = Create("Canvas", t, typeof(RectTransform), typeof(Canvas)).transform;
 
 		gameSettings = Create("Game Settings", t, typeof(SongInfo), typeof(Evaluation));
@@ -38,7 +40,9 @@ public static partial class Scenes
 		vars.gameVersion = "1.0.0";
 		// The web host is the one the game's own addresses name; with no server there, the game runs offline.
 		vars.webPrefixURL = "https://";
-		vars.baseURL = "game-server.example/neonfm";
+		vars.baseURL = "game-server.example/game";
+		// The web password that logged addresses and the debug text hide (Helpers.ParseWWW, Service.StripPass).
+		vars.gamePass = "game:pass@";
 		vars.languageFonts = Blanks<TMP_FontAsset>("font", Enum.GetValues(typeof(Localization)).Length);
 		vars.coinNameText = new string[] { "gen_cur_coin", "gen_cur_token", "gen_cur_tap", "gen_cur_swipe", "gen_cur_quarter", "gen_cur_dollar" };
 		vars.unlitMaterial3D = Blanks<Material>("unlit3D", 1);
@@ -83,6 +87,8 @@ public static partial class Scenes
 		sound.sfxBank = Blanks<AudioClip>("sfx", Enum.GetValues(typeof(sfxclip)).Length);
 		sound.musicBank = Blanks<AudioClip>("music", Enum.GetValues(typeof(musicclip)).Length);
 
+		// The gold each of IAPController's six coin packs buys.
+		root.GetComponent<IAPController>().numGoldCreditsPurchase = new int[] { 100, 275, 600, 1300, 3500, 7500 };
 		root.GetComponent<InputOptions>().song = song;
 		root.GetComponent<Communications>().song = song;
 
