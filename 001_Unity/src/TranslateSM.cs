@@ -240,12 +240,14 @@ public partial class TranslateSM : MonoBehaviour{
 			&& songInfo.diffSelections.Count > 0 && songInfo.diffSelections.Count == songInfo.diffDisplays.Count
 			&& songInfo.categories.Count > 0;
 		songInfo.preloaded = true;
-		if (preview || !songInfo.selectable) yield break;
+		if (preview) yield break;
+		// The last chart's notes go, also when this one cannot be played.
+		Notefield.instance.Clear();
+		if (!songInfo.selectable) yield break;
 		
 		// Notes. Rows are gathered a measure at a time, since the measure's four beats are shared
 		// out evenly over its rows. StepMania's chart fields after #NOTES end in ':' and are
 		// skipped; the end of the text ends the notes as ';' does.
-		Notefield.instance.Clear();
 		holdParent = new Note[Notefield.notePanels];
 		Notefield.holdStep = 1 / Notefield.instance.holdNotesPerBeat;
 		Notefield.connectStep = (float)Notefield.holdStep;
