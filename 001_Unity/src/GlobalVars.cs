@@ -1845,8 +1845,9 @@ public partial class GlobalVars : MonoBehaviour {
                     if(words[0] == "validregistered")
                     {
                         loggingIn = false;
-                        // The username is stored before the login request so automatic login can
-                        // reuse it.
+                        // The username and token (the machine pass that leads the reply's last part)
+                        // are stored before the login request so automatic login can reuse them.
+                        SaveData.SetString("mobile-login-token", Helpers.SplitString(textStringSeparator, words[2], BreakOptions.NoLines)[0]);
                         TrySaveLogin(un);
                         StartCoroutine(Login(words[1].ToString() + textStringSeparator + machineID + textStringSeparator + words[2].ToString()));
                     }

@@ -1,0 +1,327 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The game's web servers, played on this machine: an HttpListener on a free port of 127.0.0.1, with the host names
+/// that the game's addresses name pointed at it (WWW.hostOverrides). Each page (the end of the path) has its answer:
+/// a text, bytes, or null for "404 Not Found"; the version check and the address check answer, so the game goes online.
+/// </summary>
+public sealed class TestServer : IDisposable
+{
+	readonly HttpListener listener = new HttpListener();
+	readonly string[] hosts = { "game-server.example", "game-backend.example", "avatars-host.example" };
+	readonly Dictionary<string, Func<NameValueCollection, object>> pages = new Dictionary<string, Func<NameValueCollection, object>>();
+	/// <summary>Each request's path and query (un-escaped), in order.</summary>
+	public readonly List<string> requests = new List<string>();
+
+	public TestServer()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		listener.Start();
+		foreach (string host in hosts)
+			WWW.hostOverrides[host] = "http://127.0.0.1:" + port;
+		On("check_latest_version.php", q => "1.0.0");
+		On("checkip.php", q => "127.0.0.1");
+		new Thread(Serve) { IsBackground = true }.Start();
+	}
+
+	public void On(string page, Func<NameValueCollection, object> answer)
+	{
+		lock (pages)
+			pages[page] = answer;
+	}
+
+	/// <summary>The requests made of page so far.</summary>
+	public List<string> Requests(string page)
+	{
+		lock (requests)
+			return requests.FindAll(r => r.Split('?')[0].EndsWith("/" + page));
+	}
+
+	void Serve()
+	{
+		while (listener.IsListening)
+		{
+			HttpListenerContext context;
+			try { context = listener.GetContext(); }
+			catch (Exception) { return; }
+			string path = context.Request.Url.AbsolutePath;
+			string page = path.Substring(path.LastIndexOf('/') + 1);
+			lock (requests)
+				requests.Add(Uri.UnescapeDataString(context.Request.Url.PathAndQuery));
+			Func<NameValueCollection, object> answer;
+			object reply = null;
+			lock (pages)
+				pages.TryGetValue(page, out answer);
+			try { reply = answer == null ? null : answer(context.Request.QueryString); }
+			catch (Exception) { }
+			byte[] body = reply as byte[] ?? Encoding.UTF8.GetBytes(reply as string ?? "");
+			if (reply == null)
+				context.Response.StatusCode = 404;
+			context.Response.ContentLength64 = body.Length;
+			context.Response.OutputStream.Write(body, 0, body.Length);
+			context.Response.Close();
+		}
+	}
+
+	public void Dispose()
+	{
+		foreach (string host in hosts)
+			WWW.hostOverrides.Remove(host);
+		listener.Close();
+	}
+}
+
+/// <summary>The game on a phone, online with TestServer, at song select; and the player's login there.</summary>
+public static class PhoneGame
+{
+	public const string User = "alice", Password = "secret", PlayerName = "Alice";
+	const int Minute = 60 * 60;
+
+	/// <summary>A new start in folder (a new process: what earlier tests left in static state is put back), from the
+	/// title (a first start takes the first control option and no calibration) to song select, online; with the
+	/// game's StreamingAssets or streamingAssets.</summary>
+	public static void StartToSongSelect(string folder, string streamingAssets = null)
+	{
+		Forget();
+		Scenes.Setup(folder);
+		if (streamingAssets != null)
+			EngineHost.SetFolders(folder, streamingAssets, null, null);
+		EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
+		TestGame.RunUntil(() => Scenes.title.startText.text == Lang.Str("title_start"), Minute, "the start button");
+		Scenes.startButton.onClick.Invoke();
+		if (Scenes.controlOptionButtons[0].gameObject.activeInHierarchy)
+		{
+			Scenes.controlOptionButtons[0].onClick.Invoke();
+			TestGame.RunUntil(() => Scenes.refuseCalibrationButton.gameObject.activeInHierarchy, Minute, "the calibration suggestion");
+			Scenes.refuseCalibrationButton.onClick.Invoke();
+		}
+		TestGame.RunUntil(Scenes.SongSelectReady, 2 * Minute, "song select");
+		Assert.True(GlobalVars.online);
+	}
+
+	/// <summary>Puts back the static state that a new process starts with: no player, no gold, the store not set up.
+	/// The tests call it after their run too, so the next test finds no player logged in.</summary>
+	public static void Forget()
+	{
+		GlobalVars.playerLogin = false;
+		GlobalVars.playerID = 0;
+		GlobalVars.playerAvatarCustom = false;
+		InGameCredits.GoldCredits = 0;
+		InGameCredits.SilverCredits = 0;
+		InGameCredits.CurrentPlayerID = 0;
+		IAPController.inDialogue = false;
+		AdController.inDialogue = false;
+		AdController.waitingForAdCredit = false;
+		typeof(IAPController).GetField("created", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+	}
+
+	/// <summary>The login server's answer: for User with Password or with a token it gave, the player's record with
+	/// the machine pass that the login sent (his token from then on); else "badpassword".</summary>
+	public static void ServeLogin(TestServer server)
+	{
+		HashSet<string> tokens = new HashSet<string>();
+		server.On("mobile_login.php", q =>
+		{
+			if (q["USER"] != User || (q["PASS"] != Password && !tokens.Contains(q["TOKEN"] ?? "")))
+				return "invalid/badpassword";
+			tokens.Add(q["MPASS"]);
+			return "validregistered/42/" + q["MPASS"] + "**" + User + "**" + PlayerName + "**approved**1500**2**4**0**0**0**0**0**0**0**0**0";
+		});
+		// 12 songs played, game score 150, level 7, XP 3456 of 5000 for the next level.
+		server.On("getusersongdata.php", q => q["PID"] == "42" ? "12**0**0**150**0**7**3456**3**5**10" : null);
+		server.On(User + ".jpg", q => new Texture2D(128, 128).EncodeToPNG());
+	}
+
+	/// <summary>Logs in from the mobile menu's login window, as the player types it.</summary>
+	public static void LogIn(string user, string password)
+	{
+		GlobalVars vars = GlobalVars.instance;
+		vars.LoginButtonHit();
+		vars.EnterUN(user);
+		vars.EnterPW(password);
+		vars.LoginSubmitButtonHit();
+		EngineHost.RunUntil(() => HelperMethods.Decrypt(GlobalVars.playerLogin) || vars.loginErrorPopup.activeSelf, 600);
+		EngineHost.RunFrames(10);
+	}
+}
+
+/// <summary>The player's account (issue 23): log in, register, log out, on the phone's mobile menu.</summary>
+public class AccountTests : IDisposable
+{
+	public void Dispose() { PhoneGame.Forget(); }
+
+	static GlobalVars Vars { get { return GlobalVars.instance; } }
+
+	static void ShowsError(string key)
+	{
+		Assert.True(Vars.loginErrorPopup.activeSelf);
+		Assert.Equal(Lang.Str("mob_login_error"), Vars.loginErrorHeader.text);
+		Assert.Equal(Lang.Str(key), Vars.loginErrorText.text);
+	}
+
+	[Fact]
+	public void LoginShowsThePlayerAndIsKeptForTheNextStart()
+	{
+		string folder = TestGame.NewPersistentFolder();
+		using (TestServer server = new TestServer())
+		{
+			PhoneGame.ServeLogin(server);
+			PhoneGame.StartToSongSelect(folder);
+			Assert.True(Vars.mobileLoginButton.gameObject.activeSelf);
+
+			PhoneGame.LogIn(PhoneGame.User, PhoneGame.Password);
+			Assert.True(HelperMethods.Decrypt(GlobalVars.playerLogin));
+			Assert.Equal(42, GlobalVars.playerID);
+			Assert.Equal(PhoneGame.PlayerName, Vars.mobileLoginName.text);
+			Assert.True(Vars.mobileAccountInfo.gameObject.activeSelf);
+			Assert.False(Vars.mobileLoginButton.gameObject.activeSelf);
+			// Level, XP and the avatar come from the server.
+			Assert.Equal("7", Vars.medalTextPlatforms[1].text);
+			Assert.Equal(3456f, GlobalVars.playerNoteScore);
+			Assert.True(GlobalVars.playerAvatarCustom);
+			Assert.Equal(128, Vars.playerAvatar.width);
+			Assert.Same(Vars.mobileAvatarSprite, Vars.mobileAvatar.sprite);
+			// The user and his token are saved; the account page is his.
+			Assert.Equal(PhoneGame.User, SaveData.GetString("mobile-login-un"));
+			string token = SaveData.GetString("mobile-login-token");
+			Assert.Contains("&MPASS=" + token, server.Requests("mobile_login.php")[0]);
+			Vars.AccountOptionsButtonHit();
+			Assert.Contains("USER=" + PhoneGame.User + "&TOKEN=" + token, EngineHost.openedURLs[EngineHost.openedURLs.Count - 1]);
+
+			// The next start: on coming back to the foreground the saved token logs the player in again (the first
+			// try fails the machine check, as the reconnection makes a new machine pass; the next, 10 s on, passes).
+			PhoneGame.StartToSongSelect(folder);
+			Assert.False(HelperMethods.Decrypt(GlobalVars.playerLogin));
+			Assert.False(Vars.mobileLoginButton.gameObject.activeSelf);
+			EngineHost.SetApplicationPaused(true);
+			EngineHost.SetApplicationPaused(false);
+			EngineHost.RunUntil(() => HelperMethods.Decrypt(GlobalVars.playerLogin), 1500);
+			Assert.True(HelperMethods.Decrypt(GlobalVars.playerLogin));
+			Assert.Contains(server.Requests("mobile_login.php"), r => r.Contains("&TOKEN=" + token + "&"));
+			Assert.Equal(PhoneGame.PlayerName, Vars.mobileLoginName.text);
+		}
+	}
+
+	[Fact]
+	public void BadPasswordShowsItsError()
+	{
+		using (TestServer server = new TestServer())
+		{
+			PhoneGame.ServeLogin(server);
+			PhoneGame.StartToSongSelect(TestGame.NewPersistentFolder());
+			PhoneGame.LogIn(PhoneGame.User, "wrong");
+			ShowsError("mob_login_error_password");
+			Assert.False(HelperMethods.Decrypt(GlobalVars.playerLogin));
+			Assert.False(SaveData.HasKey("mobile-login-un"));
+			Assert.True(Vars.mobileLoginWindow.gameObject.activeSelf);
+		}
+	}
+
+	[Fact]
+	public void RegistrationRefusesBadFieldsBeforeSendingThenLogsIn()
+	{
+		using (TestServer server = new TestServer())
+		{
+			PhoneGame.ServeLogin(server);
+			server.On("mobile_register.php", q => q["USER"] == PhoneGame.User && q["PASS"] == PhoneGame.Password && q["EMAIL"] == "alice@mail.example" ? "registersuccess" : "invalid/nulluser");
+			PhoneGame.StartToSongSelect(TestGame.NewPersistentFolder());
+			// The login window's name and password go over to the register window.
+			Vars.LoginButtonHit();
+			Vars.EnterUN("al");
+			Vars.EnterPW(PhoneGame.Password);
+			Vars.LoginSignupButtonHit();
+			Assert.True(Vars.mobileRegisterWindow.gameObject.activeSelf);
+			Assert.Equal("al", Vars.regUsernameField.text);
+			Vars.EnterRegisterEmailAddress("alice@mail.example");
+			Vars.EnterRegisterPasswordMatch(PhoneGame.Password);
+			Vars.RegisterButtonHit();
+			ShowsError("web_error_usershort");
+
+			Vars.EnterRegisterUsername(PhoneGame.User);
+			Vars.EnterRegisterPasswordMatch("secreT");
+			Vars.RegisterButtonHit();
+			ShowsError("web_error_passmatch");
+			EngineHost.RunFrames(5);
+			Assert.Empty(server.Requests("mobile_register.php"));
+
+			Vars.EnterRegisterPasswordMatch(PhoneGame.Password);
+			Vars.RegisterButtonHit();
+			EngineHost.RunUntil(() => HelperMethods.Decrypt(GlobalVars.playerLogin), 60);
+			Assert.Single(server.Requests("mobile_register.php"));
+			Assert.True(HelperMethods.Decrypt(GlobalVars.playerLogin));
+			Assert.Equal(PhoneGame.User, SaveData.GetString("mobile-login-un"));
+		}
+	}
+
+	[Fact]
+	public void CancelledFacebookSignInSendsNothing()
+	{
+		using (TestServer server = new TestServer())
+		{
+			PhoneGame.ServeLogin(server);
+			PhoneGame.StartToSongSelect(TestGame.NewPersistentFolder());
+			int requests = server.requests.Count;
+			Vars.LoginButtonHit();
+			Vars.LoginSignupButtonHit();
+			Vars.RegisterWithFacebookButtonHit();
+			EngineHost.RunFrames(10);
+			// The stand-in's sign-in is cancelled: no error, and finishing a Facebook sign-up without its token does nothing.
+			Assert.False(Vars.loginErrorPopup.activeSelf);
+			Vars.EnterRegisterUsername(PhoneGame.User);
+			Vars.FBSignupButtonHit();
+			Vars.CancelSpecialLogin();
+			EngineHost.RunFrames(10);
+			Assert.False(Vars.mobileSpecialRegisterWindow.gameObject.activeSelf);
+			Assert.False(HelperMethods.Decrypt(GlobalVars.playerLogin));
+			Assert.Empty(server.requests.GetRange(requests, server.requests.Count - requests).FindAll(r => r.Contains("mobile_") || r.Contains("check_fb_user")));
+		}
+	}
+
+	[Fact]
+	public void LogoutClearsThePlayer()
+	{
+		using (TestServer server = new TestServer())
+		{
+			PhoneGame.ServeLogin(server);
+			PhoneGame.StartToSongSelect(TestGame.NewPersistentFolder());
+			PhoneGame.LogIn(PhoneGame.User, PhoneGame.Password);
+			Assert.True(HelperMethods.Decrypt(GlobalVars.playerLogin));
+
+			Vars.AccountSettingsHit();
+			Assert.True(Vars.mobileLogoutWindow.gameObject.activeSelf);
+			Vars.Logout();
+			EngineHost.RunFrames(5);
+			Assert.False(HelperMethods.Decrypt(GlobalVars.playerLogin));
+			Assert.Equal(0, GlobalVars.playerID);
+			Assert.Equal(GlobalVars.defaultHighScoreName, GlobalVars.playerName);
+			Assert.Equal(Lang.Str("serv_net_connecting"), Vars.mobileLoginName.text);
+			Assert.False(GlobalVars.playerAvatarCustom);
+			Assert.False(Vars.mobileLogoutWindow.gameObject.activeSelf);
+			Assert.False(Vars.mobileAccountInfo.gameObject.activeSelf);
+			Assert.True(Vars.mobileLoginButton.gameObject.activeSelf);
+			Assert.False(SaveData.HasKey("mobile-login-un"));
+			Assert.False(SaveData.HasKey("mobile-login-token"));
+
+			// Nothing is left to log in with when the game comes back to the foreground.
+			int logins = server.Requests("mobile_login.php").Count;
+			EngineHost.SetApplicationPaused(true);
+			EngineHost.SetApplicationPaused(false);
+			EngineHost.RunFrames(60);
+			Assert.Equal(logins, server.Requests("mobile_login.php").Count);
+			Assert.False(HelperMethods.Decrypt(GlobalVars.playerLogin));
+		}
+	}
+}
