@@ -933,7 +933,7 @@ public class InputOptions : MonoBehaviour
         // than playAt - maxMissHold.
         for (startHold = thisHold; startHold > 0; startHold--)
         {
-            if (Notefield.holdInfo.Count - 1 < startHold) { break; }
+            if (Notefield.holdInfo.Count - 1 < startHold) { continue; }
 
             if (Notefield.holdInfo[startHold].com.existOnSec < (playAt - maxMissHold))
             {
@@ -1034,9 +1034,9 @@ public class InputOptions : MonoBehaviour
         // note is always reachable.
         for (startNote = thisNote; startNote > 0; startNote--)
         {
-            // If the next-note index is past the end of the list, the backward walk stops at once.
-            // The forward loop then finds nothing, and no note is valid.
-            if (Notefield.noteInfo.Count - 1 < startNote) { break; }
+            // Once the last note has passed the hit line the next-note index is past the end of
+            // the list; the walk steps back to the last note, which can still be judged late.
+            if (Notefield.noteInfo.Count - 1 < startNote) { continue; }
 
             if (Notefield.noteInfo[startNote].com.existOnSec < (playAt - maxMiss))
             {
@@ -1085,7 +1085,7 @@ public class InputOptions : MonoBehaviour
 
         for (startHold = thisHold; startHold > 0; startHold--)
         {
-            if (Notefield.holdInfo.Count - 1 < startHold) { break; }
+            if (Notefield.holdInfo.Count - 1 < startHold) { continue; }
 
             if (Notefield.holdInfo[startHold].com.existOnSec < (playAt - maxMissHold))
             {

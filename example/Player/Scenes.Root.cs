@@ -23,7 +23,7 @@ public static partial class Scenes
 		root = Create("Root", null,
 			typeof(PreciseTime), typeof(GlobalVars), typeof(SoundManager), typeof(InputOptions), typeof(SongOptions),
 			typeof(Fader), typeof(Assets), typeof(AssetLoader), typeof(AssetBundleManager), typeof(Communications),
-			typeof(Software), typeof(IAPController), typeof(AdController), typeof(UNETClient), typeof(UILog),
+			typeof(Software), typeof(IAPController), typeof(AdController), typeof(UNETClient), typeof(UILog), typeof(ShowFPS),
 			typeof(Lang), typeof(NoteObjectPools), typeof(Notefield), typeof(QRManager), typeof(UTF));
 		Transform t = root.transform;
 		// The ad SDK's object, which AdController finds by its tag and switches off during play.
@@ -53,6 +53,8 @@ public static partial class Scenes
 		vars.timingGood = 0.5f;
 		vars.timingBad = 0.75f;
 		vars.timingMiss = 1f;
+		// The miss window in seconds (the windows above are fractions of it): the one the code gives for phones.
+		vars.maxMiss = vars.maxMissHardMobile;
 		vars.timingWindows = new float[5];
 		vars.hitWindowMult = new float[] { 1.5f, 1.3f, 1.2f, 1.1f, 1f, 1f };
 		vars.lifeLoss = new float[] { 8, 6, 5, 4, 3, 3, 3 };
@@ -117,10 +119,14 @@ public static partial class Scenes
 		assets.categoryImage = Blanks<Sprite>("category", 8);
 		assets.medalSprites = Blanks<Sprite>("medal", 5);
 		// The song wheel's tags (new, free, popular, bought...), copied onto its items.
-		assets.textItems = Prefabs("textItem", 7);
+		assets.textItems = Prefabs("textItem", 7, typeof(TextMeshPro));
 
 		// UILog's console is hidden, as in a release build.
 		t.Find("logText").gameObject.SetActive(false);
+		// The FPS recorder's texts are on its panel, which shows while it records.
+		ShowFPS fps = root.GetComponent<ShowFPS>();
+		foreach (TextMeshProUGUI text in new TextMeshProUGUI[] { fps.mainFPStext, fps.maxFPStext, fps.avgFPStext, fps.minFPStext, fps.maxMStext, fps.avgMStext, fps.minMStext, fps.thisMStext })
+			text.transform.SetParent(fps.parentGameObject.transform, false);
 
 		// Fader draws through a GUITexture on each of its two overlays.
 		Fader fader = root.GetComponent<Fader>();

@@ -1,0 +1,270 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The version check and the asset bundles, online and offline (issue 13).</summary>
+public class BundleTests
+{
+	const int Minute = 60 * 60;
+	// The one server name of the version check and of the bundles.
+	const string Host = "game-server.example";
+
+	static void RunCoroutine(System.Collections.IEnumerator routine, string what)
+	{
+		bool done = false;
+		AssetLoader.instance.StartCoroutine(Then(routine, () => done = true));
+		TestGame.RunUntil(() => done, Minute, what);
+	}
+
+	static System.Collections.IEnumerator Then(System.Collections.IEnumerator routine, Action done)
+	{
+		yield return AssetLoader.instance.StartCoroutine(routine);
+		done();
+	}
+
+	[Fact]
+	public void OfflineListGivesSongFilesBundleHashesAndThreeFreeSongs()
+	{
+		string persistent = TestGame.Setup();
+		string streaming = Path.Combine(persistent, "StreamingAssets");
+		Directory.CreateDirectory(Path.Combine(streaming, "all_song_instructions.nfmbundle"));
+		File.WriteAllText(Path.Combine(streaming, "all_song_instructions.nfmbundle", "alpha.sm.txt"), "#TITLE:Alpha;");
+		// Lines and ';' both separate entries; a bundle name's value is the entry after it; a chart named twice counts once.
+		File.WriteAllText(Path.Combine(streaming, "offlinebundles.txt"),
+			"all_song_instructions.nfmbundle;0123456789abcdef0123456789abcdef\r\n"
+			+ "song_selection_data_alpha.nfmbundle.mono\n00000000000000000000000000000002\n\n"
+			+ "alpha.sm.txt\nbeta.sm.txt\nalpha.sm.txt\rgamma.sm.txt\ndelta.sm.txt\n");
+		EngineHost.SetFolders(persistent, streaming, null, null);
+		EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
+
+		RunCoroutine(AssetLoader.instance.WaitForSongInstructionsToLoad(), "the instructions bundle");
+		RunCoroutine(AssetLoader.instance.GetOfflineBundleList(), "the offline list");
+
+		Assert.True(AssetBundleManager.instance.UsingOfflineBundles);
+		Assert.Equal(new[] { "alpha.sm.txt", "beta.sm.txt", "gamma.sm.txt", "delta.sm.txt" }, AssetLoader.instance.GetSongFileNames());
+		Assert.Equal("0123456789abcdef0123456789abcdef", SaveData.GetString("all_song_instructions.nfmbundle"));
+		Assert.Equal("00000000000000000000000000000002", SaveData.GetString("song_selection_data_alpha.nfmbundle.mono"));
+		Assert.Contains("0123456789abcdef0123456789abcdef", File.ReadAllText(Path.Combine(persistent, "savedata.txt")));
+		Assert.Equal(new[] { "ALPHA", "BETA", "GAMMA" }, Array.ConvertAll(SongInfo.freeSongList, s => s.ToString()));
+		Assert.Equal("#TITLE:Alpha;", AssetLoader.instance.GetSongInstructions("alpha.sm.txt"));
+		Assert.Null(AssetLoader.instance.GetSongInstructions("beta.sm.txt"));
+	}
+
+	[Fact]
+	public void OfflineSongGetsBannerCdSampleAndMusicFromItsBundles()
+	{
+		TestGame.Setup();
+		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
+		TestGame.RunUntil(Scenes.SongSelectReady, 2 * Minute, "song select");
+
+		SongInfo song = Scenes.songSelect.songTransforms[0].GetComponent<SongInfo>();
+		TestGame.RunUntil(() => song.banner != null && song.CDTitle != null && song.sample != null, Minute, "the song's selection data");
+		Assert.Equal("starter", song.banner.name);
+		Assert.Equal("starter-lo", song.CDTitle.name);
+		Assert.Equal("starter-sample", song.sample.name);
+
+		// Choosing the song loads its music bundle.
+		SongInfo selected = Scenes.gameSettings.GetComponent<SongInfo>();
+		Scenes.songSelect.StartCoroutine(Scenes.songSelect.SelectSong());
+		Assert.Equal("starter.wav", selected.musicFileName.ToString());
+		RunCoroutine(Assets.instance.LoadMusic(), "the song's music");
+		Assert.Equal("starter", selected.music.name);
+		Assert.True(selected.music.length > 4f);
+	}
+
+	[Fact]
+	public void ServerThatDoesNotAnswerLeavesTheGameOfflineAndUpToDate()
+	{
+		TestGame.Setup();
+		// A port that nothing listens on.
+		int port = FreePort();
+		WWW.hostOverrides[Host] = "http://127.0.0.1:" + port;
+		try
+		{
+			EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
+			EngineHost.RunFrame();
+			Assert.Equal(Lang.Str("title_checkversion"), Scenes.title.startText.text);
+			TestGame.RunUntil(() => Scenes.title.startText.text == Lang.Str("title_start"), Minute, "the version check");
+			Assert.False(BundleVersionCheck.serverContactSuccess);
+			Assert.True(BundleVersionCheck.UpToDate());
+
+			Scenes.startButton.onClick.Invoke();
+			Assert.True(Scenes.controlOptionButtons[0].gameObject.activeInHierarchy);
+			Assert.Empty(EngineHost.openedURLs);
+		}
+		finally
+		{
+			WWW.hostOverrides.Remove(Host);
+		}
+	}
+
+	[Fact]
+	public void NewerServerVersionMakesTheTitleAskForAnUpdate()
+	{
+		TestGame.Setup();
+		using (BundleServer server = new BundleServer("1.0.1"))
+		{
+			EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
+			TestGame.RunUntil(() => Scenes.title.startText.text == Lang.Str("title_updateneeded"), Minute, "the version check");
+			Assert.True(BundleVersionCheck.serverContactSuccess);
+			Assert.Contains("/neonfm/access/unsecure/check_latest_version.php?PLATFORM=ANDROID", server.Requests);
+
+			// Start leads to the store instead of the game.
+			Scenes.startButton.onClick.Invoke();
+			EngineHost.RunFrames(2);
+			Assert.Equal(new[] { "market://details?id=com.example.neonfm" }, EngineHost.openedURLs);
+			Assert.False(Scenes.controlOptionButtons[0].gameObject.activeInHierarchy);
+		}
+	}
+
+	[Fact]
+	public void BundlesComeFromTheServerUntilARequestFailsThenFromStreamingAssets()
+	{
+		TestGame.Setup();
+		using (BundleServer server = new BundleServer("1.0.0"))
+		{
+			// The server has no music bundle.
+			server.missing.Add("song_specific_data_starter.nfmbundle.mono");
+			EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
+			TestGame.RunUntil(() => Scenes.title.startText.text == Lang.Str("title_start"), Minute, "the version check");
+			Assert.Contains("/neonfm/gamedata/Android/Android", server.Requests);
+			GlobalVars.firstStartupValue = 0;
+			Startup.loadCalibration = false;
+			EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
+			TestGame.RunUntil(Scenes.SongSelectReady, 3 * Minute, "song select");
+
+			// Online: the chart and the selection data come from the server, and the manifest's hash is kept for later.
+			Assert.Contains("/neonfm/gamedata/Android/all_song_instructions.nfmbundle", server.Requests);
+			SongInfo song = Scenes.songSelect.songTransforms[0].GetComponent<SongInfo>();
+			TestGame.RunUntil(() => song.banner != null, Minute, "the banner");
+			Assert.Contains("/neonfm/gamedata/Android/song_selection_data_starter.nfmbundle.mono", server.Requests);
+			Assert.False(AssetBundleManager.instance.UsingOfflineBundles);
+			Assert.Equal(BundleServer.Hash(2), SaveData.GetString("song_selection_data_starter.nfmbundle.mono"));
+
+			// The music request fails: the music comes from StreamingAssets, and so does every bundle after it.
+			SongInfo selected = Scenes.gameSettings.GetComponent<SongInfo>();
+			Scenes.songSelect.StartCoroutine(Scenes.songSelect.SelectSong());
+			RunCoroutine(Assets.instance.LoadMusic(), "the song's music");
+			Assert.True(AssetBundleManager.instance.UsingOfflineBundles);
+			Assert.Equal("starter", selected.music.name);
+			int requests = server.Requests.Count;
+			AssetBundleManager.instance.UnloadAssetBundle("song_selection_data_starter.nfmbundle.mono", false);
+			RunCoroutine(AssetLoader.instance.WaitForSongSelectionDataToLoad("starter", false), "the selection data again");
+			Assert.NotNull(AssetLoader.instance.GetBannerImage("starter", "starter.png", false));
+			Assert.Equal(requests, server.Requests.Count);
+		}
+	}
+
+	static int FreePort()
+	{
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
+	}
+
+	/// <summary>
+	/// The game's server on this machine: the latest version, and the example's bundles (zipped) with their
+	/// manifest under gamedata/Android/. Everything else is not found.
+	/// </summary>
+	sealed class BundleServer : IDisposable
+	{
+		static readonly string[] bundles = { "all_song_instructions.nfmbundle", "song_selection_data_starter.nfmbundle.mono", "song_specific_data_starter.nfmbundle.mono" };
+
+		readonly HttpListener listener = new HttpListener();
+		readonly Thread thread;
+		readonly string version;
+		readonly List<string> requests = new List<string>();
+		public readonly HashSet<string> missing = new HashSet<string>();
+
+		// Unlike the hashes of the example's offline list.
+		public static string Hash(int i) { return (0xA0 + i).ToString("x32"); }
+
+		public BundleServer(string version)
+		{
+			this.version = version;
+			string address = "http://127.0.0.1:" + FreePort() + "/";
+			listener.Prefixes.Add(address);
+			listener.Start();
+			thread = new Thread(Serve) { IsBackground = true };
+			thread.Start();
+			WWW.hostOverrides[Host] = address;
+		}
+
+		public List<string> Requests { get { lock (requests) return new List<string>(requests); } }
+
+		void Serve()
+		{
+			try
+			{
+				while (listener.IsListening)
+				{
+					HttpListenerContext context = listener.GetContext();
+					string path = context.Request.Url.PathAndQuery;
+					lock (requests) requests.Add(path);
+					byte[] body = Answer(path);
+					context.Response.StatusCode = body == null ? 404 : 200;
+					if (body != null) context.Response.OutputStream.Write(body, 0, body.Length);
+					context.Response.Close();
+				}
+			}
+			catch (HttpListenerException) { }
+			catch (ObjectDisposedException) { }
+		}
+
+		byte[] Answer(string path)
+		{
+			const string data = "/neonfm/gamedata/Android/";
+			if (path.StartsWith("/neonfm/access/unsecure/check_latest_version.php"))
+				return Encoding.UTF8.GetBytes(version);
+			if (!path.StartsWith(data))
+				return null;
+			string name = path.Substring(data.Length);
+			if (name == "Android")
+			{
+				StringBuilder manifest = new StringBuilder();
+				for (int i = 0; i < bundles.Length; i++)
+					manifest.Append(bundles[i]).Append(": ").Append(Hash(i + 1)).Append('\n');
+				return Zip(archive => Write(archive, "AssetBundleManifest", Encoding.UTF8.GetBytes(manifest.ToString())));
+			}
+			if (Array.IndexOf(bundles, name) < 0 || missing.Contains(name))
+				return null;
+			string folder = Path.Combine(Scenes.StreamingAssetsFolder, name);
+			return Zip(archive =>
+			{
+				foreach (string file in Directory.GetFiles(folder))
+					Write(archive, Path.GetFileName(file), File.ReadAllBytes(file));
+			});
+		}
+
+		static byte[] Zip(Action<ZipArchive> fill)
+		{
+			MemoryStream stream = new MemoryStream();
+			using (ZipArchive archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
+				fill(archive);
+			return stream.ToArray();
+		}
+
+		static void Write(ZipArchive archive, string name, byte[] bytes)
+		{
+			using (Stream s = archive.CreateEntry(name).Open())
+				s.Write(bytes, 0, bytes.Length);
+		}
+
+		public void Dispose()
+		{
+			WWW.hostOverrides.Remove(Host);
+			listener.Stop();
+			listener.Close();
+			thread.Join(5000);
+		}
+	}
+}

@@ -1,0 +1,140 @@
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Logs, the FPS recorder and the developer keys (issue 29).</summary>
+public class LogTests
+{
+	const int Minute = 60 * 60;
+
+	static void StartToSongSelect()
+	{
+		TestGame.Setup();
+		GlobalVars.autoplay = false;
+		GlobalVars.firstStartupValue = 0;
+		Startup.loadCalibration = false;
+		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
+		TestGame.RunUntil(Scenes.SongSelectReady, 2 * Minute, "song select");
+	}
+
+	// A press of a key, held for two frames, then a pause past the tap rate.
+	static void Press(KeyCode key)
+	{
+		EngineHost.PressKey(key);
+		EngineHost.RunFrames(2);
+		EngineHost.ReleaseKey(key);
+		EngineHost.RunFrames(10);
+	}
+
+	[Fact]
+	public void LoggedMessagesReachTheLogBox()
+	{
+		TestGame.Setup();
+		EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
+		Text box = Scenes.root.transform.Find("logText").GetComponent<Text>();
+
+		Debug.Log("first");
+		Debug.LogWarning("second");
+		Debug.LogError("third");
+		Debug.Log("fourth");
+
+		// The newest three, coloured by kind; an error with its stack trace.
+		Assert.StartsWith("<color=yellow>second</color>\n<color=red>third\n", box.text);
+		Assert.Contains("LoggedMessagesReachTheLogBox", box.text);
+		Assert.EndsWith("</color>\n<color=white>fourth</color>\n", box.text);
+		Assert.DoesNotContain("first", box.text);
+	}
+
+	[Fact]
+	public void SecretCodeTurnsItsModOn()
+	{
+		StartToSongSelect();
+		// The lanes on a keyboard (the Bluetooth controller setting): z s x d c.
+		GlobalVars.instance.bluetoothController = true;
+		KeyCode[] lanes = { KeyCode.Z, KeyCode.S, KeyCode.X, KeyCode.D, KeyCode.C };
+		int[] mini = { 0, 2, 1, 2, 3, 2, 4, 2 };
+
+		// A pause of two seconds within the code breaks it.
+		for (int i = 0; i < mini.Length; i++)
+		{
+			if (i == 4)
+				EngineHost.RunFrames(150);
+			Press(lanes[mini[i]]);
+		}
+		Assert.False(GlobalVars.instance.miniMode);
+
+		foreach (int lane in mini)
+			Press(lanes[lane]);
+		Assert.True(GlobalVars.instance.miniMode);
+		Assert.True(GlobalVars.instance.mods[2].activeSelf);
+	}
+
+	[Fact]
+	public void FpsRecorderKeyShowsFrameTimes()
+	{
+		StartToSongSelect();
+		ShowFPS fps = ShowFPS.instance;
+		Assert.False(fps.parentGameObject.activeSelf);
+
+		EngineHost.PressKey(KeyCode.LeftShift);
+		Press(KeyCode.P);
+		Assert.True(fps.parentGameObject.activeSelf);
+		EngineHost.RunFrames(30);
+		// A frame is 1/60 s.
+		Assert.Equal("60", fps.avgFPStext.text);
+		Assert.Equal("16.67", fps.thisMStext.text);
+
+		Press(KeyCode.P);
+		EngineHost.ReleaseKey(KeyCode.LeftShift);
+		Assert.False(fps.parentGameObject.activeSelf);
+	}
+
+	[Fact]
+	public void FinishedGameIsInTheLocalGameLog()
+	{
+		StartToSongSelect();
+		string log = Path.Combine(Application.persistentDataPath, "logs", "games.txt");
+		Assert.False(File.Exists(log));
+		// The app restarts itself after loadsUntilReload games (1 unless the scene says more), which would end
+		// this run before the save: this machine restarts after two.
+		GlobalVars.instance.loadsUntilReload = 2;
+
+		// A game played to its end (no note pressed), through the results and the replay, back to song select.
+		Scenes.PlaySong("starter", 0);
+		TestGame.RunUntil(() => RenderOptions.instance != null, Minute, "gameplay");
+		TestGame.RunUntil(() => SceneManager.GetActiveScene().buildIndex == HelperConsts.SELECT_SCENE, 5 * Minute, "the way back to song select");
+		TestGame.RunUntil(() => File.Exists(log), Minute, "the game log");
+
+		string[] lines = File.ReadAllLines(log);
+		Assert.Single(lines);
+		Assert.StartsWith("0\tGAMENO=0&", lines[0]);
+		Assert.Contains("&TITLE=Starter&", lines[0]);
+		Assert.Contains("&MISS=" + Communications.lastNotesMissed + "&", lines[0]);
+		Assert.Equal(1, SaveData.GetInt("Games"));
+	}
+
+	[Fact]
+	public void AutoplayKeyMakesGameplayJudgeTheNotes()
+	{
+		StartToSongSelect();
+		EngineHost.PressKey(KeyCode.LeftShift);
+		Press(KeyCode.U);
+		EngineHost.ReleaseKey(KeyCode.LeftShift);
+		try
+		{
+			Assert.True(GlobalVars.autoplay);
+
+			Scenes.PlaySong("starter", 0);
+			TestGame.RunUntil(() => RenderOptions.instance != null && RenderOptions.instance.ready, Minute, "the song to start");
+			TestGame.RunUntil(() => EvaluationGUI.instance.screenActiveTime > 0, 2 * Minute, "the results");
+			Assert.True(Communications.lastNotesHit > 0);
+			Assert.Equal(0, Communications.lastNotesMissed);
+		}
+		finally
+		{
+			GlobalVars.autoplay = false;
+		}
+	}
+}
