@@ -124,6 +124,7 @@ public partial class SongSelect : MonoBehaviour {
 		redemptionSpun = true;
 		// The wheel stops on the ticket shown; TicketWindDown counts its value out.
 		CancelInvoke("SwitchTicket");
+		selectedTicket = tickets[selectedTicketIndex];
 		GlobalVars.currentTicketValue = ((TicketItem)selectedTicket.GetComponent(typeof(TicketItem))).ticketValue;
 		StartCoroutine(SongSelectGUI.instance.SpinReady());
 		StartCoroutine(TicketWindDown());

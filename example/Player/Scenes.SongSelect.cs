@@ -38,11 +38,23 @@ public static partial class Scenes
 		Painted(s.CD.GetComponent<Renderer>());
 		GameObject songItem = Prefab("SongItem", typeof(MeshRenderer), typeof(SongInfo), typeof(SongItem));
 		Painted(songItem.GetComponent<Renderer>());
+		// The engine never leaves a serialized class field null: the prefab's song has a level lock of level 0 (none),
+		// which a chart's #LEVELLOCK replaces.
+		songItem.GetComponent<SongInfo>().levelLock = new LevelUnlockCondition("", "", 0);
 		songItem.GetComponent<SongItem>().possibleMultiIcons = Blanks<Sprite>("multiIcon", GlobalVars.multiIconThreshold.Length);
 		s.songItem = songItem;
 		s.difficultyItem = Prefab("DifficultyItem", typeof(DifficultyItem));
 		Painted(s.difficultyItem.GetComponent<DifficultyItem>().bannerImage);
-		s.multiItem = Prefab("MultiplayerItem", typeof(MultiplayerItem));
+		// A lobby player: its difficulty tag shows one of nine tiles (category + 1), beside its avatar.
+		MultiplayerItem player = Prefab("MultiplayerItem", typeof(MultiplayerItem)).GetComponent<MultiplayerItem>();
+		GameObject tag = Prefab("difficultyTag", typeof(MeshRenderer), typeof(MultiUV));
+		tag.transform.SetParent(player.transform, false);
+		Painted(tag.GetComponent<Renderer>());
+		player.difficultyTag = tag.GetComponent<MultiUV>();
+		player.difficultyTag.columns = 3;
+		player.difficultyTag.rows = 3;
+		Painted(player.avatarObj.AddComponent<MeshRenderer>());
+		s.multiItem = player.gameObject;
 		GameObject ticket = Prefab("TicketItem", typeof(TicketItem));
 		Painted(ticket.GetComponent<TicketItem>().background);
 		ticket.GetComponent<TicketItem>().categoryColors = new Color[] { Color.white, Color.green, Color.cyan, Color.blue, Color.magenta, Color.yellow };
@@ -61,11 +73,17 @@ public static partial class Scenes
 		s.mobileLabels = Parts<TextMeshProUGUI>("mobileLabel", s.mobileOptionsWindow, 3);
 		s.mobileLaneGraphics = Blanks<Sprite>("laneGraphic", 2);
 		s.translate = Create<TranslateSM>("Translate", t);
-		// The wheel's containers are made by the code (LoadSongs, LoadDifficulties, LoadTickets): none in the scene.
+		// The wheel's containers and selections are made by the code (LoadSongs, LoadDifficulties, LoadTickets, the
+		// wheels): none in the scene.
 		UnityEngine.Object.DestroyImmediate(s.songsContainer);
 		UnityEngine.Object.DestroyImmediate(s.CDsContainer);
 		UnityEngine.Object.DestroyImmediate(s.difficultyContainer);
 		UnityEngine.Object.DestroyImmediate(s.ticketContainer);
+		UnityEngine.Object.DestroyImmediate(s.selectedSong.gameObject);
+		UnityEngine.Object.DestroyImmediate(s.selectedDifficulty.gameObject);
+		UnityEngine.Object.DestroyImmediate(s.selectedTicket);
+		s.songsContainer = s.CDsContainer = s.difficultyContainer = s.ticketContainer = s.selectedTicket = null;
+		s.selectedSong = s.selectedDifficulty = null;
 
 		InputTouch touch = CreateUI<InputTouch>("TouchOptions", s.mobileOptionsInputs.transform);
 		colorOptionButton = CreateButton("ColorOption", touch.transform, touch.ChangeColor);
@@ -137,7 +155,8 @@ public static partial class Scenes
 		renderer.sharedMaterial = new Material((Shader)null);
 	}
 
-	/// <summary>Song select shows its songs: the wheel is loaded and its panels are in.</summary>
+	/// <summary>Song select shows its songs: the wheel is loaded and its panels are in (the loading screen over them
+	/// then slides away; the controls answer once it is gone, GlobalVars.loadingScreenShowing).</summary>
 	static partial void CheckSongSelectReady(ref bool ready)
 	{
 		ready = SongSelect.instance != null && SongSelect.instance.loadComplete && SongSelect.instance.allSongsLoaded;

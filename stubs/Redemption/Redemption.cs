@@ -12,8 +12,13 @@ public static class Redemption
 {
 	public static int answer = 65535;
 
+	/// <summary>Each number of tickets handed to the dispenser (ue_Tickets with a number above 0), in order.</summary>
+	public static readonly System.Collections.Generic.List<int> handedOut = new System.Collections.Generic.List<int>();
+
 	public static int ue_Tickets(int tickets)
 	{
+		if (tickets > 0)
+			handedOut.Add(tickets);
 		return answer;
 	}
 }
