@@ -5,6 +5,7 @@ using Xunit;
 
 // The tests share the engine's static state (objects, time, scenes), so they run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: FreshProcess]
 
 /// <summary>Shared set-up: the game's scenes as example/Player sets them up, with a persistent folder of the test's own.</summary>
 public static class TestGame
@@ -38,5 +39,42 @@ public static class TestGame
 	public static void RunUntil(Func<bool> condition, int maxFrames, string what)
 	{
 		Assert.True(EngineHost.RunUntil(condition, maxFrames), "gave up waiting for " + what);
+	}
+}
+
+/// <summary>Before each test the game's static fields go back to the values a new process starts with, as if the
+/// game were started anew; the engine's own state is reset by Scenes.Setup.</summary>
+[AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Method)]
+public sealed class FreshProcessAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+{
+	static System.Collections.Generic.List<(System.Reflection.FieldInfo field, object value)> s_Start;
+
+	public override void Before(System.Reflection.MethodInfo methodUnderTest)
+	{
+		if (s_Start == null)
+		{
+			s_Start = new System.Collections.Generic.List<(System.Reflection.FieldInfo, object)>();
+			foreach (Type type in typeof(GlobalVars).Assembly.GetTypes())
+			{
+				if (type.ContainsGenericParameters)
+					continue;
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+				foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+					if (!field.IsLiteral && !field.IsInitOnly)
+						s_Start.Add((field, Copy(field.GetValue(null))));
+			}
+		}
+		foreach ((System.Reflection.FieldInfo field, object value) in s_Start)
+			field.SetValue(null, Copy(value));
+	}
+
+	// Arrays and collections are copied, so what a test puts in them is not there for the next.
+	static object Copy(object value)
+	{
+		if (value is Array array)
+			return array.Clone();
+		if (value is System.Collections.IEnumerable && !(value is string) && value.GetType().IsGenericType)
+			return Activator.CreateInstance(value.GetType(), value);
+		return value;
 	}
 }
