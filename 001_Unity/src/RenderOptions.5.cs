@@ -217,8 +217,8 @@ public partial class RenderOptions : MonoBehaviour {
 	
 	public virtual IEnumerator GameplayReset ()
 	{		
-		// Stop SongSelect music
-		if (SoundManager.instance.musicPlayer[0].clip.name == "SongSelect_Attract") {
+		// Stop SongSelect music (GlobalVars.RestartAudio, run from Awake, has already taken the clips off)
+		if (SoundManager.instance.musicPlayer[0].clip != null && SoundManager.instance.musicPlayer[0].clip.name == "SongSelect_Attract") {
 			SoundManager.instance.StopMusicVolume(0, 0.5f);
 		}
 		// Start gameplay music

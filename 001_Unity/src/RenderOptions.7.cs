@@ -199,7 +199,6 @@ public partial class RenderOptions : MonoBehaviour {
 		secondsElapsedExact += song.musicOffset;
 		secondsElapsedVisual += song.musicOffset;
 		life = GlobalVars.instance.lifeMaximum;
-		life = 0.0001f; //debug: test a setting that's super low
 		respawn = true;
 		firstRespawn = true;
 		if (GlobalVars.replay) {

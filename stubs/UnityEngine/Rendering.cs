@@ -73,16 +73,22 @@ namespace UnityEngine
 		public Color color = Color.white;
 	}
 
-	/// <summary>Nothing is drawn, so the line's points are not kept.</summary>
+	/// <summary>Nothing is drawn; the line's points are kept as the game sets them.</summary>
 	public class LineRenderer : Renderer
 	{
-		public void SetVertexCount(int count)
+		Vector3[] m_Positions = new Vector3[0];
+
+		public int positionCount
 		{
+			get { return m_Positions.Length; }
+			set { System.Array.Resize(ref m_Positions, value); }
 		}
 
-		public void SetPosition(int index, Vector3 position)
-		{
-		}
+		public void SetVertexCount(int count) { positionCount = count; }
+
+		public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
+
+		public Vector3 GetPosition(int index) { return m_Positions[index]; }
 	}
 
 	public class Shader : Object
