@@ -18,6 +18,12 @@ public static partial class Scenes
 	/// <summary>"Game Settings": SongInfo (the selected song) and Evaluation.</summary>
 	public static GameObject gameSettings;
 
+	/// <summary>The phone store's coin window (its panel is GlobalVars.mobilePurchaseWindow).</summary>
+	public static UIMobilePurchaseWindow purchaseWindow;
+
+	/// <summary>The store's confirm popups (buy, buy for gold, not enough gold).</summary>
+	public static UIConfirmPopupController confirmPopups;
+
 	static void BuildRoot()
 	{
 		root = Create("Root", null,
@@ -82,6 +88,44 @@ public static partial class Scenes
 		vars.comingSoonTitles = Parts<TextMeshProUGUI>("comingSoonTitle", ui, 3);
 		vars.comingSoonArtists = Parts<TextMeshProUGUI>("comingSoonArtist", ui, 3);
 		vars.comingSoonBanners = Parts<RawImage>("comingSoonBanner", ui, 3);
+
+		// The phone store's windows on the canvas, hidden until opened: the coin window (its six coin packs, each
+		// bonus and sale text on its badge, which the window hides through the text's parent)...
+		vars.mobilePurchaseWindow.SetParent(ui, false);
+		vars.mobileSongPacksWindow.SetParent(ui, false);
+		purchaseWindow = CreateUI<UIMobilePurchaseWindow>("PurchaseWindow", ui);
+		purchaseWindow.windowObject = vars.mobilePurchaseWindow.gameObject;
+		Transform coins = vars.mobilePurchaseWindow;
+		purchaseWindow.coinPurchaseTexts = Parts<TextMeshProUGUI>("coinPurchaseText", coins, 6);
+		purchaseWindow.coinTokenTexts = Parts<TextMeshProUGUI>("coinTokenText", coins, 6);
+		purchaseWindow.coinBonusTexts = new TextMeshProUGUI[6];
+		purchaseWindow.coinSaleTexts = new TextMeshProUGUI[6];
+		for (int i = 0; i < 6; i++)
+		{
+			purchaseWindow.coinBonusTexts[i] = CreateUI<TextMeshProUGUI>("coinBonusText", Create("coinBonus" + i, coins, typeof(RectTransform)).transform);
+			purchaseWindow.coinSaleTexts[i] = CreateUI<TextMeshProUGUI>("coinSaleText", Create("coinSale" + i, coins, typeof(RectTransform)).transform);
+		}
+		// ...the song pack window, with a display prefab per pack size (the songs it shows)...
+		UISongPackWindow packWindow = CreateUI<UISongPackWindow>("SongPackWindow", ui);
+		SetField(packWindow, "window", vars.mobileSongPacksWindow.gameObject);
+		Transform packList = Create("SongPacks", vars.mobileSongPacksWindow, typeof(RectTransform)).transform;
+		SetField(packWindow, "songPackParent", packList);
+		SetField(packWindow, "contentRect", packList);
+		int[] packSongs = new int[] { 4, 6, 9, 12, 16 };
+		GameObject[] packDisplays = Prefabs("SongPackDisplay", packSongs.Length, typeof(RectTransform), typeof(UISongPackDisplay), typeof(TransferScrollFocus));
+		for (int i = 0; i < packSongs.Length; i++)
+		{
+			SetField(packDisplays[i].GetComponent<UISongPackDisplay>(), "bannerDisplays", Parts<UIBannerInfo>("banner", packDisplays[i].transform, packSongs[i]));
+			SetField(packDisplays[i].GetComponent<UISongPackDisplay>(), "bannerChecks", Parts("bannerCheck", packDisplays[i].transform, packSongs[i]));
+		}
+		SetField(packWindow, "songPackDisplayPrefabs", packDisplays);
+		vars.mobilePurchaseWindow.gameObject.SetActive(false);
+		vars.mobileSongPacksWindow.gameObject.SetActive(false);
+		// ...and the confirm popups, which the controller hides in its Start.
+		confirmPopups = CreateUI<UIConfirmPopupController>("ConfirmPopups", ui);
+		foreach (string popup in new string[] { "areYouSure", "buyProduct", "buyProductForCost" })
+			SetField(confirmPopups, popup, CreateUI<UIConfirmPopup>(popup, confirmPopups.transform));
+		SetField(confirmPopups, "insufficientCredits", CreateUI<UIInsufficientPopup>("insufficientCredits", confirmPopups.transform));
 
 		SoundManager sound = root.GetComponent<SoundManager>();
 		sound.musicPlayer = Parts<AudioSource>("musicPlayer", t, 2);

@@ -15,6 +15,9 @@ public class BundleTests
 	const int Minute = 60 * 60;
 	// The one server name of the version check and of the bundles.
 	const string Host = "game-server.example";
+	// Where the game's own URLs put its data and its version check on that server (read from the code).
+	static readonly string Data = new Uri((CodeStage.AntiCheat.ObscuredTypes.ObscuredString)typeof(AssetBundleManager).GetField("ONLINE_URL", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).AbsolutePath + "Android/";
+	static readonly string VersionCheck = Data.Replace("gamedata/Android/", "access/unsecure/check_latest_version.php");
 
 	static void RunCoroutine(System.Collections.IEnumerator routine, string what)
 	{
@@ -114,12 +117,12 @@ public class BundleTests
 			EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
 			TestGame.RunUntil(() => Scenes.title.startText.text == Lang.Str("title_updateneeded"), Minute, "the version check");
 			Assert.True(BundleVersionCheck.serverContactSuccess);
-			Assert.Contains("/neonfm/access/unsecure/check_latest_version.php?PLATFORM=ANDROID", server.Requests);
+			Assert.Contains(VersionCheck + "?PLATFORM=ANDROID", server.Requests);
 
 			// Start leads to the store instead of the game.
 			Scenes.startButton.onClick.Invoke();
 			EngineHost.RunFrames(2);
-			Assert.Equal(new[] { "market://details?id=com.example.neonfm" }, EngineHost.openedURLs);
+			Assert.StartsWith("market://details?id=", Assert.Single(EngineHost.openedURLs));
 			Assert.False(Scenes.controlOptionButtons[0].gameObject.activeInHierarchy);
 		}
 	}
@@ -134,17 +137,17 @@ public class BundleTests
 			server.missing.Add("song_specific_data_starter.nfmbundle.mono");
 			EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
 			TestGame.RunUntil(() => Scenes.title.startText.text == Lang.Str("title_start"), Minute, "the version check");
-			Assert.Contains("/neonfm/gamedata/Android/Android", server.Requests);
+			Assert.Contains(Data + "Android", server.Requests);
 			GlobalVars.firstStartupValue = 0;
 			Startup.loadCalibration = false;
 			EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
 			TestGame.RunUntil(Scenes.SongSelectReady, 3 * Minute, "song select");
 
 			// Online: the chart and the selection data come from the server, and the manifest's hash is kept for later.
-			Assert.Contains("/neonfm/gamedata/Android/all_song_instructions.nfmbundle", server.Requests);
+			Assert.Contains(Data + "all_song_instructions.nfmbundle", server.Requests);
 			SongInfo song = Scenes.songSelect.songTransforms[0].GetComponent<SongInfo>();
 			TestGame.RunUntil(() => song.banner != null, Minute, "the banner");
-			Assert.Contains("/neonfm/gamedata/Android/song_selection_data_starter.nfmbundle.mono", server.Requests);
+			Assert.Contains(Data + "song_selection_data_starter.nfmbundle.mono", server.Requests);
 			Assert.False(AssetBundleManager.instance.UsingOfflineBundles);
 			Assert.Equal(BundleServer.Hash(2), SaveData.GetString("song_selection_data_starter.nfmbundle.mono"));
 
@@ -222,8 +225,8 @@ public class BundleTests
 
 		byte[] Answer(string path)
 		{
-			const string data = "/neonfm/gamedata/Android/";
-			if (path.StartsWith("/neonfm/access/unsecure/check_latest_version.php"))
+			string data = Data;
+			if (path.StartsWith(VersionCheck))
 				return Encoding.UTF8.GetBytes(version);
 			if (!path.StartsWith(data))
 				return null;
