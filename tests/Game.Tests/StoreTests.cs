@@ -70,77 +70,23 @@ public class StoreTests : IDisposable
 		}
 	}
 
-	static UIMobilePurchaseWindow purchaseWindow;
-	static UISongPackWindow packWindow;
-	static UIConfirmPopupController popups;
-
 	static T Field<T>(object target, string name)
 	{
 		return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-	}
-
-	/// <summary>The store's windows on the root's canvas, as the scene holds them: the coin window, the song pack
-	/// window (with a display prefab per pack size) and the confirm popups.</summary>
-	static void BuildWindows()
-	{
-		GlobalVars vars = GlobalVars.instance;
-		EngineHost.BuildScene(() =>
-		{
-			Transform ui = vars.mobilePurchaseWindow.parent;
-			purchaseWindow = Scenes.CreateUI<UIMobilePurchaseWindow>("PurchaseWindow", ui);
-			purchaseWindow.windowObject = vars.mobilePurchaseWindow.gameObject;
-			Transform coins = vars.mobilePurchaseWindow;
-			purchaseWindow.coinPurchaseTexts = Scenes.Parts<TextMeshProUGUI>("coinPurchaseText", coins, 6);
-			purchaseWindow.coinTokenTexts = Scenes.Parts<TextMeshProUGUI>("coinTokenText", coins, 6);
-			purchaseWindow.coinBonusTexts = new TextMeshProUGUI[6];
-			purchaseWindow.coinSaleTexts = new TextMeshProUGUI[6];
-			for (int i = 0; i < 6; i++)
-			{
-				purchaseWindow.coinBonusTexts[i] = Scenes.Parts<TextMeshProUGUI>("coinBonusText", Scenes.Parts("coinBonus" + i, coins, 1)[0].transform, 1)[0];
-				purchaseWindow.coinSaleTexts[i] = Scenes.Parts<TextMeshProUGUI>("coinSaleText", Scenes.Parts("coinSale" + i, coins, 1)[0].transform, 1)[0];
-			}
-
-			packWindow = Scenes.CreateUI<UISongPackWindow>("SongPackWindow", ui);
-			Scenes.SetField(packWindow, "window", vars.mobileSongPacksWindow.gameObject);
-			RectTransform content = (RectTransform)Scenes.Parts("SongPacks", vars.mobileSongPacksWindow, 1)[0].transform;
-			Scenes.SetField(packWindow, "songPackParent", content);
-			Scenes.SetField(packWindow, "contentRect", content);
-			int[] banners = { 4, 6, 9, 12, 16 };
-			GameObject[] prefabs = new GameObject[banners.Length];
-			for (int i = 0; i < banners.Length; i++)
-			{
-				prefabs[i] = EngineHost.CreatePrefab("SongPackDisplay" + i, typeof(RectTransform), typeof(UISongPackDisplay), typeof(TransferScrollFocus));
-				UISongPackDisplay display = prefabs[i].GetComponent<UISongPackDisplay>();
-				Scenes.SetField(display, "bannerDisplays", Scenes.Parts<UIBannerInfo>("banner", display.transform, banners[i]));
-				Scenes.SetField(display, "bannerChecks", Scenes.Parts("bannerCheck", display.transform, banners[i]));
-			}
-			Scenes.SetField(packWindow, "songPackDisplayPrefabs", prefabs);
-
-			// The windows start hidden.
-			vars.mobilePurchaseWindow.gameObject.SetActive(false);
-			vars.mobileSongPacksWindow.gameObject.SetActive(false);
-
-			popups = Scenes.CreateUI<UIConfirmPopupController>("ConfirmPopups", ui);
-			foreach (string popup in new[] { "areYouSure", "buyProduct", "buyProductForCost" })
-				Scenes.SetField(popups, popup, Scenes.CreateUI<UIConfirmPopup>(popup, popups.transform));
-			Scenes.SetField(popups, "insufficientCredits", Scenes.CreateUI<UIInsufficientPopup>("insufficientCredits", popups.transform));
-		});
-		EngineHost.RunFrame();
 	}
 
 	static Backend StartLoggedIn(TestServer server)
 	{
 		PhoneGame.ServeLogin(server);
 		PhoneGame.StartToSongSelect(TestGame.NewPersistentFolder());
-		BuildWindows();
 		Backend backend = new Backend(server, SongSelect.instance.originalSongTransforms[0].GetComponent<SongInfo>().GetUniqueName());
 		PhoneGame.LogIn(PhoneGame.User, PhoneGame.Password);
 		Assert.True(IAPController.instance.productsPulled);
 		return backend;
 	}
 
-	static UIConfirmPopup BuyPopup { get { return Field<UIConfirmPopup>(popups, "buyProductForCost"); } }
-	static UIInsufficientPopup InsufficientPopup { get { return Field<UIInsufficientPopup>(popups, "insufficientCredits"); } }
+	static UIConfirmPopup BuyPopup { get { return Field<UIConfirmPopup>(Scenes.confirmPopups, "buyProductForCost"); } }
+	static UIInsufficientPopup InsufficientPopup { get { return Field<UIInsufficientPopup>(Scenes.confirmPopups, "insufficientCredits"); } }
 
 	static UISongInfoDisplay OpenSongInfo()
 	{
@@ -163,7 +109,7 @@ public class StoreTests : IDisposable
 	{
 		GlobalVars.instance.CoinsButtonHit();
 		Assert.True(GlobalVars.instance.mobilePurchaseWindow.gameObject.activeSelf);
-		purchaseWindow.OnHitBuyCoins(tier);
+		Scenes.purchaseWindow.OnHitBuyCoins(tier);
 		EngineHost.RunFrames(5);
 	}
 
