@@ -63,11 +63,6 @@ namespace UnityEngine.Networking
 			m_Handlers[msgType] = handler;
 		}
 
-		public void UnregisterHandler(short msgType)
-		{
-			m_Handlers.Remove(msgType);
-		}
-
 		public void Connect(string serverIp, int serverPort)
 		{
 			this.serverIp = serverIp;

@@ -20,8 +20,6 @@ namespace UnityEngine.Networking
 
 		public int Length { get { return m_Buffer.Length; } }
 
-		public void SeekZero() { m_Position = 0; }
-
 		public byte ReadByte()
 		{
 			if (m_Position >= m_Buffer.Length)
@@ -37,10 +35,8 @@ namespace UnityEngine.Networking
 			return value;
 		}
 
-		public short ReadInt16() { return (short)ReadLittleEndian(2); }
 		public ushort ReadUInt16() { return (ushort)ReadLittleEndian(2); }
 		public int ReadInt32() { return (int)ReadLittleEndian(4); }
-		public uint ReadUInt32() { return (uint)ReadLittleEndian(4); }
 		public float ReadSingle() { return BitConverter.UInt32BitsToSingle((uint)ReadLittleEndian(4)); }
 		public double ReadDouble() { return BitConverter.UInt64BitsToDouble(ReadLittleEndian(8)); }
 		public bool ReadBoolean() { return ReadByte() == 1; }

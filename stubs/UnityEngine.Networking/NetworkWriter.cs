@@ -23,26 +23,6 @@ namespace UnityEngine.Networking
 			return copy;
 		}
 
-		public byte[] AsArray() { return m_Buffer; }
-
-		public void SeekZero() { m_Position = 0; }
-
-		public void StartMessage(short msgType)
-		{
-			SeekZero();
-			Write((ushort)0);
-			Write(msgType);
-		}
-
-		// The first two bytes get the size of what follows the four-byte header.
-		public void FinishMessage()
-		{
-			int end = m_Position;
-			m_Position = 0;
-			Write((ushort)(end - 4));
-			m_Position = end;
-		}
-
 		void Grow(int count)
 		{
 			if (m_Position + count > m_Buffer.Length)

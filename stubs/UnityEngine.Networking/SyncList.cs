@@ -75,8 +75,6 @@ namespace UnityEngine.Networking
 
 		public void RemoveAt(int index) { m_Objects.RemoveAt(index); Changed(Operation.OP_REMOVEAT, index); }
 
-		public void Dirty(int index) { Changed(Operation.OP_DIRTY, index); }
-
 		public T this[int i]
 		{
 			get { return m_Objects[i]; }

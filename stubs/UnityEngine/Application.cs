@@ -48,13 +48,7 @@ namespace UnityEngine
 
 		public static RuntimePlatform platform { get { return EngineHost.platform; } }
 
-		public static bool isEditor { get { return false; } }
-
 		public static bool isPlaying { get { return true; } }
-
-		public static bool isMobilePlatform { get { return EngineHost.platform == RuntimePlatform.Android || EngineHost.platform == RuntimePlatform.IPhonePlayer; } }
-
-		public static bool isFocused { get { return !EngineHost.s_Paused; } }
 
 		public static string version { get; set; } = "1.0";
 
@@ -62,11 +56,7 @@ namespace UnityEngine
 
 		public static string identifier { get { return EngineHost.identifier; } }
 
-		public static string bundleIdentifier { get { return EngineHost.identifier; } }
-
 		public static string productName { get; set; } = "Game";
-
-		public static string companyName { get; set; } = "";
 
 		public static NetworkReachability internetReachability { get { return EngineHost.internetReachability; } }
 

@@ -11,16 +11,6 @@ namespace UnityEngine.Assertions
 			Debug.LogAssertion("Assertion failed. " + message);
 		}
 
-		public static void IsTrue(bool condition) { if (!condition) Fail("Value was False"); }
-
-		public static void IsTrue(bool condition, string message) { if (!condition) Fail(message); }
-
-		public static void IsFalse(bool condition) { if (condition) Fail("Value was True"); }
-
-		public static void IsFalse(bool condition, string message) { if (condition) Fail(message); }
-
 		public static void IsNull(Object value) { if (value) Fail("Value was not Null"); }
-
-		public static void IsNotNull(Object value) { if (!value) Fail("Value was Null"); }
 	}
 }

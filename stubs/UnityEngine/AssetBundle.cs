@@ -18,14 +18,6 @@ namespace UnityEngine
 
 		AssetBundle() { }
 
-		public static AssetBundle LoadFromFile(string path)
-		{
-			if (Directory.Exists(path)) return FromFolder(path);
-			if (File.Exists(path)) return LoadFromMemory(File.ReadAllBytes(path));
-			Debug.LogError("Unable to open archive file: " + path);
-			return null;
-		}
-
 		public static AssetBundle LoadFromMemory(byte[] binary)
 		{
 			try

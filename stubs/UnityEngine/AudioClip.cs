@@ -20,18 +20,6 @@ namespace UnityEngine
 		public float length { get { return m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f; } }
 		public AudioDataLoadState loadState { get { return m_LoadState; } }
 
-		public bool LoadAudioData()
-		{
-			m_LoadState = AudioDataLoadState.Loaded;
-			return true;
-		}
-
-		public bool UnloadAudioData()
-		{
-			m_LoadState = AudioDataLoadState.Unloaded;
-			return true;
-		}
-
 		// A clip made by code: lengthSamples samples per channel, silent.
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
 		{

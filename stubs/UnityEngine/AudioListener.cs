@@ -42,8 +42,6 @@ namespace UnityEngine
 			numVirtualVoices = 512
 		};
 
-		public static int outputSampleRate { get { return s_Config.sampleRate; } }
-
 		public static AudioConfiguration GetConfiguration() { return s_Config; }
 
 		public static bool Reset(AudioConfiguration config)

@@ -98,8 +98,6 @@ namespace UnityEngine
 				if (this is MonoBehaviour mb) Engine.RefreshBehaviour(mb);
 			}
 		}
-
-		public bool isActiveAndEnabled { get { return m_Enabled && m_GameObject is not null && m_GameObject.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -109,8 +107,6 @@ namespace UnityEngine
 		internal bool m_OnEnableCalled;
 		internal bool m_Started;
 		internal bool m_StartQueued;
-
-		public bool useGUILayout { get; set; } = true;
 
 		public static void print(object message) { Debug.Log(message); }
 

@@ -56,18 +56,6 @@ namespace UnityEngine
 			}
 		}
 
-		internal static int RootIndex(Transform t)
-		{
-			int index = 0;
-			foreach (GameObject go in s_GameObjects)
-			{
-				if (go.m_Destroyed || go.m_Transform.m_Parent is not null || go.m_Scene != t.m_GameObject.m_Scene) continue;
-				if (ReferenceEquals(go.m_Transform, t)) return index;
-				index++;
-			}
-			return -1;
-		}
-
 		// ---- reflection: lifecycle and message methods, found by name at any visibility, most derived first ----
 
 		static readonly Dictionary<(Type, string, int, Type), MethodInfo> s_Methods = new Dictionary<(Type, string, int, Type), MethodInfo>();

@@ -38,8 +38,6 @@ namespace UnityEngine
 		/// <summary>Set by Application.Quit; the frame loop then sends OnApplicationQuit and stops.</summary>
 		public static bool quitRequested;
 
-		internal static bool s_Paused;
-
 		/// <summary>For stand-in components that advance with the frame loop (audio...): raised each frame after Update and coroutines.</summary>
 		internal static Action frameTick;
 
@@ -75,7 +73,6 @@ namespace UnityEngine
 			Application.runInBackground = false;
 			openedURLs.Clear();
 			quitRequested = false;
-			s_Paused = false;
 			sceneCreator = null;
 			sceneNames = new string[0];
 			frameStep = 1f / 60f;
@@ -216,7 +213,6 @@ namespace UnityEngine
 		/// <summary>Sends OnApplicationPause(paused) and OnApplicationFocus(!paused) to every active script.</summary>
 		public static void SetApplicationPaused(bool paused)
 		{
-			s_Paused = paused;
 			Engine.SendToAll("OnApplicationPause", paused, typeof(bool));
 			Engine.SendToAll("OnApplicationFocus", !paused, typeof(bool));
 		}
@@ -225,23 +221,8 @@ namespace UnityEngine
 
 		public static void PressKey(KeyCode key) { if (Input.s_Held.Add(key)) Input.s_PendingDown.Add(key); }
 
-		public static void ReleaseKey(KeyCode key) { if (Input.s_Held.Remove(key)) Input.s_PendingUp.Add(key); }
-
-		public static void PressMouseButton(int button) { PressKey(KeyCode.Mouse0 + button); }
-
-		public static void ReleaseMouseButton(int button) { ReleaseKey(KeyCode.Mouse0 + button); }
-
-		public static void PressButton(string buttonName) { if (Input.s_HeldButtons.Add(buttonName)) Input.s_PendingButtonDown.Add(buttonName); }
-
-		public static void ReleaseButton(string buttonName) { if (Input.s_HeldButtons.Remove(buttonName)) Input.s_PendingButtonUp.Add(buttonName); }
+		public static void ReleaseKey(KeyCode key) { Input.s_Held.Remove(key); }
 
 		public static void SetAxis(string axisName, float value) { Input.s_Axes[axisName] = value; }
-
-		public static void SetTouches(params Touch[] touches) { Input.s_Touches = touches ?? new Touch[0]; }
-
-		public static void SetMousePosition(Vector3 position) { Input.mousePosition = position; }
-
-		/// <summary>Text typed before the next frame (Input.inputString during that frame).</summary>
-		public static void TypeText(string text) { Input.s_PendingString += text; }
 	}
 }

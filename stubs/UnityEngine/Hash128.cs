@@ -10,8 +10,6 @@ namespace UnityEngine
 		ulong m_Low;
 		ulong m_High;
 
-		public bool isValid { get { return m_Low != 0 || m_High != 0; } }
-
 		// Reads up to 32 hex digits in byte order; a missing or non-hex digit counts as 0.
 		public static Hash128 Parse(string hashString)
 		{

@@ -5,90 +5,39 @@ namespace UnityEngine
 {
 	public static class Input
 	{
-		// Held keys (mouse buttons are KeyCode.Mouse0..6), and what was pressed/released since the last frame began.
+		// Held keys (mouse buttons are KeyCode.Mouse0..6), and what was pressed since the last frame began.
 		internal static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
-		internal static readonly HashSet<KeyCode> s_PendingDown = new HashSet<KeyCode>(), s_PendingUp = new HashSet<KeyCode>();
-		static HashSet<KeyCode> s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
-		internal static readonly HashSet<string> s_HeldButtons = new HashSet<string>();
-		internal static readonly HashSet<string> s_PendingButtonDown = new HashSet<string>(), s_PendingButtonUp = new HashSet<string>();
-		static HashSet<string> s_ButtonDown = new HashSet<string>(), s_ButtonUp = new HashSet<string>();
+		internal static readonly HashSet<KeyCode> s_PendingDown = new HashSet<KeyCode>();
+		static HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
 		internal static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
-		internal static Touch[] s_Touches = new Touch[0];
-		internal static string s_PendingString = "";
-		static string s_String = "";
 
 		internal static void Reset()
 		{
-			s_Held.Clear(); s_PendingDown.Clear(); s_PendingUp.Clear(); s_Down.Clear(); s_Up.Clear();
-			s_HeldButtons.Clear(); s_PendingButtonDown.Clear(); s_PendingButtonUp.Clear(); s_ButtonDown.Clear(); s_ButtonUp.Clear();
+			s_Held.Clear(); s_PendingDown.Clear(); s_Down.Clear();
 			s_Axes.Clear();
-			s_Touches = new Touch[0];
-			s_PendingString = s_String = "";
-			mousePosition = Vector3.zero;
-			multiTouchEnabled = true;
 		}
 
-		/// <summary>At the start of each frame: what was pressed/released since the last frame becomes this frame's Down/Up.</summary>
+		/// <summary>At the start of each frame: what was pressed since the last frame becomes this frame's Down.</summary>
 		internal static void NextFrame()
 		{
 			s_Down = new HashSet<KeyCode>(s_PendingDown); s_PendingDown.Clear();
-			s_Up = new HashSet<KeyCode>(s_PendingUp); s_PendingUp.Clear();
-			s_ButtonDown = new HashSet<string>(s_PendingButtonDown); s_PendingButtonDown.Clear();
-			s_ButtonUp = new HashSet<string>(s_PendingButtonUp); s_PendingButtonUp.Clear();
-			s_String = s_PendingString; s_PendingString = "";
 		}
 
 		public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
 
 		public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
 
-		public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key); }
-
 		public static bool GetKey(string name) { return s_Held.Contains(KeyFromName(name)); }
 
 		public static bool GetKeyDown(string name) { return s_Down.Contains(KeyFromName(name)); }
-
-		public static bool GetKeyUp(string name) { return s_Up.Contains(KeyFromName(name)); }
-
-		public static bool GetButton(string buttonName) { return s_HeldButtons.Contains(buttonName); }
-
-		public static bool GetButtonDown(string buttonName) { return s_ButtonDown.Contains(buttonName); }
-
-		public static bool GetButtonUp(string buttonName) { return s_ButtonUp.Contains(buttonName); }
 
 		public static float GetAxis(string axisName) { float v; return s_Axes.TryGetValue(axisName, out v) ? v : 0f; }
 
 		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
-		public static bool GetMouseButton(int button) { return s_Held.Contains(KeyCode.Mouse0 + button); }
-
 		public static bool GetMouseButtonDown(int button) { return s_Down.Contains(KeyCode.Mouse0 + button); }
 
-		public static bool GetMouseButtonUp(int button) { return s_Up.Contains(KeyCode.Mouse0 + button); }
-
-		public static bool anyKey { get { return s_Held.Count > 0 || s_HeldButtons.Count > 0; } }
-
-		public static bool anyKeyDown { get { return s_Down.Count > 0 || s_ButtonDown.Count > 0; } }
-
-		public static string inputString { get { return s_String; } }
-
-		public static Vector3 mousePosition { get; internal set; }
-
-		public static bool mousePresent { get { return true; } }
-
-		public static bool multiTouchEnabled { get; set; } = true;
-
-		public static bool touchSupported { get { return true; } }
-
-		public static int touchCount { get { return s_Touches.Length; } }
-
-		public static Touch[] touches { get { return (Touch[])s_Touches.Clone(); } }
-
-		public static Touch GetTouch(int index) { return s_Touches[index]; }
-
-		public static void ResetInputAxes() { s_Axes.Clear(); s_Held.Clear(); s_HeldButtons.Clear(); }
-
-		public static string[] GetJoystickNames() { return new string[0]; }
+		public static bool anyKeyDown { get { return s_Down.Count > 0; } }
 
 		/// <summary>Unity's key names ("a", "1", "space", "left shift", "up", "[1]", "f1", "joystick button 0", "mouse 0"...).</summary>
 		internal static KeyCode KeyFromName(string name)
@@ -145,35 +94,6 @@ namespace UnityEngine
 			}
 			throw new System.ArgumentException("Input Key named: " + name + " is unknown");
 		}
-	}
-
-	public enum TouchPhase
-	{
-		Began = 0,
-		Moved = 1,
-		Stationary = 2,
-		Ended = 3,
-		Canceled = 4
-	}
-
-	public enum TouchType
-	{
-		Direct = 0,
-		Indirect = 1,
-		Stylus = 2
-	}
-
-	public struct Touch
-	{
-		public int fingerId { get; set; }
-		public Vector2 position { get; set; }
-		public Vector2 rawPosition { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
-		public TouchPhase phase { get; set; }
-		public float pressure { get; set; }
-		public TouchType type { get; set; }
 	}
 
 	public enum KeyCode

@@ -77,7 +77,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
 		public static Matrix4x4 identity
 		{
 			get { return new Matrix4x4(new Vector4(1f, 0f, 0f, 0f), new Vector4(0f, 1f, 0f, 0f), new Vector4(0f, 0f, 1f, 0f), new Vector4(0f, 0f, 0f, 1f)); }
@@ -85,59 +84,6 @@ namespace UnityEngine
 
 		public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
 		public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
-
-		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
-		{
-			Vector3 c0 = q * new Vector3(s.x, 0f, 0f);
-			Vector3 c1 = q * new Vector3(0f, s.y, 0f);
-			Vector3 c2 = q * new Vector3(0f, 0f, s.z);
-			return new Matrix4x4(new Vector4(c0.x, c0.y, c0.z, 0f), new Vector4(c1.x, c1.y, c1.z, 0f), new Vector4(c2.x, c2.y, c2.z, 0f), new Vector4(pos.x, pos.y, pos.z, 1f));
-		}
-
-		public Matrix4x4 inverse { get { return Inverse(this); } }
-
-		public static Matrix4x4 Inverse(Matrix4x4 m)
-		{
-			// Gauss-Jordan elimination with partial pivoting; a singular matrix gives zero, as Unity.
-			float[,] a = new float[4, 8];
-			for (int r = 0; r < 4; r++)
-			{
-				for (int c = 0; c < 4; c++) a[r, c] = m[r, c];
-				a[r, 4 + r] = 1f;
-			}
-			for (int col = 0; col < 4; col++)
-			{
-				int pivot = col;
-				for (int r = col + 1; r < 4; r++)
-					if (Math.Abs(a[r, col]) > Math.Abs(a[pivot, col])) pivot = r;
-				if (Math.Abs(a[pivot, col]) < 1E-12f) return zero;
-				if (pivot != col)
-					for (int c = 0; c < 8; c++) { float t = a[col, c]; a[col, c] = a[pivot, c]; a[pivot, c] = t; }
-				float div = a[col, col];
-				for (int c = 0; c < 8; c++) a[col, c] /= div;
-				for (int r = 0; r < 4; r++)
-				{
-					if (r == col) continue;
-					float f = a[r, col];
-					if (f == 0f) continue;
-					for (int c = 0; c < 8; c++) a[r, c] -= f * a[col, c];
-				}
-			}
-			Matrix4x4 result = new Matrix4x4();
-			for (int r = 0; r < 4; r++)
-				for (int c = 0; c < 4; c++)
-					result[r, c] = a[r, 4 + c];
-			return result;
-		}
-
-		public Vector3 MultiplyPoint(Vector3 point)
-		{
-			float x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-			float y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-			float z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-			float w = 1f / (m30 * point.x + m31 * point.y + m32 * point.z + m33);
-			return new Vector3(x * w, y * w, z * w);
-		}
 
 		public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
 		{

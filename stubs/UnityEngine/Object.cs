@@ -23,12 +23,6 @@ namespace UnityEngine
 			set { Component c = this as Component; if (c is not null && c.m_GameObject is not null) c.m_GameObject.m_Name = value; else m_Name = value; }
 		}
 
-		public HideFlags hideFlags { get; set; }
-
-		public int GetInstanceID() { return m_InstanceID; }
-
-		internal bool IsAlive { get { return !m_Destroyed; } }
-
 		static bool IsNull(Object o) { return o is null || o.m_Destroyed; }
 
 		public static bool operator ==(Object x, Object y)
@@ -80,10 +74,6 @@ namespace UnityEngine
 			}
 			Engine.DestroyNow(obj);
 		}
-
-		public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
-
-		public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
 
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -149,20 +139,6 @@ namespace UnityEngine
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object { return (T[])FindObjectsOfType(typeof(T)); }
-	}
-
-	[Flags]
-	public enum HideFlags
-	{
-		None = 0,
-		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
-		HideAndDontSave = 61
 	}
 
 	public enum SendMessageOptions

@@ -22,10 +22,6 @@ namespace UnityEngine.SceneManagement
 
 		public string path { get { return "Assets/" + name + ".unity"; } }
 
-		public bool isLoaded { get { return m_Handle == Engine.ActiveSceneHandle || m_Handle == Engine.DontDestroyOnLoadScene; } }
-
-		public bool IsValid() { return true; }
-
 		public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
 
 		public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
@@ -37,8 +33,6 @@ namespace UnityEngine.SceneManagement
 
 	public static class SceneManager
 	{
-		public static int sceneCount { get { return 1; } }
-
 		public static int sceneCountInBuildSettings { get { return EngineHost.sceneNames.Length; } }
 
 		public static Scene GetActiveScene() { return new Scene(Engine.ActiveSceneHandle); }

@@ -23,7 +23,6 @@ namespace UnityEngine
 
 	public sealed class SleepTimeout
 	{
-		public const int NeverSleep = -1;
 		public const int SystemSetting = -2;
 	}
 
@@ -49,8 +48,6 @@ namespace UnityEngine
 
 		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
 
-		public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
-
 		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
 
 		public static void SetResolution(int w, int h, bool full, int preferredRefreshRate) { SetResolution(w, h, full); }
@@ -71,11 +68,5 @@ namespace UnityEngine
 		public static string graphicsDeviceVersion { get { return "none"; } }
 
 		public static int graphicsShaderLevel { get { return 30; } }
-
-		public static int graphicsMemorySize { get { return 0; } }
-
-		public static int systemMemorySize { get { return 4096; } }
-
-		public static int processorCount { get { return System.Environment.ProcessorCount; } }
 	}
 }

@@ -30,7 +30,6 @@ namespace UnityEngine
 		public virtual int height { get { return m_Height; } set { m_Height = value; } }
 		public FilterMode filterMode = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
-		public int anisoLevel = 1;
 	}
 
 	public class Texture2D : Texture
@@ -81,16 +80,6 @@ namespace UnityEngine
 		}
 
 		public byte[] EncodeToPNG() { return ImageHeader.EncodePNG(m_Width, m_Height, Pixels); }
-
-		public Color GetPixel(int x, int y) { return Pixels[Index(x, y)]; }
-		public void SetPixel(int x, int y, Color color) { Pixels[Index(x, y)] = color; }
-
-		int Index(int x, int y)
-		{
-			x = Math.Max(0, Math.Min(m_Width - 1, x));
-			y = Math.Max(0, Math.Min(m_Height - 1, y));
-			return y * m_Width + x;
-		}
 
 		public Color[] GetPixels() { return GetPixels(0, 0, m_Width, m_Height); }
 		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -179,9 +168,6 @@ namespace UnityEngine
 		}
 
 		public bool Create() { return true; }
-		public void Release() { }
-		public void DiscardContents() { }
-		public bool IsCreated() { return true; }
 	}
 
 	// Reads the size of a PNG or JPEG image from its header, and writes pixels as a PNG.

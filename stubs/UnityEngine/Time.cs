@@ -40,8 +40,6 @@ namespace UnityEngine
 
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 
-		public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
-
 		public static float unscaledTime { get { return (float)s_UnscaledTime; } }
 
 		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
@@ -55,8 +53,6 @@ namespace UnityEngine
 		public static float maximumDeltaTime { get; set; } = 1f / 3f;
 
 		public static int frameCount { get { return s_FrameCount; } }
-
-		public static int renderedFrameCount { get { return s_FrameCount; } }
 
 		public static int captureFramerate { get; set; }
 

@@ -31,7 +31,6 @@ namespace UnityEngine
 		byte[] m_Bytes = new byte[0];
 		string m_Error;
 		string m_Folder;
-		readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
 		AssetBundle m_AssetBundle;
 		bool m_AssetBundleRead;
 
@@ -46,7 +45,6 @@ namespace UnityEngine
 		public float progress { get { return 1f; } }
 		public string error { get { return m_Error; } }
 		public byte[] bytes { get { return m_Bytes; } }
-		public Dictionary<string, string> responseHeaders { get { return m_Headers; } }
 		public ThreadPriority threadPriority { get; set; }
 
 		public override bool keepWaiting { get { return !isDone; } }
@@ -156,11 +154,6 @@ namespace UnityEngine
 			{
 				using (HttpResponseMessage response = s_Client.Send(new HttpRequestMessage(HttpMethod.Get, uri)))
 				{
-					m_Headers["STATUS"] = "HTTP/" + response.Version + " " + (int)response.StatusCode + " " + response.ReasonPhrase;
-					foreach (KeyValuePair<string, IEnumerable<string>> header in response.Headers)
-						m_Headers[header.Key.ToUpperInvariant()] = string.Join(", ", header.Value);
-					foreach (KeyValuePair<string, IEnumerable<string>> header in response.Content.Headers)
-						m_Headers[header.Key.ToUpperInvariant()] = string.Join(", ", header.Value);
 					MemoryStream body = new MemoryStream();
 					using (Stream s = response.Content.ReadAsStream()) s.CopyTo(body);
 					m_Bytes = body.ToArray();
