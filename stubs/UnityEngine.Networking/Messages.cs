@@ -30,7 +30,7 @@ namespace UnityEngine.Networking
 		}
 	}
 
-	// The engine's own message ids; the game's start above Highest.
+	// The engine's own message ids; the game's start above the engine's highest (47).
 	public class MsgType
 	{
 		public const short Rpc = 2;
@@ -39,6 +39,5 @@ namespace UnityEngine.Networking
 		public const short Connect = 32;
 		public const short Disconnect = 33;
 		public const short Error = 34;
-		public const short Highest = 47;
 	}
 }

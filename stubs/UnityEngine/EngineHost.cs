@@ -86,19 +86,11 @@ namespace UnityEngine
 
 		// ---- scenes and objects ----
 
-		/// <summary>Runs build with Awake/OnEnable held back until it returns, as when a scene is read: fields can be set first.</summary>
-		public static void BuildScene(Action build)
-		{
-			Engine.Suspend();
-			try { build(); }
-			finally { Engine.Resume(); }
-		}
-
 		/// <summary>Loads scene index now (SceneManager.LoadScene waits for the end of the frame).</summary>
 		public static void LoadScene(int index) { Engine.LoadSceneNow(index); }
 
 		/// <summary>A scene object with these components; their empty engine-typed serialized fields get blank objects.
-		/// Awake/OnEnable run when it is complete (or when the enclosing BuildScene/scene creation ends).</summary>
+		/// Awake/OnEnable run when it is complete (or when the enclosing scene creation ends).</summary>
 		public static GameObject CreateObject(string name, params Type[] components)
 		{
 			Engine.Suspend();
