@@ -90,9 +90,9 @@ public static class PhoneGame
 	public const string User = "alice", Password = "secret", PlayerName = "Alice";
 	const int Minute = 60 * 60;
 
-	/// <summary>A new start in folder (a new process: what earlier tests left in static state is put back), from the
-	/// title (a first start takes the first control option and no calibration) to song select, online; with the
-	/// game's StreamingAssets or streamingAssets.</summary>
+	/// <summary>A new start in folder (a new process: what a start before it in the same test left of the player is put
+	/// back), from the title (a first start takes the first control option and no calibration) to song select, online;
+	/// with the game's StreamingAssets or streamingAssets.</summary>
 	public static void StartToSongSelect(string folder, string streamingAssets = null)
 	{
 		Forget();
@@ -112,19 +112,14 @@ public static class PhoneGame
 		Assert.True(GlobalVars.online);
 	}
 
-	/// <summary>Puts back the static state that a new process starts with: no player, no gold, the store not set up.
-	/// The tests call it after their run too, so the next test finds no player logged in.</summary>
-	public static void Forget()
+	/// <summary>Puts back what a login left in static state, as a new process has it: no player, the store not set up
+	/// (between tests FreshProcess does it).</summary>
+	static void Forget()
 	{
 		GlobalVars.playerLogin = false;
 		GlobalVars.playerID = 0;
 		GlobalVars.playerAvatarCustom = false;
-		InGameCredits.GoldCredits = 0;
-		InGameCredits.SilverCredits = 0;
 		InGameCredits.CurrentPlayerID = 0;
-		IAPController.inDialogue = false;
-		AdController.inDialogue = false;
-		AdController.waitingForAdCredit = false;
 		typeof(IAPController).GetField("created", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 	}
 
@@ -159,10 +154,8 @@ public static class PhoneGame
 }
 
 /// <summary>The player's account (issue 23): log in, register, log out, on the phone's mobile menu.</summary>
-public class AccountTests : IDisposable
+public class AccountTests
 {
-	public void Dispose() { PhoneGame.Forget(); }
-
 	static GlobalVars Vars { get { return GlobalVars.instance; } }
 
 	static void ShowsError(string key)

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using TapjoyUnity;
@@ -7,10 +6,8 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>Offers and rewarded videos (issue 25) against the ad stand-ins, which connect but never have an ad.</summary>
-public class AdsTests : IDisposable
+public class AdsTests
 {
-	public void Dispose() { PhoneGame.Forget(); }
-
 	const int Second = 60;
 
 	// StreamingAssets with the ads test song.

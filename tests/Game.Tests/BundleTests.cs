@@ -138,8 +138,6 @@ public class BundleTests
 			EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
 			TestGame.RunUntil(() => Scenes.title.startText.text == Lang.Str("title_start"), Minute, "the version check");
 			Assert.Contains(Data + "Android", server.Requests);
-			GlobalVars.firstStartupValue = 0;
-			Startup.loadCalibration = false;
 			EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
 			TestGame.RunUntil(Scenes.SongSelectReady, 3 * Minute, "song select");
 

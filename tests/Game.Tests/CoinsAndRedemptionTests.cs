@@ -6,7 +6,7 @@ public class CoinsAndRedemptionTests : System.IDisposable
 {
 	public void Dispose()
 	{
-		SongSelectScene.ResetPlayer();
+		SongSelectScene.ResetTicketBoard();
 	}
 
 	[Fact]

@@ -7,7 +7,7 @@ public class DifficultySelectTests : System.IDisposable
 {
 	public void Dispose()
 	{
-		SongSelectScene.ResetPlayer();
+		SongSelectScene.ResetTicketBoard();
 	}
 
 	[Fact]

@@ -35,7 +35,6 @@ public static class GameplaySong
 		string folder = TestGame.Setup();
 		EngineHost.SetFolders(folder, Data(), null, null);
 		EngineHost.frameStep = 1f / Second;
-		Startup.loadCalibration = false;
 		GlobalVars.firstStartupValue = 1;
 		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
 		TestGame.RunUntil(Scenes.SongSelectReady, 120 * Second, "song select");

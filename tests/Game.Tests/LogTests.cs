@@ -12,9 +12,6 @@ public class LogTests
 	static void StartToSongSelect()
 	{
 		TestGame.Setup();
-		GlobalVars.autoplay = false;
-		GlobalVars.firstStartupValue = 0;
-		Startup.loadCalibration = false;
 		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
 		TestGame.RunUntil(Scenes.SongSelectReady, 2 * Minute, "song select");
 	}
@@ -122,19 +119,12 @@ public class LogTests
 		EngineHost.PressKey(KeyCode.LeftShift);
 		Press(KeyCode.U);
 		EngineHost.ReleaseKey(KeyCode.LeftShift);
-		try
-		{
-			Assert.True(GlobalVars.autoplay);
+		Assert.True(GlobalVars.autoplay);
 
-			Scenes.PlaySong("starter", 0);
-			TestGame.RunUntil(() => RenderOptions.instance != null && RenderOptions.instance.ready, Minute, "the song to start");
-			TestGame.RunUntil(() => EvaluationGUI.instance.screenActiveTime > 0, 2 * Minute, "the results");
-			Assert.True(Communications.lastNotesHit > 0);
-			Assert.Equal(0, Communications.lastNotesMissed);
-		}
-		finally
-		{
-			GlobalVars.autoplay = false;
-		}
+		Scenes.PlaySong("starter", 0);
+		TestGame.RunUntil(() => RenderOptions.instance != null && RenderOptions.instance.ready, Minute, "the song to start");
+		TestGame.RunUntil(() => EvaluationGUI.instance.screenActiveTime > 0, 2 * Minute, "the results");
+		Assert.True(Communications.lastNotesHit > 0);
+		Assert.Equal(0, Communications.lastNotesMissed);
 	}
 }

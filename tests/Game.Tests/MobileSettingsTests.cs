@@ -155,16 +155,8 @@ public class MobileSettingsTests
 		Service service = ServiceScene.Open();
 		// A venue name from the server that holds the game's web password.
 		GlobalVars.instance.gamePass = "operator:s3cret@";
-		string venue = GlobalVars.venueName;
 		GlobalVars.venueName = "Arcade operator:s3cret@venue";
-		try
-		{
-			service.MobileSendBugReport();
-		}
-		finally
-		{
-			GlobalVars.venueName = venue;
-		}
+		service.MobileSendBugReport();
 
 		string mail = Assert.Single(EngineHost.openedURLs);
 		Assert.StartsWith("mailto:bugs@rhythm-arcade.example?subject=Mobile%20bug%20report&body=I%27d%20like%20to%20report", mail);

@@ -43,26 +43,17 @@ public class MultiplayerTests : IDisposable
 	{
 		web.Dispose();
 		Fresh();
-		BundleVersionCheck.serverContactSuccess = false;
 	}
 
-	/// <summary>What an earlier game in this process left of the network and of a game (as a new process has it).</summary>
+	/// <summary>What an earlier game in this process left of the network (the stand-in's clients and messages, which
+	/// FreshProcess does not put back) and, for a new start within a test, of the connection; as a new process has it.</summary>
 	static void Fresh()
 	{
 		foreach (NetworkClient client in NetworkClient.allClients.ToArray())
 			client.Shutdown();
 		NetworkClient.sent.Clear();
 		GlobalVars.online = false;
-		GlobalVars.onServer = false;
-		GlobalVars.netGameCom = null;
-		GlobalVars.netPlayerCom = null;
-		GlobalVars.replay = false;
-		GlobalVars.loadingScreenShowing = false;
-		GlobalVars.timerRemaining = 0;
 		SongSelect.timeUntilMultiGame = 0;
-		GameplayGUI.finalizeNetstats = false;
-		GameplayGUI.playerRank = 0;
-		Communications.lastMultiWin = 0;
 	}
 
 	[Fact]

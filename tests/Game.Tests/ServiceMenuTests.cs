@@ -20,7 +20,6 @@ public static class ServiceScene
 	{
 		TestGame.Setup();
 		GlobalVars.firstStartupValue = 1;
-		Startup.loadCalibration = false;
 		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
 		TestGame.RunUntil(Scenes.SongSelectReady, 2 * Minute, "song select");
 		InputOptions.instance.LoadServiceMenu();
@@ -193,20 +192,12 @@ public class ServiceMenuTests
 		Service service = ServiceScene.OpenWithCabinetKeys();
 		// A venue name from the server that holds the game's web password.
 		GlobalVars.instance.gamePass = "operator:s3cret@";
-		string venue = GlobalVars.venueName;
 		GlobalVars.venueName = "Arcade operator:s3cret@venue";
-		try
-		{
-			// Holding back while pressing enter opens the debug page from any row.
-			ServiceScene.Tap(Back, Enter);
-			Assert.Equal(6, Service.activeMenuPage);
-			Assert.Contains("Arcade ___:___@venue", service.debugText.text);
-			Assert.DoesNotContain("s3cret", service.debugText.text);
-		}
-		finally
-		{
-			GlobalVars.venueName = venue;
-		}
+		// Holding back while pressing enter opens the debug page from any row.
+		ServiceScene.Tap(Back, Enter);
+		Assert.Equal(6, Service.activeMenuPage);
+		Assert.Contains("Arcade ___:___@venue", service.debugText.text);
+		Assert.DoesNotContain("s3cret", service.debugText.text);
 
 		ServiceScene.Tap(Enter);
 		Assert.Equal(0, Service.activeMenuPage);

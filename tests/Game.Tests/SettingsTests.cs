@@ -13,8 +13,6 @@ public class SettingsTests
 	{
 		Scenes.Setup(persistent);
 		EngineHost.deviceModel = deviceModel;
-		GlobalVars.firstStartupValue = 0;
-		Startup.loadCalibration = false;
 		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
 		TestGame.RunUntil(() => SceneManager.GetActiveScene().buildIndex == HelperConsts.SELECT_SCENE, 2 * Minute, "song select");
 	}

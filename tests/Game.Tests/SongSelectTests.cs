@@ -34,11 +34,14 @@ public static class SongSelectScene
 	{
 		Scenes.Setup(folder);
 		EngineHost.SetFolders(folder, Data(), null, null);
-		ResetPlayer();
+		ResetTicketBoard();
+		// A start again within a test: what the last one left in static fields (between tests FreshProcess puts them back).
+		GlobalVars.timeInactive = 0;
+		GlobalVars.popularSonglist = null;
+		SongInfo.freeSongList = null;
 		if (beforeStart != null)
 			beforeStart();
 		SaveData.Save();
-		Startup.loadCalibration = false;
 		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
 		WaitForSongSelect();
 	}
@@ -49,30 +52,12 @@ public static class SongSelectScene
 		TestGame.RunUntil(() => Scenes.SongSelectReady() && !GlobalVars.loadingScreenShowing, 2 * Minute, "song select");
 	}
 
-	/// <summary>What lives in static fields between tests: the player, his credits, the ticket board and the cached
-	/// lists; put back before each test of song select and after it.</summary>
-	public static void ResetPlayer()
+	/// <summary>The ticket board (a stand-in, whose static fields FreshProcess does not put back) as a new machine has
+	/// it; put back before each test of song select and after it.</summary>
+	public static void ResetTicketBoard()
 	{
-		GlobalVars.online = false;
-		GlobalVars.timeInactive = 0;
-		GlobalVars.machineInactive = false;
-		GlobalVars.playerLogin = false;
-		GlobalVars.playerID = 0;
-		GlobalVars.playerLevel = 0;
-		GlobalVars.playerUnlockAll = false;
-		GlobalVars.creditMax = 0;
-		GlobalVars.redemptionSpinsDue = 0;
-		GlobalVars.currentTicketValue = 0;
-		GlobalVars.popularSonglist = null;
-		TranslateSM.receivedPopularSongs = false;
-		InGameCredits.ArcadeCredits = 0;
-		GlobalVars.extraCreditCounter = 0;
-		InGameCredits.GoldCredits = 0;
-		InGameCredits.SilverCredits = 0;
-		InGameCredits.CreditDefault = 1;
 		Redemption.answer = 65535;
 		Redemption.handedOut.Clear();
-		SongInfo.freeSongList = null;
 	}
 
 	/// <summary>Reloads song select as the game does on leaving a game (the transition scene, then scene 2).</summary>
@@ -142,7 +127,7 @@ public class SongSelectTests : IDisposable
 {
 	public void Dispose()
 	{
-		SongSelectScene.ResetPlayer();
+		SongSelectScene.ResetTicketBoard();
 	}
 
 	[Fact]

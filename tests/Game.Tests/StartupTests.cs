@@ -52,7 +52,6 @@ public class StartupTests
 		SaveData.SetInt("test-io", 5);
 		SaveData.Save();
 		GlobalVars.firstStartupValue = preset;
-		Startup.loadCalibration = false;
 		System.Collections.Generic.List<string> shown = new System.Collections.Generic.List<string>();
 		TextDisplay.onTextChanged = (text, value) => { if (text == Scenes.startup.loadingLog) shown.Add(value); };
 		try

@@ -9,10 +9,8 @@ using Xunit;
 
 /// <summary>The store (issue 24): coin packs through the store stand-in, songs and song packs bought with gold from
 /// the store backend, played by TestServer with the credits server.</summary>
-public class StoreTests : IDisposable
+public class StoreTests
 {
-	public void Dispose() { PhoneGame.Forget(); }
-
 	/// <summary>The backend's products: the song shown at song select (id 10) and its unlock (11, owned), another
 	/// song (12, owned), a third (13), and a pack of 12 and 13 (20) on a half-price sale.</summary>
 	class Backend

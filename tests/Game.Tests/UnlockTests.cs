@@ -70,7 +70,7 @@ public class UnlockTests : System.IDisposable
 {
 	public void Dispose()
 	{
-		SongSelectScene.ResetPlayer();
+		SongSelectScene.ResetTicketBoard();
 	}
 
 	const string UserData = "/access/unsecure/getusersongdata.php";
