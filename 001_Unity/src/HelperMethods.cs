@@ -107,10 +107,6 @@ public static class HelperMethods {
 		return hash.ToString();
 	}
 
-	public static void ConsoleLog(string message) {
-		Debug.Log(message);
-	}
-
 	/// <summary>
 	/// The player name in a net stat; a stat with no name gives "P" and the player's place.
 	/// </summary>

@@ -3,8 +3,8 @@ using TMPro;
 
 /// <summary>
 /// One confirmation dialog of the store: a question, and for a product its name and cost. The
-/// accept and decline buttons call Accept and Decline, which close the dialog and run the
-/// delegate given to Set.
+/// accept button calls Accept and the decline button Hide(true); each closes the dialog and runs
+/// its delegate given to Set.
 /// </summary>
 public class UIConfirmPopup : MonoBehaviour
 {
@@ -62,10 +62,5 @@ public class UIConfirmPopup : MonoBehaviour
 		gameObject.SetActive(false);
 		if (accept != null)
 			accept();
-	}
-
-	public void Decline()
-	{
-		Hide(true);
 	}
 }
