@@ -4,7 +4,7 @@ using System;
 namespace CodeStage.AntiCheat.ObscuredTypes
 {
 	[Serializable]
-	public struct ObscuredInt : IEquatable<ObscuredInt>, IComparable<ObscuredInt>, IFormattable
+	public struct ObscuredInt : IEquatable<ObscuredInt>
 	{
 		private int value;
 
@@ -23,16 +23,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 			return obscured.value;
 		}
 
-		public static ObscuredInt operator ++(ObscuredInt obscured)
-		{
-			return new ObscuredInt(obscured.value + 1);
-		}
-
-		public static ObscuredInt operator --(ObscuredInt obscured)
-		{
-			return new ObscuredInt(obscured.value - 1);
-		}
-
 		public bool Equals(ObscuredInt other)
 		{
 			return value == other.value;
@@ -48,24 +38,9 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 			return value.GetHashCode();
 		}
 
-		public int CompareTo(ObscuredInt other)
-		{
-			return value.CompareTo(other.value);
-		}
-
 		public override string ToString()
 		{
 			return value.ToString();
-		}
-
-		public string ToString(string format)
-		{
-			return value.ToString(format);
-		}
-
-		public string ToString(string format, IFormatProvider provider)
-		{
-			return value.ToString(format, provider);
 		}
 	}
 
@@ -119,11 +94,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		private ObscuredString(string value)
 		{
 			this.value = value;
-		}
-
-		public int Length
-		{
-			get { return value.Length; }
 		}
 
 		public static implicit operator ObscuredString(string value)

@@ -15,18 +15,10 @@ namespace UnityEngine.Networking
 		public short msgType;
 		public NetworkConnection conn;
 		public NetworkReader reader;
-		public int channelId;
 
 		public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
 		{
-			TMsg msg = new TMsg();
-			msg.Deserialize(reader);
-			return msg;
-		}
-
-		public void ReadMessage<TMsg>(TMsg msg) where TMsg : MessageBase
-		{
-			msg.Deserialize(reader);
+			return reader.ReadMessage<TMsg>();
 		}
 	}
 

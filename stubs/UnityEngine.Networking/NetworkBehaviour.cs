@@ -22,13 +22,11 @@ namespace UnityEngine.Networking
 
 		NetworkIdentity identity { get { return GetComponent<NetworkIdentity>(); } }
 
-		public bool isServer { get { NetworkIdentity id = identity; return id != null && id.isServer; } }
 		public bool isClient { get { NetworkIdentity id = identity; return id != null && id.isClient; } }
 		public bool isLocalPlayer { get { NetworkIdentity id = identity; return id != null && id.isLocalPlayer; } }
 		public bool hasAuthority { get { NetworkIdentity id = identity; return id != null && id.hasAuthority; } }
 		public NetworkInstanceId netId { get { NetworkIdentity id = identity; return id == null ? NetworkInstanceId.Zero : id.netId; } }
 		public NetworkConnection connectionToServer { get { NetworkIdentity id = identity; return id == null ? null : id.connectionToServer; } }
-		public NetworkConnection connectionToClient { get { NetworkIdentity id = identity; return id == null ? null : id.connectionToClient; } }
 
 		protected uint syncVarDirtyBits { get { return m_SyncVarDirtyBits; } }
 

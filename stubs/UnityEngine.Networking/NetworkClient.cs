@@ -46,9 +46,6 @@ namespace UnityEngine.Networking
 		Dictionary<short, NetworkMessageDelegate> m_Handlers = new Dictionary<short, NetworkMessageDelegate>();
 		bool m_Connecting;
 
-		public string serverIp = "";
-		public int serverPort;
-
 		public NetworkConnection connection { get; private set; }
 
 		public bool isConnected { get; private set; }
@@ -63,13 +60,10 @@ namespace UnityEngine.Networking
 			m_Handlers[msgType] = handler;
 		}
 
-		public void Connect(string serverIp, int serverPort)
+		public void Connect()
 		{
-			this.serverIp = serverIp;
-			this.serverPort = serverPort;
 			connection = new NetworkConnection();
 			connection.connectionId = 1;
-			connection.address = serverIp;
 			isConnected = false;
 			m_Connecting = true;
 			if (!s_Clients.Contains(this))

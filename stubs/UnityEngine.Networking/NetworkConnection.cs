@@ -6,9 +6,7 @@ namespace UnityEngine.Networking
 	{
 		public int hostId;
 		public int connectionId;
-		public string address;
 		public bool isConnected;
-		public bool isReady;
 
 		public virtual bool Send(short msgType, MessageBase msg)
 		{

@@ -5,18 +5,15 @@ namespace UnityEngine.Networking
 	public class NetworkIdentity : MonoBehaviour
 	{
 		public NetworkInstanceId netId { get; set; }
-		public bool isServer { get; set; }
 		public bool isClient { get; set; }
 		public bool isLocalPlayer { get; set; }
 		public bool hasAuthority { get; set; }
 		public NetworkConnection connectionToServer { get; set; }
-		public NetworkConnection connectionToClient { get; set; }
 	}
 
 	[System.Serializable]
 	public struct NetworkInstanceId
 	{
-		public static NetworkInstanceId Invalid = new NetworkInstanceId(uint.MaxValue);
 		public static NetworkInstanceId Zero = new NetworkInstanceId(0);
 
 		readonly uint m_Value;
@@ -24,8 +21,6 @@ namespace UnityEngine.Networking
 		public NetworkInstanceId(uint value) { m_Value = value; }
 
 		public uint Value { get { return m_Value; } }
-
-		public bool IsEmpty() { return m_Value == 0; }
 
 		public override int GetHashCode() { return (int)m_Value; }
 

@@ -5,28 +5,16 @@ namespace UnityEngine.Networking
 {
 	public class NetworkManager : MonoBehaviour
 	{
-		public static NetworkManager singleton;
-
-		public string networkAddress = "localhost";
-		public int networkPort = 7777;
-		public bool dontDestroyOnLoad = true;
 		public NetworkClient client;
-		public bool isNetworkActive;
 
 		protected void Awake()
 		{
-			if (singleton != null && singleton != this)
-				return;
-			singleton = this;
-			if (dontDestroyOnLoad)
-				DontDestroyOnLoad(gameObject);
+			DontDestroyOnLoad(gameObject);
 		}
 
 		// A client made earlier is connected again and keeps the handlers registered on it.
 		public NetworkClient StartClient()
 		{
-			if (singleton == null)
-				singleton = this;
 			if (client == null)
 			{
 				client = new NetworkClient();
@@ -34,22 +22,17 @@ namespace UnityEngine.Networking
 				client.RegisterHandler(MsgType.Disconnect, OnClientDisconnectInternal);
 				client.RegisterHandler(MsgType.Error, OnClientErrorInternal);
 			}
-			client.Connect(networkAddress, networkPort);
-			isNetworkActive = true;
-			OnStartClient(client);
+			client.Connect();
 			return client;
 		}
 
 		public void StopClient()
 		{
-			OnStopClient();
 			if (client != null)
 			{
-				client.Disconnect();
 				client.Shutdown();
 				client = null;
 			}
-			isNetworkActive = false;
 		}
 
 		void OnClientConnectInternal(NetworkMessage netMsg)
@@ -69,7 +52,6 @@ namespace UnityEngine.Networking
 
 		public virtual void OnClientConnect(NetworkConnection conn)
 		{
-			conn.isReady = true;
 		}
 
 		public virtual void OnClientDisconnect(NetworkConnection conn)
@@ -78,14 +60,6 @@ namespace UnityEngine.Networking
 		}
 
 		public virtual void OnClientError(NetworkConnection conn, int errorCode)
-		{
-		}
-
-		public virtual void OnStartClient(NetworkClient client)
-		{
-		}
-
-		public virtual void OnStopClient()
 		{
 		}
 	}

@@ -10,15 +10,9 @@ namespace UnityEngine.Networking
 		byte[] m_Buffer;
 		int m_Position;
 
-		public NetworkReader() { m_Buffer = new byte[0]; }
-
 		public NetworkReader(byte[] buffer) { m_Buffer = buffer; }
 
 		public NetworkReader(NetworkWriter writer) { m_Buffer = writer.ToArray(); }
-
-		public uint Position { get { return (uint)m_Position; } }
-
-		public int Length { get { return m_Buffer.Length; } }
 
 		public byte ReadByte()
 		{
@@ -51,16 +45,6 @@ namespace UnityEngine.Networking
 			string value = Encoding.UTF8.GetString(m_Buffer, m_Position, count);
 			m_Position += count;
 			return value;
-		}
-
-		public byte[] ReadBytes(int count)
-		{
-			if (count < 0 || m_Position + count > m_Buffer.Length)
-				throw new IndexOutOfRangeException("NetworkReader:ReadBytes out of range: " + count);
-			byte[] bytes = new byte[count];
-			Array.Copy(m_Buffer, m_Position, bytes, 0, count);
-			m_Position += count;
-			return bytes;
 		}
 
 		public NetworkInstanceId ReadNetworkId() { return new NetworkInstanceId(ReadPackedUInt32()); }

@@ -1,7 +1,5 @@
 // Stand-in for the Unity engine's networking layer (UNET), not the engine itself: NetworkTransport, NetworkServer,
 // NetworkCRC. No transport runs here and this process is never the server.
-using System.Collections.Generic;
-
 namespace UnityEngine.Networking
 {
 	public class NetworkTransport
@@ -21,11 +19,9 @@ namespace UnityEngine.Networking
 
 	public class NetworkCRC
 	{
-		public static readonly Dictionary<string, int> scripts = new Dictionary<string, int>();
-
+		// The behaviours' checksums are compared with a server's on connecting; with none here nothing is kept.
 		public static void RegisterBehaviour(string name, int channel)
 		{
-			scripts[name] = channel;
 		}
 	}
 }

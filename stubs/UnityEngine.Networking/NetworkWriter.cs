@@ -12,10 +12,6 @@ namespace UnityEngine.Networking
 
 		public NetworkWriter() { m_Buffer = new byte[64]; }
 
-		public NetworkWriter(byte[] buffer) { m_Buffer = buffer; }
-
-		public short Position { get { return (short)m_Position; } }
-
 		public byte[] ToArray()
 		{
 			byte[] copy = new byte[m_Position];
@@ -44,7 +40,6 @@ namespace UnityEngine.Networking
 		public void Write(short value) { WriteLittleEndian((ushort)value, 2); }
 		public void Write(ushort value) { WriteLittleEndian(value, 2); }
 		public void Write(int value) { WriteLittleEndian((uint)value, 4); }
-		public void Write(uint value) { WriteLittleEndian(value, 4); }
 		public void Write(float value) { WriteLittleEndian(BitConverter.SingleToUInt32Bits(value), 4); }
 		public void Write(double value) { WriteLittleEndian(BitConverter.DoubleToUInt64Bits(value), 8); }
 		public void Write(bool value) { Write((byte)(value ? 1 : 0)); }
@@ -71,8 +66,6 @@ namespace UnityEngine.Networking
 		}
 
 		public void Write(NetworkInstanceId value) { WritePackedUInt32(value.Value); }
-
-		public void Write(MessageBase msg) { msg.Serialize(this); }
 
 		// 0-240 in one byte; up to 2287 in two; up to 67823 in three; otherwise a marker (250, 251) and 3 or 4 bytes.
 		public void WritePackedUInt32(uint value)

@@ -26,17 +26,6 @@ namespace UnityScript.Lang
 			set { items[index] = value; }
 		}
 
-		// A built-in array of the given element type with the same items in the same order.
-		public System.Array ToBuiltin(Type type)
-		{
-			System.Array result = System.Array.CreateInstance(type, items.Count);
-			for (int i = 0; i < items.Count; i++)
-			{
-				result.SetValue(items[i], i);
-			}
-			return result;
-		}
-
 		public IEnumerator GetEnumerator()
 		{
 			return items.GetEnumerator();

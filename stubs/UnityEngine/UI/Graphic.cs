@@ -13,12 +13,8 @@ namespace UnityEngine.UI
 		Material m_Material;
 		static Material s_DefaultGraphicMaterial;
 
-		public static Material defaultGraphicMaterial { get { return s_DefaultGraphicMaterial ?? (s_DefaultGraphicMaterial = new Material((Shader)null) { name = "Default UI Material" }); } }
-
-		public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
-
-		// As in Unity, a graphic with no material of its own reads the default one.
-		public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { m_Material = value; } }
+		// As in Unity, a graphic with no material of its own reads the default one, shared by all.
+		public virtual Material material { get { return m_Material != null ? m_Material : s_DefaultGraphicMaterial ?? (s_DefaultGraphicMaterial = new Material((Shader)null) { name = "Default UI Material" }); } set { m_Material = value; } }
 
 		// RequireComponent gives the object a RectTransform in place of its Transform.
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
