@@ -14,8 +14,6 @@ namespace UnityEngine
 		public T Get<T>(string fieldName) { throw NoDevice(); }
 		public T GetStatic<T>(string fieldName) { throw NoDevice(); }
 		public T Call<T>(string methodName, params object[] args) { throw NoDevice(); }
-		public void Call(string methodName, params object[] args) { throw NoDevice(); }
-		public T CallStatic<T>(string methodName, params object[] args) { throw NoDevice(); }
 		public void Dispose() { }
 
 		static Exception NoDevice() { return new Exception("JNI: the Android runtime is only available on an Android device"); }

@@ -18,9 +18,7 @@ namespace UnityEngine
 	{
 		public static event LogCallback logMessageReceived;
 
-		public static event LogCallback logMessageReceivedThreaded;
-
-		internal static void ClearLogHandlers() { logMessageReceived = null; logMessageReceivedThreaded = null; }
+		internal static void ClearLogHandlers() { logMessageReceived = null; }
 
 		static bool s_InLogCallback;
 
@@ -28,13 +26,8 @@ namespace UnityEngine
 		{
 			if (s_InLogCallback) return;
 			s_InLogCallback = true;
-			try
-			{
-				try { if (logMessageReceivedThreaded != null) logMessageReceivedThreaded(condition, stackTrace, type); }
-				catch (Exception e) { if (EngineHost.logEcho) Console.WriteLine("[log handler] " + e); }
-				try { if (logMessageReceived != null) logMessageReceived(condition, stackTrace, type); }
-				catch (Exception e) { if (EngineHost.logEcho) Console.WriteLine("[log handler] " + e); }
-			}
+			try { if (logMessageReceived != null) logMessageReceived(condition, stackTrace, type); }
+			catch (Exception e) { if (EngineHost.logEcho) Console.WriteLine("[log handler] " + e); }
 			finally { s_InLogCallback = false; }
 		}
 
@@ -44,38 +37,17 @@ namespace UnityEngine
 
 		public static string dataPath { get { return EngineHost.dataPath; } }
 
-		public static string temporaryCachePath { get { return EngineHost.temporaryCachePath; } }
-
 		public static RuntimePlatform platform { get { return EngineHost.platform; } }
 
-		public static bool isPlaying { get { return true; } }
-
-		public static string version { get; set; } = "1.0";
-
 		public static string unityVersion { get { return "2017.4.0f1"; } }
-
-		public static string identifier { get { return EngineHost.identifier; } }
-
-		public static string productName { get; set; } = "Game";
-
-		public static NetworkReachability internetReachability { get { return EngineHost.internetReachability; } }
 
 		public static SystemLanguage systemLanguage { get { return EngineHost.systemLanguage; } }
 
 		public static int targetFrameRate { get; set; } = -1;
 
-		public static bool runInBackground { get; set; }
-
 		public static void OpenURL(string url) { EngineHost.openedURLs.Add(url); }
 
 		public static void Quit() { EngineHost.quitRequested = true; }
-	}
-
-	public enum NetworkReachability
-	{
-		NotReachable = 0,
-		ReachableViaCarrierDataNetwork = 1,
-		ReachableViaLocalAreaNetwork = 2
 	}
 
 	public enum RuntimePlatform

@@ -80,7 +80,6 @@ namespace UnityEngine
 		}
 
 		public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
-		public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
 		public Object LoadAsset(string name, Type type)
 		{
 			string path = Find(name);
@@ -95,18 +94,6 @@ namespace UnityEngine
 		}
 
 		public AssetBundleRequest LoadAssetAsync(string name, Type type) { return new AssetBundleRequest(LoadAsset(name, type)); }
-
-		public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
-		public Object[] LoadAllAssets(Type type)
-		{
-			List<Object> assets = new List<Object>();
-			foreach (string path in new List<string>(m_Files.Keys))
-			{
-				Object asset = LoadAsset(path, type);
-				if (asset != null) assets.Add(asset);
-			}
-			return assets.ToArray();
-		}
 
 		public void Unload(bool unloadAllLoadedObjects)
 		{
@@ -123,7 +110,7 @@ namespace UnityEngine
 			Object asset;
 			if (string.Equals(assetName, "AssetBundleManifest", StringComparison.OrdinalIgnoreCase))
 			{
-				asset = new AssetBundleManifest(new TextAsset(bytes).text);
+				asset = new AssetBundleManifest(TextAsset.Decode(bytes));
 			}
 			else
 			{
@@ -164,7 +151,6 @@ namespace UnityEngine
 		internal AssetBundleRequest(Object asset)
 		{
 			m_Asset = asset;
-			Complete();
 		}
 
 		public Object asset { get { return m_Asset; } }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (not the engine itself): AudioClip. Nothing is heard: a clip holds the length,
-// sample count, rate and channels read from its file's header (WAV or Ogg Vorbis).
+// sample count and rate read from its file's header (WAV or Ogg Vorbis).
 using System;
 using System.Text;
 
@@ -10,15 +10,12 @@ namespace UnityEngine
 	public sealed class AudioClip : Object
 	{
 		int m_Samples;
-		int m_Channels = 2;
 		int m_Frequency = 44100;
-		AudioDataLoadState m_LoadState = AudioDataLoadState.Loaded;
 
 		public int samples { get { return m_Samples; } }
-		public int channels { get { return m_Channels; } }
 		public int frequency { get { return m_Frequency; } }
 		public float length { get { return m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f; } }
-		public AudioDataLoadState loadState { get { return m_LoadState; } }
+		public AudioDataLoadState loadState { get { return AudioDataLoadState.Loaded; } }
 
 		// A clip made by code: lengthSamples samples per channel, silent.
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
@@ -26,7 +23,6 @@ namespace UnityEngine
 			AudioClip clip = new AudioClip();
 			clip.name = name;
 			clip.m_Samples = lengthSamples;
-			clip.m_Channels = channels;
 			clip.m_Frequency = frequency;
 			return clip;
 		}
@@ -52,7 +48,6 @@ namespace UnityEngine
 				int body = pos + 8;
 				if (id == "fmt " && body + 16 <= d.Length)
 				{
-					m_Channels = BitConverter.ToUInt16(d, body + 2);
 					m_Frequency = (int)BitConverter.ToUInt32(d, body + 4);
 					blockAlign = BitConverter.ToUInt16(d, body + 12);
 				}
@@ -71,11 +66,10 @@ namespace UnityEngine
 		bool ReadOgg(byte[] d)
 		{
 			if (d == null || d.Length < 58 || Tag(d, 0) != "OggS") return false;
-			// The first page holds the Vorbis identification header: channels and sample rate.
+			// The first page holds the Vorbis identification header with the sample rate.
 			int segments = d[26];
 			int packet = 27 + segments;
 			if (packet + 16 > d.Length || d[packet] != 1 || Encoding.ASCII.GetString(d, packet + 1, 6) != "vorbis") return false;
-			m_Channels = d[packet + 11];
 			m_Frequency = (int)BitConverter.ToUInt32(d, packet + 12);
 			// The last page's granule position is the number of samples per channel.
 			for (int i = d.Length - 27; i >= 0; i--)

@@ -20,27 +20,14 @@ namespace UnityEngine
 		}
 	}
 
-	public enum AudioSpeakerMode { Raw = 0, Mono = 1, Stereo = 2, Quad = 3, Surround = 4, Mode5point1 = 5, Mode7point1 = 6, Prologic = 7 }
-
 	public struct AudioConfiguration
 	{
-		public AudioSpeakerMode speakerMode;
 		public int dspBufferSize;
-		public int sampleRate;
-		public int numRealVoices;
-		public int numVirtualVoices;
 	}
 
 	public sealed class AudioSettings
 	{
-		static AudioConfiguration s_Config = new AudioConfiguration
-		{
-			speakerMode = AudioSpeakerMode.Stereo,
-			dspBufferSize = 1024,
-			sampleRate = 44100,
-			numRealVoices = 32,
-			numVirtualVoices = 512
-		};
+		static AudioConfiguration s_Config = new AudioConfiguration { dspBufferSize = 1024 };
 
 		public static AudioConfiguration GetConfiguration() { return s_Config; }
 

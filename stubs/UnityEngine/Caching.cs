@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	public sealed class Caching
 	{
-		static readonly Dictionary<string, string> s_Versions = new Dictionary<string, string>();
+		static readonly Dictionary<string, Hash128> s_Versions = new Dictionary<string, Hash128>();
 
 		public static bool ready { get { return true; } }
 
@@ -16,17 +16,12 @@ namespace UnityEngine
 			return true;
 		}
 
-		public static bool ClearCache() { return CleanCache(); }
-
-		public static bool IsVersionCached(string url, Hash128 hash) { return IsCached(url, hash.ToString()); }
-		public static bool IsVersionCached(string url, int version) { return IsCached(url, version.ToString()); }
-
-		static bool IsCached(string url, string version)
+		public static bool IsVersionCached(string url, Hash128 hash)
 		{
-			string cached;
-			return url != null && s_Versions.TryGetValue(url, out cached) && cached == version;
+			Hash128 cached;
+			return url != null && s_Versions.TryGetValue(url, out cached) && cached == hash;
 		}
 
-		internal static void Record(string url, string version) { s_Versions[url] = version; }
+		internal static void Record(string url, Hash128 hash) { s_Versions[url] = hash; }
 	}
 }

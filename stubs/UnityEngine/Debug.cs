@@ -5,8 +5,6 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return EngineHost.isDebugBuild; } }
-
 		static void Write(LogType type, object message, string stackTrace)
 		{
 			string text = message == null ? "Null" : message.ToString();
@@ -18,28 +16,10 @@ namespace UnityEngine
 
 		public static void Log(object message) { Write(LogType.Log, message, null); }
 
-		public static void Log(object message, Object context) { Write(LogType.Log, message, null); }
-
 		public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
-
-		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, null); }
 
 		public static void LogError(object message) { Write(LogType.Error, message, null); }
 
-		public static void LogError(object message, Object context) { Write(LogType.Error, message, null); }
-
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? ""); }
-
-		public static void LogException(Exception exception, Object context) { LogException(exception); }
-
-		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
-
-		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message, null); }
-
-		public static void Assert(bool condition, object message, Object context) { Assert(condition, message); }
-
-		public static void LogAssertion(object message) { Write(LogType.Assert, message, null); }
-
-		public static void Break() { }
 	}
 }

@@ -20,15 +20,13 @@ namespace UnityEngine
 		static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
 		static readonly List<DestroyEntry> s_Destroys = new List<DestroyEntry>();
-		static readonly List<SceneLoad> s_SceneLoads = new List<SceneLoad>();
+		static readonly List<int> s_SceneLoads = new List<int>();
 		static readonly List<GameObject> s_Pending = new List<GameObject>();
 		static int s_Suspend;
-		static long s_FixedStep;
 		static bool s_QuitSent;
 
 		sealed class InvokeEntry { public MonoBehaviour owner; public string name; public double due; public float rate; public int frame; public bool dead; }
 		sealed class DestroyEntry { public Object obj; public double at; }
-		sealed class SceneLoad { public int index; public AsyncOperation op; }
 
 		internal static void Reset()
 		{
@@ -39,7 +37,7 @@ namespace UnityEngine
 			}
 			s_GameObjects.Clear(); s_Behaviours.Clear(); s_StartQueue.Clear(); s_Coroutines.Clear(); s_Invokes.Clear();
 			s_Destroys.Clear(); s_SceneLoads.Clear(); s_Pending.Clear();
-			s_Suspend = 0; s_FixedStep = 0; s_QuitSent = false; ActiveSceneHandle = 0;
+			s_Suspend = 0; s_QuitSent = false; ActiveSceneHandle = 0;
 			Object.ResetIds();
 		}
 
@@ -52,7 +50,7 @@ namespace UnityEngine
 			for (int i = 0; i < s_GameObjects.Count; i++)
 			{
 				GameObject go = s_GameObjects[i];
-				if (!go.m_Destroyed && !go.IsAssetTree) yield return go;
+				if (!go.m_Destroyed) yield return go;
 			}
 		}
 
@@ -265,13 +263,8 @@ namespace UnityEngine
 				{
 					if (++steps > 50) { Time.s_FixedTime = Time.s_Time; break; }
 					Time.s_FixedTime += fdt;
-					s_FixedStep++;
 					Time.s_InFixedStep = true;
-					try
-					{
-						RunPhase("FixedUpdate");
-						ResumeCoroutines(Phase.Fixed);
-					}
+					try { RunPhase("FixedUpdate"); }
 					finally { Time.s_InFixedStep = false; }
 				}
 			}
@@ -279,12 +272,6 @@ namespace UnityEngine
 			RunPhase("Update");
 			RunInvokes();
 			ResumeCoroutines(Phase.Main);
-			Action tick = EngineHost.frameTick;
-			if (tick != null)
-			{
-				try { tick(); }
-				catch (Exception e) { Debug.LogException(e); }
-			}
 			RunPhase("LateUpdate");
 			ResumeCoroutines(Phase.EndOfFrame);
 			RunDestroys();
@@ -301,7 +288,7 @@ namespace UnityEngine
 
 		// ---- coroutines ----
 
-		enum Phase { Fixed, Main, EndOfFrame }
+		enum Phase { Main, EndOfFrame }
 
 		internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine, string methodName)
 		{
@@ -337,16 +324,14 @@ namespace UnityEngine
 			c.m_WaitObject = y;
 			c.m_Wait = Coroutine.Wait.NextFrame;
 			if (y == null) return;
-			if (y is IEngineWaitable || y is CustomYieldInstruction) c.m_Wait = Coroutine.Wait.Custom;
+			if (y is CustomYieldInstruction) c.m_Wait = Coroutine.Wait.Custom;
 			else if (y is WaitForSeconds ws)
 			{
 				c.m_Wait = Coroutine.Wait.Seconds;
 				c.m_Until = (Time.s_InFixedStep ? Time.s_FixedTime : Time.s_Time) + ws.m_Seconds;
 			}
-			else if (y is WaitForFixedUpdate) { c.m_Wait = Coroutine.Wait.Fixed; c.m_FixedStep = s_FixedStep; }
 			else if (y is WaitForEndOfFrame) c.m_Wait = Coroutine.Wait.EndOfFrame;
 			else if (y is Coroutine co) WaitFor(c, co);
-			else if (y is AsyncOperation) c.m_Wait = Coroutine.Wait.Async;
 			else if (y is IEnumerator nested) WaitFor(c, StartCoroutine(c.m_Owner, nested, null));
 		}
 
@@ -373,13 +358,9 @@ namespace UnityEngine
 			}
 		}
 
-		static bool KeepWaiting(object o)
+		static bool KeepWaiting(CustomYieldInstruction y)
 		{
-			try
-			{
-				if (o is IEngineWaitable w) return w.keepWaiting;
-				if (o is CustomYieldInstruction cy) return cy.keepWaiting;
-			}
+			try { return y.keepWaiting; }
 			catch (Exception e) { Debug.LogException(e); }
 			return false;
 		}
@@ -398,9 +379,7 @@ namespace UnityEngine
 				{
 					case Coroutine.Wait.NextFrame: ready = phase == Phase.Main && later; break;
 					case Coroutine.Wait.Seconds: ready = phase == Phase.Main && later && Time.s_Time >= c.m_Until; break;
-					case Coroutine.Wait.Custom: ready = phase == Phase.Main && later && !KeepWaiting(c.m_WaitObject); break;
-					case Coroutine.Wait.Async: ready = phase == Phase.Main && later && ((AsyncOperation)c.m_WaitObject).isDone; break;
-					case Coroutine.Wait.Fixed: ready = phase == Phase.Fixed && s_FixedStep > c.m_FixedStep; break;
+					case Coroutine.Wait.Custom: ready = phase == Phase.Main && later && !KeepWaiting((CustomYieldInstruction)c.m_WaitObject); break;
 					case Coroutine.Wait.EndOfFrame: ready = phase == Phase.EndOfFrame; break;
 				}
 				if (ready) Step(c);
@@ -434,7 +413,7 @@ namespace UnityEngine
 		internal static bool IsInvoking(MonoBehaviour mb, string name)
 		{
 			foreach (InvokeEntry e in s_Invokes)
-				if (!e.dead && ReferenceEquals(e.owner, mb) && (name == null || e.name == name)) return true;
+				if (!e.dead && ReferenceEquals(e.owner, mb) && e.name == name) return true;
 			return false;
 		}
 
@@ -544,17 +523,15 @@ namespace UnityEngine
 
 		// ---- scenes ----
 
-		internal static void QueueSceneLoad(int index, AsyncOperation op) { s_SceneLoads.Add(new SceneLoad { index = index, op = op }); }
+		internal static void QueueSceneLoad(int index) { s_SceneLoads.Add(index); }
 
 		internal static void RunSceneLoads()
 		{
 			for (int guard = 0; guard < 32 && s_SceneLoads.Count > 0; guard++)
 			{
-				SceneLoad l = s_SceneLoads[0];
-				if (l.op != null && !l.op.allowSceneActivation) { l.op.m_Progress = 0.9f; break; }
+				int index = s_SceneLoads[0];
 				s_SceneLoads.RemoveAt(0);
-				LoadSceneNow(l.index);
-				if (l.op != null) l.op.Complete();
+				LoadSceneNow(index);
 			}
 		}
 
@@ -577,7 +554,7 @@ namespace UnityEngine
 
 		// ---- Instantiate ----
 
-		internal static Object Clone(Object original, Transform parent, bool worldSpace, Vector3? pos, Quaternion? rot)
+		internal static Object Clone(Object original, Vector3? pos, Quaternion? rot)
 		{
 			if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject src = original as GameObject ?? (original as Component)?.m_GameObject;
@@ -595,28 +572,8 @@ namespace UnityEngine
 				foreach (KeyValuePair<Object, Object> pair in new List<KeyValuePair<Object, Object>>(map))
 					if (pair.Key is Component sc && !(sc is Transform)) CopyFields(sc, (Component)pair.Value, map);
 				clone.m_Name = src.m_Name + "(Clone)";
-				Transform t = clone.m_Transform;
-				if (pos.HasValue)
-				{
-					if (parent is not null) t.SetParent(parent, false);
-					t.position = pos.Value;
-					t.rotation = rot.Value;
-				}
-				else
-				{
-					t.m_LocalPosition = src.m_Transform.position;
-					t.m_LocalRotation = src.m_Transform.rotation;
-					if (parent is not null)
-					{
-						if (worldSpace) t.SetParent(parent, true);
-						else
-						{
-							t.m_LocalPosition = src.m_Transform.m_LocalPosition;
-							t.m_LocalRotation = src.m_Transform.m_LocalRotation;
-							t.SetParent(parent, false);
-						}
-					}
-				}
+				clone.m_Transform.m_LocalPosition = pos ?? src.m_Transform.position;
+				clone.m_Transform.m_LocalRotation = rot ?? src.m_Transform.rotation;
 				RefreshTree(clone);
 				return map[original];
 			}

@@ -17,29 +17,21 @@ namespace UnityEngine
 		/// Awake/OnEnable of what it creates run after it returns, then OnLevelWasLoaded on every active script.</summary>
 		public static Action<int> sceneCreator;
 
-		/// <summary>Scene names by build index (Scene.name, LoadScene(string), sceneCountInBuildSettings).</summary>
+		/// <summary>Scene names by build index (sceneCountInBuildSettings).</summary>
 		public static string[] sceneNames = new string[0];
 
 		/// <summary>Write Debug.Log* to the console (off by default so tests stay quiet).</summary>
 		public static bool logEcho;
 
-		public static bool isDebugBuild;
-
 		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
 		public static SystemLanguage systemLanguage = SystemLanguage.English;
-		public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static string deviceModel = "stand-in device";
-		public static string deviceUniqueIdentifier = "00000000000000000000000000000000";
-		public static string identifier = "com.example.game";
 
 		/// <summary>Every address given to Application.OpenURL, in order.</summary>
 		public static readonly List<string> openedURLs = new List<string>();
 
 		/// <summary>Set by Application.Quit; the frame loop then sends OnApplicationQuit and stops.</summary>
 		public static bool quitRequested;
-
-		/// <summary>For stand-in components that advance with the frame loop (audio...): raised each frame after Update and coroutines.</summary>
-		internal static Action frameTick;
 
 		static string s_Persistent, s_Streaming, s_Data, s_Cache;
 
@@ -70,7 +62,6 @@ namespace UnityEngine
 			Screen.Reset();
 			Application.ClearLogHandlers();
 			Application.targetFrameRate = -1;
-			Application.runInBackground = false;
 			openedURLs.Clear();
 			quitRequested = false;
 			sceneCreator = null;
@@ -78,9 +69,7 @@ namespace UnityEngine
 			frameStep = 1f / 60f;
 			platform = RuntimePlatform.LinuxPlayer;
 			systemLanguage = SystemLanguage.English;
-			internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			deviceModel = "stand-in device";
-			isDebugBuild = false;
 			SetFolders(null, null, null, null);
 		}
 
@@ -97,8 +86,6 @@ namespace UnityEngine
 			try { return Make(name, false, components); }
 			finally { Engine.Resume(); }
 		}
-
-		public static T CreateObject<T>(string name) where T : Component { return CreateObject(name, typeof(T)).GetComponent<T>(); }
 
 		/// <summary>A prefab: not in any scene, never awake, not found by Find; Instantiate makes live copies of it.</summary>
 		public static GameObject CreatePrefab(string name, params Type[] components)
@@ -162,15 +149,6 @@ namespace UnityEngine
 			}
 			o.m_Name = name;
 			return o;
-		}
-
-		internal static string SceneName(int index) { return index >= 0 && index < sceneNames.Length ? sceneNames[index] : (index == Engine.DontDestroyOnLoadScene ? "DontDestroyOnLoad" : "Scene" + index); }
-
-		internal static int SceneIndex(string name)
-		{
-			int i = Array.IndexOf(sceneNames, name);
-			if (i < 0) throw new ArgumentException("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings.");
-			return i;
 		}
 
 		// ---- the frame loop ----

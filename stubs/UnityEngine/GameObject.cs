@@ -13,8 +13,6 @@ namespace UnityEngine
 		internal int m_Scene;
 		string m_Tag = "Untagged";
 
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name) : this(name, null) { }
 
 		public GameObject(string name, params Type[] components)
@@ -40,8 +38,6 @@ namespace UnityEngine
 		public bool CompareTag(string tag) { return m_Tag == tag; }
 
 		public bool activeSelf { get { return m_ActiveSelf; } }
-
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 
 		public bool activeInHierarchy
 		{
@@ -72,8 +68,6 @@ namespace UnityEngine
 			foreach (Transform child in m_Transform.m_Children) child.m_GameObject.SetSceneRecursive(scene);
 		}
 
-		internal bool IsAssetTree { get { return m_Transform.root.m_GameObject.m_Asset; } }
-
 		// ---- components ----
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -92,9 +86,8 @@ namespace UnityEngine
 			}
 			foreach (object a in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 			{
-				RequireComponent req = (RequireComponent)a;
-				foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (r != null && GetComponent(r) is null) AddComponent(r);
+				Type r = ((RequireComponent)a).m_Type0;
+				if (GetComponent(r) is null) AddComponent(r);
 			}
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			c.m_GameObject = this;
@@ -137,20 +130,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in m_Components)
-				if (!c.m_Destroyed && TypeNameMatches(c.GetType(), type)) return c;
-			return null;
-		}
-
-		static bool TypeNameMatches(Type t, string name)
-		{
-			for (; t != null; t = t.BaseType)
-				if (t.Name == name || t.FullName == name) return true;
-			return false;
-		}
-
 		public Component[] GetComponents(Type type)
 		{
 			List<Component> list = new List<Component>();
@@ -159,14 +138,6 @@ namespace UnityEngine
 		}
 
 		public T[] GetComponents<T>() { return (T[])(object)GetComponents(typeof(T)); }
-
-		public void GetComponents<T>(List<T> results)
-		{
-			results.Clear();
-			foreach (Component c in GetComponents(typeof(T))) results.Add((T)(object)c);
-		}
-
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
@@ -181,8 +152,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T), false); }
-
 		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
 
 		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
@@ -194,44 +163,7 @@ namespace UnityEngine
 			return ToArray(type, list);
 		}
 
-		public T[] GetComponentsInChildren<T>() { return (T[])(object)GetComponentsInChildren(typeof(T), false); }
-
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return (T[])(object)GetComponentsInChildren(typeof(T), includeInactive); }
-
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-		{
-			results.Clear();
-			foreach (Component c in GetComponentsInChildren(typeof(T), includeInactive)) results.Add((T)(object)c);
-		}
-
-		public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
-
-		public Component GetComponentInParent(Type type)
-		{
-			for (Transform t = m_Transform; t is not null; t = t.m_Parent)
-			{
-				if (!t.m_GameObject.activeInHierarchy) continue;
-				Component c = t.m_GameObject.GetComponent(type);
-				if (c is not null) return c;
-			}
-			return null;
-		}
-
-		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-
-		public Component[] GetComponentsInParent(Type type) { return GetComponentsInParent(type, false); }
-
-		public Component[] GetComponentsInParent(Type type, bool includeInactive)
-		{
-			List<Component> list = new List<Component>();
-			for (Transform t = m_Transform; t is not null; t = t.m_Parent)
-				if (includeInactive || t.m_GameObject.activeInHierarchy) t.m_GameObject.CollectOwn(type, list);
-			return ToArray(type, list);
-		}
-
-		public T[] GetComponentsInParent<T>() { return (T[])(object)GetComponentsInParent(typeof(T), false); }
-
-		public T[] GetComponentsInParent<T>(bool includeInactive) { return (T[])(object)GetComponentsInParent(typeof(T), includeInactive); }
 
 		void CollectOwn(Type type, List<Component> list)
 		{
@@ -258,52 +190,11 @@ namespace UnityEngine
 
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			bool received = SendToOwn(methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-
-		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			bool received = false;
-			for (Transform t = m_Transform; t is not null; t = t.m_Parent)
-				received |= t.m_GameObject.SendToOwn(methodName, value);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			bool received = Broadcast(methodName, parameter);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-		}
-
-		bool Broadcast(string methodName, object parameter)
-		{
-			if (!activeInHierarchy) return false;
-			bool received = SendToOwn(methodName, parameter);
-			foreach (Transform child in m_Transform.m_Children.ToArray())
-				received |= child.m_GameObject.Broadcast(methodName, parameter);
-			return received;
 		}
 
 		bool SendToOwn(string methodName, object value)
@@ -349,7 +240,5 @@ namespace UnityEngine
 				if (go.m_Tag == tag && go.activeInHierarchy) return go;
 			return null;
 		}
-
-		public SceneManagement.Scene scene { get { return new SceneManagement.Scene(m_Scene); } }
 	}
 }

@@ -8,7 +8,7 @@ namespace UnityEngine
 		// Held keys (mouse buttons are KeyCode.Mouse0..6), and what was pressed since the last frame began.
 		internal static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
 		internal static readonly HashSet<KeyCode> s_PendingDown = new HashSet<KeyCode>();
-		static HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
 		internal static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
 
 		internal static void Reset()
@@ -20,78 +20,25 @@ namespace UnityEngine
 		/// <summary>At the start of each frame: what was pressed since the last frame becomes this frame's Down.</summary>
 		internal static void NextFrame()
 		{
-			s_Down = new HashSet<KeyCode>(s_PendingDown); s_PendingDown.Clear();
+			s_Down.Clear(); s_Down.UnionWith(s_PendingDown); s_PendingDown.Clear();
 		}
 
 		public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
 
 		public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
 
-		public static bool GetKey(string name) { return s_Held.Contains(KeyFromName(name)); }
-
 		public static bool GetKeyDown(string name) { return s_Down.Contains(KeyFromName(name)); }
 
-		public static float GetAxis(string axisName) { float v; return s_Axes.TryGetValue(axisName, out v) ? v : 0f; }
-
-		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
+		public static float GetAxisRaw(string axisName) { float v; return s_Axes.TryGetValue(axisName, out v) ? v : 0f; }
 
 		public static bool GetMouseButtonDown(int button) { return s_Down.Contains(KeyCode.Mouse0 + button); }
 
 		public static bool anyKeyDown { get { return s_Down.Count > 0; } }
 
-		/// <summary>Unity's key names ("a", "1", "space", "left shift", "up", "[1]", "f1", "joystick button 0", "mouse 0"...).</summary>
-		internal static KeyCode KeyFromName(string name)
+		/// <summary>Unity's name of a key that types one character ("a", "1", "=", "-"...): the key whose code is that character.</summary>
+		static KeyCode KeyFromName(string name)
 		{
-			string n = (name ?? "").Trim().ToLowerInvariant();
-			if (n.Length == 1)
-			{
-				char ch = n[0];
-				if (ch >= 'a' && ch <= 'z') return KeyCode.A + (ch - 'a');
-				if (ch >= '0' && ch <= '9') return KeyCode.Alpha0 + (ch - '0');
-				return (KeyCode)ch;
-			}
-			if (n.Length == 3 && n[0] == '[' && n[2] == ']' && char.IsDigit(n[1])) return KeyCode.Keypad0 + (n[1] - '0');
-			if (n.StartsWith("f") && int.TryParse(n.Substring(1), out int f) && f >= 1 && f <= 15) return KeyCode.F1 + (f - 1);
-			if (n.StartsWith("mouse ") && int.TryParse(n.Substring(6), out int m)) return KeyCode.Mouse0 + m;
-			if (n.StartsWith("joystick button ") && int.TryParse(n.Substring(16), out int jb)) return KeyCode.JoystickButton0 + jb;
-			if (n.StartsWith("joystick "))
-			{
-				string[] parts = n.Split(' ');
-				if (parts.Length == 4 && int.TryParse(parts[1], out int j) && int.TryParse(parts[3], out int b))
-					return KeyCode.Joystick1Button0 + (j - 1) * 20 + b;
-			}
-			switch (n)
-			{
-				case "space": return KeyCode.Space;
-				case "escape": return KeyCode.Escape;
-				case "return": return KeyCode.Return;
-				case "enter": return KeyCode.KeypadEnter;
-				case "tab": return KeyCode.Tab;
-				case "backspace": return KeyCode.Backspace;
-				case "delete": return KeyCode.Delete;
-				case "insert": return KeyCode.Insert;
-				case "home": return KeyCode.Home;
-				case "end": return KeyCode.End;
-				case "page up": return KeyCode.PageUp;
-				case "page down": return KeyCode.PageDown;
-				case "up": return KeyCode.UpArrow;
-				case "down": return KeyCode.DownArrow;
-				case "left": return KeyCode.LeftArrow;
-				case "right": return KeyCode.RightArrow;
-				case "left shift": return KeyCode.LeftShift;
-				case "right shift": return KeyCode.RightShift;
-				case "left ctrl": return KeyCode.LeftControl;
-				case "right ctrl": return KeyCode.RightControl;
-				case "left alt": return KeyCode.LeftAlt;
-				case "right alt": return KeyCode.RightAlt;
-				case "left cmd": return KeyCode.LeftCommand;
-				case "right cmd": return KeyCode.RightCommand;
-				case "[+]": return KeyCode.KeypadPlus;
-				case "[-]": return KeyCode.KeypadMinus;
-				case "[*]": return KeyCode.KeypadMultiply;
-				case "[/]": return KeyCode.KeypadDivide;
-				case "[.]": return KeyCode.KeypadPeriod;
-			}
+			if (name != null && name.Length == 1) return (KeyCode)char.ToLowerInvariant(name[0]);
 			throw new System.ArgumentException("Input Key named: " + name + " is unknown");
 		}
 	}

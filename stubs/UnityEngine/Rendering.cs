@@ -187,8 +187,6 @@ namespace UnityEngine
 		Mesh m_Mesh;
 		object m_MeshOwner;
 
-		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; m_MeshOwner = null; } }
-
 		/// <summary>As in the engine, the first use gives this object its own copy of the shared mesh.</summary>
 		public Mesh mesh
 		{

@@ -18,7 +18,6 @@ namespace UnityEngine
 			Object asset;
 			return assets.TryGetValue(path, out asset) ? asset : Load(path, typeof(Texture2D));
 		}
-		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			Object asset;
@@ -47,11 +46,6 @@ namespace UnityEngine
 
 		public static void UnloadAsset(Object assetToUnload) { }
 
-		public static AsyncOperation UnloadUnusedAssets()
-		{
-			AsyncOperation operation = new AsyncOperation();
-			operation.Complete();
-			return operation;
-		}
+		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (not the engine itself): Texture, Texture2D and RenderTexture.
-// Nothing is drawn: a texture holds its size, format and pixels. LoadImage takes the size from a PNG or JPEG
+// Nothing is drawn: a texture holds its size and pixels. LoadImage takes the size from a PNG or JPEG
 // header (the pixels are not decoded); EncodeToPNG writes the held pixels as a real PNG.
 using System;
 using System.Collections.Generic;
@@ -34,7 +34,6 @@ namespace UnityEngine
 
 	public class Texture2D : Texture
 	{
-		TextureFormat m_Format;
 		Color32[] m_Pixels;
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
@@ -43,12 +42,10 @@ namespace UnityEngine
 		{
 			m_Width = width;
 			m_Height = height;
-			m_Format = format;
 		}
 
 		public override int width { get { return m_Width; } set { throw new NotSupportedException("Texture2D width is read-only"); } }
 		public override int height { get { return m_Height; } set { throw new NotSupportedException("Texture2D height is read-only"); } }
-		public TextureFormat format { get { return m_Format; } }
 
 		Color32[] Pixels
 		{
@@ -64,8 +61,7 @@ namespace UnityEngine
 		public bool LoadImage(byte[] data, bool markNonReadable)
 		{
 			int w, h;
-			bool png;
-			if (!ImageHeader.TryRead(data, out w, out h, out png))
+			if (!ImageHeader.TryRead(data, out w, out h))
 			{
 				m_Width = 8;
 				m_Height = 8;
@@ -74,7 +70,6 @@ namespace UnityEngine
 			}
 			m_Width = w;
 			m_Height = h;
-			m_Format = png ? TextureFormat.RGBA32 : TextureFormat.RGB24;
 			m_Pixels = null;
 			return true;
 		}
@@ -112,21 +107,6 @@ namespace UnityEngine
 		}
 
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
-		public bool Resize(int width, int height)
-		{
-			m_Width = width;
-			m_Height = height;
-			m_Pixels = null;
-			return true;
-		}
-		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-		{
-			m_Format = format;
-			return Resize(width, height);
-		}
 	}
 
 	public class RenderTexture : Texture
@@ -137,7 +117,6 @@ namespace UnityEngine
 		public RenderTextureFormat format = RenderTextureFormat.ARGB32;
 		public int depth;
 
-		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
 			m_Width = width;
@@ -147,7 +126,6 @@ namespace UnityEngine
 		}
 
 		public static RenderTexture GetTemporary(int width, int height) { return GetTemporary(width, height, 0, RenderTextureFormat.Default); }
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default); }
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
 		{
 			for (int i = 0; i < s_Pool.Count; i++)
@@ -167,23 +145,20 @@ namespace UnityEngine
 			if (temp != null && !s_Pool.Contains(temp)) s_Pool.Add(temp);
 		}
 
-		public bool Create() { return true; }
 	}
 
 	// Reads the size of a PNG or JPEG image from its header, and writes pixels as a PNG.
 	static class ImageHeader
 	{
-		public static bool TryRead(byte[] data, out int width, out int height, out bool png)
+		public static bool TryRead(byte[] data, out int width, out int height)
 		{
 			width = height = 0;
-			png = false;
 			if (data == null) return false;
 			if (data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G'
 				&& data[12] == 'I' && data[13] == 'H' && data[14] == 'D' && data[15] == 'R')
 			{
 				width = BigEndian(data, 16, 4);
 				height = BigEndian(data, 20, 4);
-				png = true;
 				return width > 0 && height > 0;
 			}
 			if (data.Length >= 4 && data[0] == 0xFF && data[1] == 0xD8)

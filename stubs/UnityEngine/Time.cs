@@ -44,8 +44,6 @@ namespace UnityEngine
 
 		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
 
-		public static float realtimeSinceStartup { get { return (float)s_UnscaledTime; } }
-
 		public static float timeSinceLevelLoad { get { return (float)(s_Time - s_LevelLoadTime); } }
 
 		public static float smoothDeltaTime { get { return s_DeltaTime; } }

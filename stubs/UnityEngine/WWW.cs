@@ -14,7 +14,7 @@ namespace UnityEngine
 {
 	public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
 
-	public sealed class WWW : CustomYieldInstruction, IEngineWaitable, IDisposable
+	public sealed class WWW : CustomYieldInstruction, IDisposable
 	{
 		/// <summary>
 		/// Host-side setting: host name (or host:port) to the base address that stands for it on this machine,
@@ -44,19 +44,11 @@ namespace UnityEngine
 		public bool isDone { get { return true; } }
 		public float progress { get { return 1f; } }
 		public string error { get { return m_Error; } }
-		public byte[] bytes { get { return m_Bytes; } }
 		public ThreadPriority threadPriority { get; set; }
 
 		public override bool keepWaiting { get { return !isDone; } }
 
-		public string text
-		{
-			get
-			{
-				int skip = m_Bytes.Length >= 3 && m_Bytes[0] == 0xEF && m_Bytes[1] == 0xBB && m_Bytes[2] == 0xBF ? 3 : 0;
-				return Encoding.UTF8.GetString(m_Bytes, skip, m_Bytes.Length - skip);
-			}
-		}
+		public string text { get { return TextAsset.Decode(m_Bytes); } }
 
 		// Each read makes a new texture, as Unity's does.
 		public Texture2D texture
@@ -87,13 +79,10 @@ namespace UnityEngine
 
 		public void Dispose() { }
 
-		public static WWW LoadFromCacheOrDownload(string url, int version) { return FromCache(url, version.ToString()); }
-		public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) { return FromCache(url, hash.ToString()); }
-
-		static WWW FromCache(string url, string version)
+		public static WWW LoadFromCacheOrDownload(string url, Hash128 hash)
 		{
 			WWW www = new WWW(url);
-			if (www.m_Error == null) Caching.Record(url, version);
+			if (www.m_Error == null) Caching.Record(url, hash);
 			return www;
 		}
 

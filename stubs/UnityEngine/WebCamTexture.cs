@@ -41,21 +41,12 @@ namespace UnityEngine
 
 		public string deviceName;
 		public float requestedFPS;
-		public int requestedWidth;
-		public int requestedHeight;
 		public bool isPlaying { get; private set; }
 		public int videoRotationAngle { get { return 0; } }
 		public bool videoVerticallyMirrored { get { return false; } }
 
 		public WebCamTexture() { }
 		public WebCamTexture(string deviceName) { this.deviceName = deviceName; }
-		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
-		{
-			this.deviceName = deviceName;
-			this.requestedWidth = requestedWidth;
-			this.requestedHeight = requestedHeight;
-			this.requestedFPS = requestedFPS;
-		}
 
 		bool HasFrame { get { return isPlaying && s_Frame != null; } }
 
@@ -66,7 +57,6 @@ namespace UnityEngine
 		public bool didUpdateThisFrame { get { return HasFrame && m_ReadVersion != s_FrameVersion; } }
 
 		public void Play() { isPlaying = true; }
-		public void Pause() { isPlaying = false; }
 		public void Stop() { isPlaying = false; }
 
 		public Color32[] GetPixels32() { return GetPixels32(null); }
