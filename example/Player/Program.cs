@@ -10,11 +10,8 @@ using UnityEngine;
 /// </summary>
 public static class Program
 {
-	// At 60 frames a second: each wait gives up after a minute, and the whole run after five.
+	// At 60 frames a second: each wait gives up after a minute.
 	const int WaitFrames = 60 * 60;
-	const int MaxFrames = 5 * 60 * 60;
-
-	static int frames;
 
 	public static int Main(string[] args)
 	{
@@ -37,7 +34,7 @@ public static class Program
 			Tap(Scenes.refuseCalibrationButton);
 			if (!Wait("song select", Scenes.SongSelectReady))
 				return 1;
-			Console.WriteLine("Song select is showing its songs (" + string.Join(", ", GlobalVars.availableSongs.Values) + ") after " + frames + " frames.");
+			Console.WriteLine("Song select is showing its songs (" + string.Join(", ", GlobalVars.availableSongs.Values) + ") after " + Time.frameCount + " frames.");
 			return 0;
 		}
 		finally
@@ -62,20 +59,12 @@ public static class Program
 
 	static bool Wait(string what, Func<bool> condition)
 	{
-		for (int i = 0; i < WaitFrames && frames < MaxFrames; i++)
-		{
-			if (condition())
-				return true;
-			if (!EngineHost.RunFrame())
-			{
-				Console.WriteLine("The game quit while waiting for " + what + ".");
-				return false;
-			}
-			frames++;
-		}
-		if (condition())
+		if (EngineHost.RunUntil(condition, WaitFrames))
 			return true;
-		Console.WriteLine("Gave up waiting for " + what + " after " + frames + " frames.");
+		if (EngineHost.quitRequested)
+			Console.WriteLine("The game quit while waiting for " + what + ".");
+		else
+			Console.WriteLine("Gave up waiting for " + what + " after " + Time.frameCount + " frames.");
 		return false;
 	}
 }

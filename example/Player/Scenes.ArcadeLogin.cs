@@ -11,7 +11,7 @@ public static partial class Scenes
 	public static QRArcadeScanner scanner;
 	public static Button scannerExitButton;
 
-	static partial void BuildArcadeLogin()
+	static void BuildArcadeLogin()
 	{
 		scanner = Create("QRArcadeScanner", null, typeof(RectTransform), typeof(Canvas), typeof(QRArcadeScanner), typeof(WebCamDecoder)).GetComponent<QRArcadeScanner>();
 		scanner.targetImageColorDefault = Color.white;

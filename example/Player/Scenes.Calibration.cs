@@ -23,7 +23,7 @@ public static partial class Scenes
 	const int CalibrationTrackRate = 44100;
 	const int CalibrationTrackSeconds = 60;
 
-	static partial void BuildCalibration()
+	static void BuildCalibration()
 	{
 		calibration = CreateUI<Calibration>("Calibration", null);
 		calibration.gameObject.AddComponent<Canvas>();

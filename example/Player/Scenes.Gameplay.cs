@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.SceneManagement;
 using TMPro;
 
 /// <summary>
@@ -9,7 +8,6 @@ using TMPro;
 /// "Gameplay Settings"; the loading screen, GameplayGUI and EvaluationGUI on a canvas; Lights, Track and the touch
 /// lanes (InputTouchLane). The note prefabs (Note, and the NoteDisplay that the pools lend it) and the receptor
 /// prefab are the root's (Assets, NoteObjectPools), given the first time this scene is built.
-/// PlaySong starts a song as song select leaves it.
 /// </summary>
 public static partial class Scenes
 {
@@ -21,7 +19,7 @@ public static partial class Scenes
 	/// <summary>The enter button shown over the results (neon button 9).</summary>
 	public static InputTouchLane touchSelect;
 
-	static partial void BuildGameplay()
+	static void BuildGameplay()
 	{
 		NotePrefabs();
 
@@ -169,41 +167,5 @@ public static partial class Scenes
 		display.holdNote = hold;
 		display.holdConnector = connector;
 		return prefab;
-	}
-
-	/// <summary>
-	/// Starts the song whose unique name (SongInfo.GetUniqueName) song select shows, at the difficulty of index
-	/// difficultyIndex of its list, as song select does once that difficulty is chosen (SelectDifficulty, then
-	/// its Update when the fade is done): the song goes to "Game Settings", the difficulty to Notefield, and
-	/// scenes 5 and 3 are loaded at the end of the frame. Call it while song select shows its songs.
-	/// </summary>
-	public static void PlaySong(string uniqueName, int difficultyIndex)
-	{
-		SongInfo song = gameSettings.GetComponent<SongInfo>();
-		SongInfo chosen = null;
-		foreach (Transform item in SongSelect.instance.songTransforms)
-			if (item.GetComponent<SongInfo>().GetUniqueName() == uniqueName)
-				chosen = item.GetComponent<SongInfo>();
-		chosen.CopyInfoTo(song);
-
-		Notefield.lastDifficulty = song.diffSelections[difficultyIndex];
-		Notefield.currentDifficulty = song.diffSelections[difficultyIndex];
-		Notefield.currentDifficultyDisplayed = song.diffDisplays[difficultyIndex];
-		Notefield.beginnerMode = false;
-		Notefield.proMode = false;
-		GlobalVars.playerDifficulty = Notefield.currentDifficultyDisplayed;
-		GlobalVars.playerDifficultyCategory = GlobalVars.GetDifficultyCategory();
-		GlobalVars.ChangeState(state.singlegame);
-
-		SongOptions.instance.lastSelectedSongName = song.GetUniqueName();
-		SaveData.SetString("lastSelectedSongName", SongOptions.instance.lastSelectedSongName);
-		SoundManager.instance.StopAllMusic();
-		SoundManager.instance.StopMusic(1, true);
-		song.sample = null;
-		song.CDTitle = null;
-		AssetLoader.instance.UnloadAllSongSelectionData(false);
-		GlobalVars.instance.SaveSettings();
-		SceneManager.LoadScene(HelperConsts.TRANSITION_SCENE);
-		SceneManager.LoadScene(HelperConsts.GAMEPLAY_SCENE);
 	}
 }

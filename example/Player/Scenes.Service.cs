@@ -12,7 +12,7 @@ public static partial class Scenes
 {
 	public static Service service;
 
-	static partial void BuildService()
+	static void BuildService()
 	{
 		GameObject cameraObject = Create("Main Camera", null, typeof(Camera), typeof(SetCameraToAspectRatio));
 		cameraObject.tag = "MainCamera";

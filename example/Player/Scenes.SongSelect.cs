@@ -18,7 +18,7 @@ public static partial class Scenes
 	public static Button songInfoButton, sortOrderButton, freeSongButton, unlockWindowButton;
 	public static Button colorOptionButton, speedOptionButton, laneOptionButton;
 
-	static partial void BuildSongSelect()
+	static void BuildSongSelect()
 	{
 		songSelect = Create<SongSelect>("SongSelect", null);
 		SongSelect s = songSelect;
@@ -123,8 +123,7 @@ public static partial class Scenes
 		foreach (UIMusicStoreButton store in storeButtons)
 		{
 			SetField(store, "storeIcons", Parts<Image>("storeIcon", store.transform, stores));
-			Button button = (Button)store.GetType().GetField("buttonControl", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(store);
-			button.onClick.AddListener(store.OnHitStoreButton);
+			GetField<Button>(store, "buttonControl").onClick.AddListener(store.OnHitStoreButton);
 		}
 		SetField(info, "storeButtons", storeButtons);
 
@@ -140,25 +139,17 @@ public static partial class Scenes
 		unlockWindowButton = CreateButton("UnlockWindowButton", g.unlockDisplay.transform, g.ShowUnlockWindowStart);
 	}
 
-	/// <summary>A prefab of the scene with these components, its serialized fields as the scene gives them.</summary>
-	static GameObject Prefab(string name, params Type[] components)
-	{
-		GameObject go = EngineHost.CreatePrefab(name, components);
-		foreach (Component c in go.GetComponents(typeof(Component)))
-			Serialized(c);
-		return go;
-	}
-
 	/// <summary>A renderer of the scene with its material.</summary>
 	static void Painted(Renderer renderer)
 	{
 		renderer.sharedMaterial = new Material((Shader)null);
 	}
 
-	/// <summary>Song select shows its songs: the wheel is loaded and its panels are in (the loading screen over them
-	/// then slides away; the controls answer once it is gone, GlobalVars.loadingScreenShowing).</summary>
-	static partial void CheckSongSelectReady(ref bool ready)
+	/// <summary>Song select shows its songs: its scene is loaded, the wheel too, and its panels are in (the loading
+	/// screen over them then slides away; the controls answer once it is gone, GlobalVars.loadingScreenShowing).</summary>
+	public static bool SongSelectReady()
 	{
-		ready = SongSelect.instance != null && SongSelect.instance.loadComplete && SongSelect.instance.allSongsLoaded;
+		return UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == HelperConsts.SELECT_SCENE
+			&& SongSelect.instance != null && SongSelect.instance.loadComplete && SongSelect.instance.allSongsLoaded;
 	}
 }

@@ -10,8 +10,7 @@ using UnityEngine.UI;
 /// scene (the game's own MonoBehaviours on GameObjects, with the values, arrays and prefabs that the game's
 /// code reads), made when the game loads a scene. The objects that live across scenes sit on one root, made
 /// with the first scene built; UTF on it keeps it with DontDestroyOnLoad.
-/// Scene numbers are those of HelperConsts. Each scene has its own file (Scenes.Title.cs, ...); the scenes
-/// not built here are partial methods that their own files fill in.
+/// Scene numbers are those of HelperConsts. Each scene has its own file (Scenes.Title.cs, ...).
 /// </summary>
 public static partial class Scenes
 {
@@ -50,24 +49,6 @@ public static partial class Scenes
 			case HelperConsts.ARCADE_LOGIN_SCENE: BuildArcadeLogin(); break;
 		}
 	}
-
-	// The scenes that their own files build.
-	static partial void BuildSongSelect();
-	static partial void BuildGameplay();
-	static partial void BuildService();
-	static partial void BuildCalibration();
-	static partial void BuildArcadeLogin();
-
-	/// <summary>Song select shows its songs. Scenes.SongSelect.cs narrows this through CheckSongSelectReady.</summary>
-	public static bool SongSelectReady()
-	{
-		bool ready = UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == HelperConsts.SELECT_SCENE;
-		if (ready)
-			CheckSongSelectReady(ref ready);
-		return ready;
-	}
-
-	static partial void CheckSongSelectReady(ref bool ready);
 
 	// ---- helpers for building scenes ----
 
@@ -109,7 +90,18 @@ public static partial class Scenes
 	/// <summary>Sets a serialized private field, as the scene file does.</summary>
 	public static void SetField(object target, string field, object value)
 	{
-		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+		Field(target, field).SetValue(target, value);
+	}
+
+	/// <summary>A serialized private field's value.</summary>
+	public static T GetField<T>(object target, string field)
+	{
+		return (T)Field(target, field).GetValue(target);
+	}
+
+	static FieldInfo Field(object target, string field)
+	{
+		return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 	}
 
 	/// <summary>count objects under parent with component T, named name0, name1...: a scene's array of parts.</summary>
@@ -130,12 +122,22 @@ public static partial class Scenes
 		return parts;
 	}
 
-	/// <summary>count prefabs (not in the scene; Instantiate copies them), named name0, name1..., with these components.</summary>
+	/// <summary>A prefab (not in the scene; Instantiate copies it) with these components, its serialized fields as the
+	/// scene gives them.</summary>
+	static GameObject Prefab(string name, params Type[] components)
+	{
+		GameObject go = EngineHost.CreatePrefab(name, components);
+		foreach (Component c in go.GetComponents(typeof(Component)))
+			Serialized(c);
+		return go;
+	}
+
+	/// <summary>count prefabs named name0, name1..., with these components.</summary>
 	public static GameObject[] Prefabs(string name, int count, params Type[] components)
 	{
 		GameObject[] prefabs = new GameObject[count];
 		for (int i = 0; i < count; i++)
-			prefabs[i] = EngineHost.CreatePrefab(name + i, components);
+			prefabs[i] = Prefab(name + i, components);
 		return prefabs;
 	}
 

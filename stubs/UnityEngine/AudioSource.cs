@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (not the engine itself): AudioSource. Nothing is heard: a playing source's
-// position runs with the engine's unscaled clock (Time.unscaledTime, which the frame loop advances), times
+// position runs with the engine's unscaled clock (the double behind Time.unscaledTime, advanced by the frame loop), times
 // the pitch, and stops at the clip's end unless it loops. AudioListener.pause freezes it.
 using System.Collections.Generic;
 
@@ -23,7 +23,7 @@ namespace UnityEngine
 		public float panStereo;
 		public bool ignoreListenerPause;
 
-		static double Clock { get { return Time.unscaledTime; } }
+		static double Clock { get { return Time.s_UnscaledTime; } }
 
 		bool Frozen { get { return AudioListener.pause && !ignoreListenerPause; } }
 

@@ -1,88 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
-using System.Net;
-using System.Net.Sockets;
+using System.Linq;
 using System.Reflection;
-using System.Text;
-using System.Threading;
 using UnityEngine;
 using Xunit;
-
-/// <summary>
-/// The game's web servers, played on this machine: an HttpListener on a free port of 127.0.0.1, with the host names
-/// that the game's addresses name pointed at it (WWW.hostOverrides). Each page (the end of the path) has its answer:
-/// a text, bytes, or null for "404 Not Found"; the version check and the address check answer, so the game goes online.
-/// </summary>
-public sealed class TestServer : IDisposable
-{
-	readonly HttpListener listener = new HttpListener();
-	readonly string[] hosts = { "game-server.example", "game-backend.example", "avatars-host.example" };
-	readonly Dictionary<string, Func<NameValueCollection, object>> pages = new Dictionary<string, Func<NameValueCollection, object>>();
-	/// <summary>Each request's path and query (un-escaped), in order.</summary>
-	public readonly List<string> requests = new List<string>();
-
-	public TestServer()
-	{
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-		listener.Start();
-		foreach (string host in hosts)
-			WWW.hostOverrides[host] = "http://127.0.0.1:" + port;
-		On("check_latest_version.php", q => "1.0.0");
-		On("checkip.php", q => "127.0.0.1");
-		new Thread(Serve) { IsBackground = true }.Start();
-	}
-
-	public void On(string page, Func<NameValueCollection, object> answer)
-	{
-		lock (pages)
-			pages[page] = answer;
-	}
-
-	/// <summary>The requests made of page so far.</summary>
-	public List<string> Requests(string page)
-	{
-		lock (requests)
-			return requests.FindAll(r => r.Split('?')[0].EndsWith("/" + page));
-	}
-
-	void Serve()
-	{
-		while (listener.IsListening)
-		{
-			HttpListenerContext context;
-			try { context = listener.GetContext(); }
-			catch (Exception) { return; }
-			string path = context.Request.Url.AbsolutePath;
-			string page = path.Substring(path.LastIndexOf('/') + 1);
-			lock (requests)
-				requests.Add(Uri.UnescapeDataString(context.Request.Url.PathAndQuery));
-			Func<NameValueCollection, object> answer;
-			object reply = null;
-			lock (pages)
-				pages.TryGetValue(page, out answer);
-			try { reply = answer == null ? null : answer(context.Request.QueryString); }
-			catch (Exception) { }
-			byte[] body = reply as byte[] ?? Encoding.UTF8.GetBytes(reply as string ?? "");
-			if (reply == null)
-				context.Response.StatusCode = 404;
-			context.Response.ContentLength64 = body.Length;
-			context.Response.OutputStream.Write(body, 0, body.Length);
-			context.Response.Close();
-		}
-	}
-
-	public void Dispose()
-	{
-		foreach (string host in hosts)
-			WWW.hostOverrides.Remove(host);
-		listener.Close();
-	}
-}
 
 /// <summary>The game on a phone, online with TestServer, at song select; and the player's login there.</summary>
 public static class PhoneGame
@@ -266,7 +186,7 @@ public class AccountTests
 		{
 			PhoneGame.ServeLogin(server);
 			PhoneGame.StartToSongSelect(TestGame.NewPersistentFolder());
-			int requests = server.requests.Count;
+			int requests = server.Requests().Count;
 			Vars.LoginButtonHit();
 			Vars.LoginSignupButtonHit();
 			Vars.RegisterWithFacebookButtonHit();
@@ -279,7 +199,7 @@ public class AccountTests
 			EngineHost.RunFrames(10);
 			Assert.False(Vars.mobileSpecialRegisterWindow.gameObject.activeSelf);
 			Assert.False(HelperMethods.Decrypt(GlobalVars.playerLogin));
-			Assert.Empty(server.requests.GetRange(requests, server.requests.Count - requests).FindAll(r => r.Contains("mobile_") || r.Contains("check_fb_user")));
+			Assert.DoesNotContain(server.Requests().Skip(requests), r => r.Contains("mobile_") || r.Contains("check_fb_user"));
 		}
 	}
 

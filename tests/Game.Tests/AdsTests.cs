@@ -1,5 +1,3 @@
-using System.IO;
-using System.Runtime.CompilerServices;
 using TapjoyUnity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -10,12 +8,6 @@ public class AdsTests
 {
 	const int Second = 60;
 
-	// StreamingAssets with the ads test song.
-	static string Data([CallerFilePath] string file = "")
-	{
-		return Path.Combine(Path.GetDirectoryName(file), "data", "ads");
-	}
-
 	[Fact]
 	public void PlaySwitchesTheAdConnectionAndResultsAdsWithNothingToShowChangeNothing()
 	{
@@ -23,12 +15,13 @@ public class AdsTests
 		{
 			PhoneGame.ServeLogin(server);
 			server.On("user_credits.php", q => "{\"success\":true,\"user\":\"" + PhoneGame.User + "\",\"gold\":500,\"silver\":0}");
-			PhoneGame.StartToSongSelect(TestGame.NewPersistentFolder(), Data());
+			// StreamingAssets with the ads test song.
+			PhoneGame.StartToSongSelect(TestGame.NewPersistentFolder(), TestGame.Data("ads"));
 			PhoneGame.LogIn(PhoneGame.User, PhoneGame.Password);
 			GameObject tapjoy = GameObject.FindGameObjectWithTag("Tapjoy");
 
 			// The ad connection is off while the song plays, and back on at the results.
-			Scenes.PlaySong("adtest", 0);
+			SongSelectScene.PlaySelectedSong(3);
 			TestGame.RunUntil(() => RenderOptions.instance != null && RenderOptions.instance.ready, 60 * Second, "the song to start");
 			Assert.False(tapjoy.activeSelf);
 			EvaluationGUI results = EvaluationGUI.instance;
@@ -40,6 +33,7 @@ public class AdsTests
 			Assert.Equal(HelperConsts.GAMEPLAY_SCENE, SceneManager.GetActiveScene().buildIndex);
 			float volume = AudioListener.volume;
 			int gold = InGameCredits.GoldCredits;
+			int creditRequests = server.Requests("user_credits.php").Count;
 			results.OnHitWatchVideo();
 			results.OnHitShowOffers();
 			Assert.True(Tapjoy.IsConnected);
@@ -50,7 +44,7 @@ public class AdsTests
 			Assert.False(AdController.waitingForAdCredit);
 			Assert.False(AdController.instance.waitingForConfirmationUpper.activeSelf);
 			Assert.Equal(gold, InGameCredits.GoldCredits);
-			Assert.Empty(server.Requests("user_credits.php"));
+			Assert.Equal(creditRequests, server.Requests("user_credits.php").Count);
 
 			// Play goes on: the results lead back to song select.
 			TestGame.RunUntil(() => SceneManager.GetActiveScene().buildIndex == HelperConsts.SELECT_SCENE, 120 * Second, "song select");

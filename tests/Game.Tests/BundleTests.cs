@@ -1,11 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -18,18 +14,11 @@ public class BundleTests
 	// Where the game's own URLs put its data and its version check on that server (read from the code).
 	static readonly string Data = new Uri((CodeStage.AntiCheat.ObscuredTypes.ObscuredString)typeof(AssetBundleManager).GetField("ONLINE_URL", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).AbsolutePath + "Android/";
 	static readonly string VersionCheck = Data.Replace("gamedata/Android/", "access/unsecure/check_latest_version.php");
+	static readonly string[] Bundles = { "all_song_instructions.nfmbundle", "song_selection_data_starter.nfmbundle.mono", "song_specific_data_starter.nfmbundle.mono" };
 
 	static void RunCoroutine(System.Collections.IEnumerator routine, string what)
 	{
-		bool done = false;
-		AssetLoader.instance.StartCoroutine(Then(routine, () => done = true));
-		TestGame.RunUntil(() => done, Minute, what);
-	}
-
-	static System.Collections.IEnumerator Then(System.Collections.IEnumerator routine, Action done)
-	{
-		yield return AssetLoader.instance.StartCoroutine(routine);
-		done();
+		TestGame.RunCoroutine(AssetLoader.instance, routine, Minute, what);
 	}
 
 	[Fact]
@@ -63,9 +52,7 @@ public class BundleTests
 	[Fact]
 	public void OfflineSongGetsBannerCdSampleAndMusicFromItsBundles()
 	{
-		TestGame.Setup();
-		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
-		TestGame.RunUntil(Scenes.SongSelectReady, 2 * Minute, "song select");
+		TestGame.StartToSongSelect();
 
 		SongInfo song = Scenes.songSelect.songTransforms[0].GetComponent<SongInfo>();
 		TestGame.RunUntil(() => song.banner != null && song.CDTitle != null && song.sample != null, Minute, "the song's selection data");
@@ -87,7 +74,7 @@ public class BundleTests
 	{
 		TestGame.Setup();
 		// A port that nothing listens on.
-		int port = FreePort();
+		int port = TestServer.FreePort();
 		WWW.hostOverrides[Host] = "http://127.0.0.1:" + port;
 		try
 		{
@@ -112,12 +99,12 @@ public class BundleTests
 	public void NewerServerVersionMakesTheTitleAskForAnUpdate()
 	{
 		TestGame.Setup();
-		using (BundleServer server = new BundleServer("1.0.1"))
+		using (TestServer server = BundleServer("1.0.1"))
 		{
 			EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
 			TestGame.RunUntil(() => Scenes.title.startText.text == Lang.Str("title_updateneeded"), Minute, "the version check");
 			Assert.True(BundleVersionCheck.serverContactSuccess);
-			Assert.Contains(VersionCheck + "?PLATFORM=ANDROID", server.Requests);
+			Assert.Contains(VersionCheck + "?PLATFORM=ANDROID", server.Requests());
 
 			// Start leads to the store instead of the game.
 			Scenes.startButton.onClick.Invoke();
@@ -131,23 +118,22 @@ public class BundleTests
 	public void BundlesComeFromTheServerUntilARequestFailsThenFromStreamingAssets()
 	{
 		TestGame.Setup();
-		using (BundleServer server = new BundleServer("1.0.0"))
+		// The server has no music bundle.
+		using (TestServer server = BundleServer("1.0.0", "song_specific_data_starter.nfmbundle.mono"))
 		{
-			// The server has no music bundle.
-			server.missing.Add("song_specific_data_starter.nfmbundle.mono");
 			EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
 			TestGame.RunUntil(() => Scenes.title.startText.text == Lang.Str("title_start"), Minute, "the version check");
-			Assert.Contains(Data + "Android", server.Requests);
+			Assert.Contains(Data + "Android", server.Requests());
 			EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
 			TestGame.RunUntil(Scenes.SongSelectReady, 3 * Minute, "song select");
 
 			// Online: the chart and the selection data come from the server, and the manifest's hash is kept for later.
-			Assert.Contains(Data + "all_song_instructions.nfmbundle", server.Requests);
+			Assert.Contains(Data + "all_song_instructions.nfmbundle", server.Requests());
 			SongInfo song = Scenes.songSelect.songTransforms[0].GetComponent<SongInfo>();
 			TestGame.RunUntil(() => song.banner != null, Minute, "the banner");
-			Assert.Contains(Data + "song_selection_data_starter.nfmbundle.mono", server.Requests);
+			Assert.Contains(Data + "song_selection_data_starter.nfmbundle.mono", server.Requests());
 			Assert.False(AssetBundleManager.instance.UsingOfflineBundles);
-			Assert.Equal(BundleServer.Hash(2), SaveData.GetString("song_selection_data_starter.nfmbundle.mono"));
+			Assert.Equal(Hash(2), SaveData.GetString("song_selection_data_starter.nfmbundle.mono"));
 
 			// The music request fails: the music comes from StreamingAssets, and so does every bundle after it.
 			SongInfo selected = Scenes.gameSettings.GetComponent<SongInfo>();
@@ -155,117 +141,53 @@ public class BundleTests
 			RunCoroutine(Assets.instance.LoadMusic(), "the song's music");
 			Assert.True(AssetBundleManager.instance.UsingOfflineBundles);
 			Assert.Equal("starter", selected.music.name);
-			int requests = server.Requests.Count;
+			int requests = server.Requests().Count;
 			AssetBundleManager.instance.UnloadAssetBundle("song_selection_data_starter.nfmbundle.mono", false);
 			RunCoroutine(AssetLoader.instance.WaitForSongSelectionDataToLoad("starter", false), "the selection data again");
 			Assert.NotNull(AssetLoader.instance.GetBannerImage("starter", "starter.png", false));
-			Assert.Equal(requests, server.Requests.Count);
+			Assert.Equal(requests, server.Requests().Count);
 		}
 	}
 
-	static int FreePort()
-	{
-		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-		return port;
-	}
+	// Unlike the hashes of the example's offline list.
+	static string Hash(int i) { return (0xA0 + i).ToString("x32"); }
 
 	/// <summary>
-	/// The game's server on this machine: the latest version, and the example's bundles (zipped) with their
-	/// manifest under gamedata/Android/. Everything else is not found.
+	/// The game's server with the latest version, and the example's bundles (zipped) with their manifest under
+	/// gamedata/Android/, but for the missing ones. Everything else is not found: the game stays offline.
 	/// </summary>
-	sealed class BundleServer : IDisposable
+	static TestServer BundleServer(string version, params string[] missing)
 	{
-		static readonly string[] bundles = { "all_song_instructions.nfmbundle", "song_selection_data_starter.nfmbundle.mono", "song_specific_data_starter.nfmbundle.mono" };
-
-		readonly HttpListener listener = new HttpListener();
-		readonly Thread thread;
-		readonly string version;
-		readonly List<string> requests = new List<string>();
-		public readonly HashSet<string> missing = new HashSet<string>();
-
-		// Unlike the hashes of the example's offline list.
-		public static string Hash(int i) { return (0xA0 + i).ToString("x32"); }
-
-		public BundleServer(string version)
+		TestServer server = new TestServer(false);
+		server.On("check_latest_version.php", q => version);
+		StringBuilder manifest = new StringBuilder();
+		for (int i = 0; i < Bundles.Length; i++)
+			manifest.Append(Bundles[i]).Append(": ").Append(Hash(i + 1)).Append('\n');
+		server.On(Data + "Android", q => Zip(archive => Write(archive, "AssetBundleManifest", Encoding.UTF8.GetBytes(manifest.ToString()))));
+		foreach (string bundle in Bundles)
 		{
-			this.version = version;
-			string address = "http://127.0.0.1:" + FreePort() + "/";
-			listener.Prefixes.Add(address);
-			listener.Start();
-			thread = new Thread(Serve) { IsBackground = true };
-			thread.Start();
-			WWW.hostOverrides[Host] = address;
-		}
-
-		public List<string> Requests { get { lock (requests) return new List<string>(requests); } }
-
-		void Serve()
-		{
-			try
-			{
-				while (listener.IsListening)
+			string folder = Path.Combine(Scenes.StreamingAssetsFolder, bundle);
+			if (Array.IndexOf(missing, bundle) < 0)
+				server.On(Data + bundle, q => Zip(archive =>
 				{
-					HttpListenerContext context = listener.GetContext();
-					string path = context.Request.Url.PathAndQuery;
-					lock (requests) requests.Add(path);
-					byte[] body = Answer(path);
-					context.Response.StatusCode = body == null ? 404 : 200;
-					if (body != null) context.Response.OutputStream.Write(body, 0, body.Length);
-					context.Response.Close();
-				}
-			}
-			catch (HttpListenerException) { }
-			catch (ObjectDisposedException) { }
+					foreach (string file in Directory.GetFiles(folder))
+						Write(archive, Path.GetFileName(file), File.ReadAllBytes(file));
+				}));
 		}
+		return server;
+	}
 
-		byte[] Answer(string path)
-		{
-			string data = Data;
-			if (path.StartsWith(VersionCheck))
-				return Encoding.UTF8.GetBytes(version);
-			if (!path.StartsWith(data))
-				return null;
-			string name = path.Substring(data.Length);
-			if (name == "Android")
-			{
-				StringBuilder manifest = new StringBuilder();
-				for (int i = 0; i < bundles.Length; i++)
-					manifest.Append(bundles[i]).Append(": ").Append(Hash(i + 1)).Append('\n');
-				return Zip(archive => Write(archive, "AssetBundleManifest", Encoding.UTF8.GetBytes(manifest.ToString())));
-			}
-			if (Array.IndexOf(bundles, name) < 0 || missing.Contains(name))
-				return null;
-			string folder = Path.Combine(Scenes.StreamingAssetsFolder, name);
-			return Zip(archive =>
-			{
-				foreach (string file in Directory.GetFiles(folder))
-					Write(archive, Path.GetFileName(file), File.ReadAllBytes(file));
-			});
-		}
+	static byte[] Zip(Action<ZipArchive> fill)
+	{
+		MemoryStream stream = new MemoryStream();
+		using (ZipArchive archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
+			fill(archive);
+		return stream.ToArray();
+	}
 
-		static byte[] Zip(Action<ZipArchive> fill)
-		{
-			MemoryStream stream = new MemoryStream();
-			using (ZipArchive archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
-				fill(archive);
-			return stream.ToArray();
-		}
-
-		static void Write(ZipArchive archive, string name, byte[] bytes)
-		{
-			using (Stream s = archive.CreateEntry(name).Open())
-				s.Write(bytes, 0, bytes.Length);
-		}
-
-		public void Dispose()
-		{
-			WWW.hostOverrides.Remove(Host);
-			listener.Stop();
-			listener.Close();
-			thread.Join(5000);
-		}
+	static void Write(ZipArchive archive, string name, byte[] bytes)
+	{
+		using (Stream s = archive.CreateEntry(name).Open())
+			s.Write(bytes, 0, bytes.Length);
 	}
 }

@@ -51,10 +51,7 @@ public class CalibrationTests
 
 	static void Back()
 	{
-		EngineHost.PressKey(KeyCode.Escape);
-		EngineHost.RunFrame();
-		EngineHost.ReleaseKey(KeyCode.Escape);
-		EngineHost.RunFrames(10);
+		TestGame.Tap(KeyCode.Escape);
 	}
 
 	static void ShowsDecision()

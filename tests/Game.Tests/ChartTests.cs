@@ -1,8 +1,5 @@
-using System;
 using System.Collections;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -13,17 +10,12 @@ using Xunit;
 /// </summary>
 public class ChartTests
 {
-	static string Data([CallerFilePath] string file = "")
-	{
-		return Path.Combine(Path.GetDirectoryName(file), "data", "songs");
-	}
-
 	/// <summary>The persistent root (with "Game Settings") and the chart reader on "Gameplay Settings", as in scene 3,
 	/// with the note prefabs that the gameplay scene gives the root's Assets.</summary>
 	static TranslateSM Reader()
 	{
 		string folder = TestGame.Setup();
-		EngineHost.SetFolders(folder, Data(), null, null);
+		EngineHost.SetFolders(folder, TestGame.Data("songs"), null, null);
 		EngineHost.LoadScene(HelperConsts.TRANSITION_SCENE);
 		Assets.instance.notePrefab = EngineHost.CreatePrefab("Note", typeof(Note));
 		Assets.instance.noteHoldPrefab = EngineHost.CreatePrefab("Hold", typeof(Note));
@@ -33,15 +25,7 @@ public class ChartTests
 
 	static void Run(MonoBehaviour host, IEnumerator routine)
 	{
-		bool done = false;
-		host.StartCoroutine(Then(host, routine, () => done = true));
-		TestGame.RunUntil(() => done, 600, "the chart");
-	}
-
-	static IEnumerator Then(MonoBehaviour host, IEnumerator routine, Action done)
-	{
-		yield return host.StartCoroutine(routine);
-		done();
+		TestGame.RunCoroutine(host, routine, 600, "the chart");
 	}
 
 	/// <summary>A chart read for play, as RenderOptions.Start reads it.</summary>

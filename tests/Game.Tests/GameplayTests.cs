@@ -1,14 +1,12 @@
 using System;
-using System.IO;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
 /// The test chart of data/gameplay (an offline StreamingAssets folder: 25 taps at levels 2 and 5, a hold in lane 4
-/// from beat 5 to 6, effects by beat), started from scene 3's start as song select leaves it, and the player's
-/// touches on its lanes. Frames are 1/64 s and the music is 512 Hz, so a press lands exactly on a note's time.
+/// from beat 5 to 6, effects by beat), chosen in song select as the player chooses it, and the player's touches on
+/// its lanes. Frames are 1/64 s and the music is 512 Hz, so a press lands exactly on a note's time.
 /// </summary>
 public static class GameplaySong
 {
@@ -22,37 +20,21 @@ public static class GameplaySong
 		get { return RenderOptions.secondsElapsed + Render.firstBeatInSeconds + GlobalVars.instance.inputOffset; }
 	}
 
-	public static string Data([CallerFilePath] string file = "")
-	{
-		return Path.Combine(Path.GetDirectoryName(file), "data", "gameplay");
-	}
-
 	/// <summary>
-	/// A new player starts the game (offline) and, in song select, chooses the chart (PlayFromSongSelect).
+	/// A new player starts the game from the startup scene (having taken the first control option) and, in song
+	/// select, after settings (the options a player or the service menu would set; offsets are 0), chooses the chart at
+	/// its upper difficulty (level 5, shown as 45). Returns once the music plays.
 	/// </summary>
 	public static void Start(Action settings = null)
 	{
-		string folder = TestGame.Setup();
-		EngineHost.SetFolders(folder, Data(), null, null);
-		EngineHost.frameStep = 1f / Second;
 		GlobalVars.firstStartupValue = 1;
-		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
-		TestGame.RunUntil(Scenes.SongSelectReady, 120 * Second, "song select");
-		PlayFromSongSelect(settings);
-	}
-
-	/// <summary>
-	/// In song select, after settings (the options a player or the service menu would set; offsets are 0), the
-	/// player chooses the chart at its upper difficulty (level 5, shown as 45). Returns once the music plays.
-	/// </summary>
-	public static void PlayFromSongSelect(Action settings = null)
-	{
+		TestGame.StartToSongSelect(TestGame.Data("gameplay"));
 		EngineHost.frameStep = 1f / Second;
 		GlobalVars.instance.inputOffset = 0;
 		GlobalVars.instance.videoOffset = 0;
 		if (settings != null)
 			settings();
-		Scenes.PlaySong("gameplaytest", 1);
+		SongSelectScene.PlaySelectedSong(5);
 		TestGame.RunUntil(() => Render != null && Render.ready, 30 * Second, "the song to start");
 	}
 
@@ -174,18 +156,18 @@ public class GameplayTests
 			Assert.True(note.com.missed || note.com.exploded, note.trans.name);
 	}
 
-	[Theory]
-	[InlineData(3.1, 5)]
-	[InlineData(2.65, 2)]
-	public void HoldScoresTheTicksHeld(double releaseAt, int ticks)
+	// (Held to its end, a hold scores all five ticks: PerfectGameScoresTheMaximumAndKeepsLife.)
+	[Fact]
+	public void HoldScoresTheTicksHeld()
 	{
 		GameplaySong.Start();
-		GameplaySong.Hold(releaseAt);
+		// Let go between the second tick (2.625 s) and the third (2.75 s).
+		GameplaySong.Hold(2.65);
 		GameplaySong.RunTo(3.5);
 
-		Assert.Equal(ticks, Evaluation.holdsHit);
-		Assert.Equal(ticks * GlobalVars.instance.holdScore, Evaluation.score);
-		Assert.Equal(ticks, Notefield.holdInfo.FindAll(h => h.com.hit).Count);
+		Assert.Equal(2, Evaluation.holdsHit);
+		Assert.Equal(2 * GlobalVars.instance.holdScore, Evaluation.score);
+		Assert.Equal(2, Notefield.holdInfo.FindAll(h => h.com.hit).Count);
 	}
 
 	// The miss window is 0.4 s and the windows are fractions of it, squared: true perfect within 0.02 s, perfect

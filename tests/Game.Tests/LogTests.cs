@@ -9,22 +9,6 @@ public class LogTests
 {
 	const int Minute = 60 * 60;
 
-	static void StartToSongSelect()
-	{
-		TestGame.Setup();
-		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
-		TestGame.RunUntil(Scenes.SongSelectReady, 2 * Minute, "song select");
-	}
-
-	// A press of a key, held for two frames, then a pause past the tap rate.
-	static void Press(KeyCode key)
-	{
-		EngineHost.PressKey(key);
-		EngineHost.RunFrames(2);
-		EngineHost.ReleaseKey(key);
-		EngineHost.RunFrames(10);
-	}
-
 	[Fact]
 	public void LoggedMessagesReachTheLogBox()
 	{
@@ -47,7 +31,7 @@ public class LogTests
 	[Fact]
 	public void SecretCodeTurnsItsModOn()
 	{
-		StartToSongSelect();
+		TestGame.StartToSongSelect();
 		// The lanes on a keyboard (the Bluetooth controller setting): z s x d c.
 		GlobalVars.instance.bluetoothController = true;
 		KeyCode[] lanes = { KeyCode.Z, KeyCode.S, KeyCode.X, KeyCode.D, KeyCode.C };
@@ -58,12 +42,12 @@ public class LogTests
 		{
 			if (i == 4)
 				EngineHost.RunFrames(150);
-			Press(lanes[mini[i]]);
+			TestGame.Tap(lanes[mini[i]]);
 		}
 		Assert.False(GlobalVars.instance.miniMode);
 
 		foreach (int lane in mini)
-			Press(lanes[lane]);
+			TestGame.Tap(lanes[lane]);
 		Assert.True(GlobalVars.instance.miniMode);
 		Assert.True(GlobalVars.instance.mods[2].activeSelf);
 	}
@@ -71,19 +55,19 @@ public class LogTests
 	[Fact]
 	public void FpsRecorderKeyShowsFrameTimes()
 	{
-		StartToSongSelect();
+		TestGame.StartToSongSelect();
 		ShowFPS fps = ShowFPS.instance;
 		Assert.False(fps.parentGameObject.activeSelf);
 
 		EngineHost.PressKey(KeyCode.LeftShift);
-		Press(KeyCode.P);
+		TestGame.Tap(KeyCode.P);
 		Assert.True(fps.parentGameObject.activeSelf);
 		EngineHost.RunFrames(30);
 		// A frame is 1/60 s.
 		Assert.Equal("60", fps.avgFPStext.text);
 		Assert.Equal("16.67", fps.thisMStext.text);
 
-		Press(KeyCode.P);
+		TestGame.Tap(KeyCode.P);
 		EngineHost.ReleaseKey(KeyCode.LeftShift);
 		Assert.False(fps.parentGameObject.activeSelf);
 	}
@@ -91,7 +75,7 @@ public class LogTests
 	[Fact]
 	public void FinishedGameIsInTheLocalGameLog()
 	{
-		StartToSongSelect();
+		TestGame.StartToSongSelect();
 		string log = Path.Combine(Application.persistentDataPath, "logs", "games.txt");
 		Assert.False(File.Exists(log));
 		// The app restarts itself after loadsUntilReload games (1 unless the scene says more), which would end
@@ -99,7 +83,7 @@ public class LogTests
 		GlobalVars.instance.loadsUntilReload = 2;
 
 		// A game played to its end (no note pressed), through the results and the replay, back to song select.
-		Scenes.PlaySong("starter", 0);
+		SongSelectScene.PlaySelectedSong(3);
 		TestGame.RunUntil(() => RenderOptions.instance != null, Minute, "gameplay");
 		TestGame.RunUntil(() => SceneManager.GetActiveScene().buildIndex == HelperConsts.SELECT_SCENE, 5 * Minute, "the way back to song select");
 		TestGame.RunUntil(() => File.Exists(log), Minute, "the game log");
@@ -115,13 +99,13 @@ public class LogTests
 	[Fact]
 	public void AutoplayKeyMakesGameplayJudgeTheNotes()
 	{
-		StartToSongSelect();
+		TestGame.StartToSongSelect();
 		EngineHost.PressKey(KeyCode.LeftShift);
-		Press(KeyCode.U);
+		TestGame.Tap(KeyCode.U);
 		EngineHost.ReleaseKey(KeyCode.LeftShift);
 		Assert.True(GlobalVars.autoplay);
 
-		Scenes.PlaySong("starter", 0);
+		SongSelectScene.PlaySelectedSong(3);
 		TestGame.RunUntil(() => RenderOptions.instance != null && RenderOptions.instance.ready, Minute, "the song to start");
 		TestGame.RunUntil(() => EvaluationGUI.instance.screenActiveTime > 0, 2 * Minute, "the results");
 		Assert.True(Communications.lastNotesHit > 0);

@@ -45,7 +45,7 @@ public class MobileSettingsTests
 		// Button 9 (enter) becomes Space, shown on label 6 while the menu waits for it.
 		service.MobileConfigButton(9);
 		Assert.True(service.mobileControlDisplays[3].activeSelf);
-		ServiceScene.Tap(KeyCode.Space);
+		TestGame.Tap(KeyCode.Space);
 		Assert.False(service.mobileControlDisplays[3].activeSelf);
 		Assert.Equal("Space", service.mobileControlLabels[6].text);
 

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
-using System.Threading;
 using System.Web;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -19,7 +15,7 @@ using ZXing.QrCode;
 /// Multiplayer (issue 27). The multiplayer server is played here: the test completes the connection, reads what the
 /// game sent (NetworkClient.sent) and hands it what the server would send: the game and player objects it spawns,
 /// their state (written by the game's own OnSerialize), its calls on them and its messages. The game's web server
-/// answers the address check only, so that the game goes online.
+/// answers nothing until the test has the game go online.
 /// </summary>
 public class MultiplayerTests : IDisposable
 {
@@ -29,14 +25,14 @@ public class MultiplayerTests : IDisposable
 	const string GameID = "7";
 	const string Room = Song + "***" + GameID;
 
-	readonly WebServer web;
+	readonly TestServer web;
 	UNETGame server; // the server's own copy of the room, which writes the state that it sends
 	UNETGame game; // the room as spawned here
 
 	public MultiplayerTests()
 	{
 		Fresh();
-		web = new WebServer();
+		web = new TestServer(false);
 	}
 
 	public void Dispose()
@@ -59,13 +55,11 @@ public class MultiplayerTests : IDisposable
 	[Fact]
 	public void GoingOnlineConnectsAndRegistersTheMachine()
 	{
-		TestGame.Setup();
-		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
-		TestGame.RunUntil(Scenes.SongSelectReady, 120 * Second, "song select");
+		TestGame.StartToSongSelect();
 		Assert.False(GlobalVars.online);
 
 		// The game's next address check finds its server: it goes online and connects to the multiplayer server.
-		web.Start();
+		web.Online();
 		TestGame.RunUntil(() => UNETClient.instance.client != null, 60 * Second, "a connection to the multiplayer server");
 		Assert.True(GlobalVars.online);
 		Assert.False(GlobalVars.onServer);
@@ -81,10 +75,8 @@ public class MultiplayerTests : IDisposable
 	[Fact]
 	public void AFailedConnectionIsTriedAgainThirtySecondsAfterTheLastAttempt()
 	{
-		TestGame.Setup();
-		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
-		TestGame.RunUntil(Scenes.SongSelectReady, 120 * Second, "song select");
-		web.Start();
+		TestGame.StartToSongSelect();
+		web.Online();
 		TestGame.RunUntil(() => UNETClient.instance.client != null, 60 * Second, "a connection to the multiplayer server");
 		float attempt = Time.unscaledTime;
 
@@ -310,10 +302,8 @@ public class MultiplayerTests : IDisposable
 	void Connect()
 	{
 		Fresh();
-		TestGame.Setup();
-		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
-		TestGame.RunUntil(Scenes.SongSelectReady, 120 * Second, "song select");
-		web.Start();
+		TestGame.StartToSongSelect();
+		web.Online();
 		TestGame.RunUntil(() => UNETClient.instance.client != null, 60 * Second, "a connection to the multiplayer server");
 		NetworkClient.SimulateConnect();
 		Assert.True(GlobalVars.onServer);
@@ -455,55 +445,6 @@ public class MultiplayerTests : IDisposable
 	/// <summary>The back key.</summary>
 	static void Back()
 	{
-		EngineHost.PressKey(KeyCode.Escape);
-		EngineHost.RunFrames(2);
-		EngineHost.ReleaseKey(KeyCode.Escape);
-		EngineHost.RunFrames(2);
-	}
-
-	/// <summary>The game's web server on this machine once started: it answers the address check, nothing else.</summary>
-	sealed class WebServer : IDisposable
-	{
-		const string Host = "game-server.example";
-		HttpListener listener;
-
-		public void Start()
-		{
-			if (listener != null)
-				return;
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			listener = new HttpListener();
-			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			listener.Start();
-			WWW.hostOverrides[Host] = "http://127.0.0.1:" + port;
-			HttpListener l = listener;
-			new Thread(() =>
-			{
-				try
-				{
-					while (true)
-					{
-						HttpListenerContext context = l.GetContext();
-						byte[] body = Encoding.UTF8.GetBytes(context.Request.Url.AbsolutePath.EndsWith("/checkip.php") ? "127.0.0.1" : "");
-						if (body.Length == 0)
-							context.Response.StatusCode = 404;
-						context.Response.OutputStream.Write(body, 0, body.Length);
-						context.Response.Close();
-					}
-				}
-				catch (Exception) { }
-			}) { IsBackground = true }.Start();
-		}
-
-		public void Dispose()
-		{
-			if (listener == null)
-				return;
-			WWW.hostOverrides.Remove(Host);
-			listener.Close();
-		}
+		TestGame.Tap(KeyCode.Escape);
 	}
 }

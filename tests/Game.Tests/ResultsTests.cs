@@ -96,8 +96,7 @@ public class ResultsTests
 		{
 			// The server has the machine's games up to 4.
 			server.On("save.php", q => q["READ"] == "true" ? "4" : "OK");
-			PhoneGame.StartToSongSelect(TestGame.NewPersistentFolder(), GameplaySong.Data());
-			GameplaySong.PlayFromSongSelect(GameplaySong.NoReboot);
+			GameplaySong.Start(GameplaySong.NoReboot);
 			PlayAllButTwo();
 			Enter();
 			TestGame.RunUntil(() => server.Requests("save.php").Count == 2, 5 * GameplaySong.Second, "the score");

@@ -71,7 +71,7 @@ public class ScannerTests : System.IDisposable
 	public void TextIsIgnoredAndAnotherAddressShowsTheError()
 	{
 		StartScene(HelperConsts.ARCADE_LOGIN_SCENE, Back);
-		RectTransform window = (RectTransform)typeof(QRArcadeScanner).GetField("messageWindow", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Scenes.scanner);
+		RectTransform window = Scenes.GetField<RectTransform>(Scenes.scanner, "messageWindow");
 
 		ShowCode("gameportal.example arcade 4711");
 		EngineHost.RunFrames(3);

@@ -14,14 +14,10 @@ using Xunit;
 /// </summary>
 public static class ServiceScene
 {
-	const int Minute = 60 * 60;
-
 	public static Service Open()
 	{
-		TestGame.Setup();
 		GlobalVars.firstStartupValue = 1;
-		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
-		TestGame.RunUntil(Scenes.SongSelectReady, 2 * Minute, "song select");
+		TestGame.StartToSongSelect();
 		InputOptions.instance.LoadServiceMenu();
 		TestGame.RunUntil(() => Service.instance && Showing(Scenes.service, 0), 60, "the service menu");
 		return Scenes.service;
@@ -54,23 +50,6 @@ public static class ServiceScene
 				return false;
 		return true;
 	}
-
-	/// <summary>Presses the keys together (held two frames), then waits out the tap rate (0.12 s).</summary>
-	public static void Tap(params KeyCode[] keys)
-	{
-		foreach (KeyCode key in keys)
-			EngineHost.PressKey(key);
-		EngineHost.RunFrames(2);
-		foreach (KeyCode key in keys)
-			EngineHost.ReleaseKey(key);
-		EngineHost.RunFrames(8);
-	}
-
-	public static void Tap(KeyCode key, int times)
-	{
-		for (int i = 0; i < times; i++)
-			Tap(key);
-	}
 }
 
 /// <summary>The operator's service menu (issue 20): the arcade pages moved through with the cabinet buttons.</summary>
@@ -86,27 +65,27 @@ public class ServiceMenuTests
 		Assert.False(GlobalVars.instance.freePlay);
 
 		// Main menu row 4, coin options; on its row 1, 9 raises coins per credit and 8 credits per coin.
-		ServiceScene.Tap(Down, 3);
-		ServiceScene.Tap(Enter);
+		TestGame.Tap(Down, 3);
+		TestGame.Tap(Enter);
 		Assert.Equal(2, Service.activeMenuPage);
-		ServiceScene.Tap(Enter);
-		ServiceScene.Tap(Enter);
+		TestGame.Tap(Enter);
+		TestGame.Tap(Enter);
 		Assert.Equal(3, GlobalVars.instance.coinsPerCredit);
 		Assert.Equal(1, GlobalVars.instance.creditsPerCoin);
 		// Up from row 1 wraps to the back row.
-		ServiceScene.Tap(Up);
-		ServiceScene.Tap(Enter);
+		TestGame.Tap(Up);
+		TestGame.Tap(Enter);
 		Assert.Equal(0, Service.activeMenuPage);
 
 		// Back on row 4; rows 9 and 11 are the next selectable ones before free play on 12 (blank rows are skipped).
-		ServiceScene.Tap(Down, 6);
-		ServiceScene.Tap(Enter);
+		TestGame.Tap(Down, 6);
+		TestGame.Tap(Enter);
 		Assert.True(GlobalVars.instance.freePlay);
 		Assert.Equal(0, SaveData.GetInt("options-main-freeplay"));
 
 		// Return to game, the last row: 13, 14, 15, 20 (the offsets on 17 and 18 are blanked outside venues 9 and 12), 22.
-		ServiceScene.Tap(Down, 5);
-		ServiceScene.Tap(Enter);
+		TestGame.Tap(Down, 5);
+		TestGame.Tap(Enter);
 		TestGame.RunUntil(() => SceneManager.GetActiveScene().buildIndex == HelperConsts.SELECT_SCENE, 600, "song select");
 		Assert.Equal(state.songselect, GlobalVars.playerstate);
 		Assert.Equal(3, SaveData.GetInt("options-coins-coinspercredit"));
@@ -117,15 +96,15 @@ public class ServiceMenuTests
 	public void ResetSettingsNeedsASecondPress()
 	{
 		ServiceScene.OpenWithCabinetKeys();
-		ServiceScene.Tap(Down, 7);
+		TestGame.Tap(Down, 7);
 		Assert.Equal(1, GlobalVars.instance.coinsPerCredit);
 
 		// The first press only asks for confirmation, and any other button withdraws the question.
-		ServiceScene.Tap(Enter);
-		ServiceScene.Tap(KeyCode.Z);
-		ServiceScene.Tap(Enter);
+		TestGame.Tap(Enter);
+		TestGame.Tap(KeyCode.Z);
+		TestGame.Tap(Enter);
 		Assert.Equal(1, GlobalVars.instance.coinsPerCredit);
-		ServiceScene.Tap(Enter);
+		TestGame.Tap(Enter);
 		// The arcade defaults: two coins a credit.
 		Assert.Equal(2, GlobalVars.instance.coinsPerCredit);
 		Assert.Equal(2, SaveData.GetInt("options-coins-coinspercredit"));
@@ -135,8 +114,8 @@ public class ServiceMenuTests
 	public void ButtonTestShowsAPressedLane()
 	{
 		Service service = ServiceScene.OpenWithCabinetKeys();
-		ServiceScene.Tap(Down, 2);
-		ServiceScene.Tap(Enter);
+		TestGame.Tap(Down, 2);
+		TestGame.Tap(Enter);
 		Assert.Equal(1, Service.activeMenuPage);
 		Color[] lanes = Assets.instance.noteColors;
 
@@ -154,7 +133,7 @@ public class ServiceMenuTests
 		Assert.Equal(Color.Lerp(Color.black, lanes[2], 0.25f), LaneColor(service, 2));
 
 		// Holding back and enter together leaves the test.
-		ServiceScene.Tap(Back, Enter);
+		TestGame.Tap(Back, Enter);
 		Assert.Equal(0, Service.activeMenuPage);
 	}
 
@@ -174,7 +153,7 @@ public class ServiceMenuTests
 		LogManager.AddCoinEntry(new DateTime(2024, 4, 1, 9, 0, 0), 0.5f, 2f, false);
 
 		// Row 1 of the main menu.
-		ServiceScene.Tap(Enter);
+		TestGame.Tap(Enter);
 		Assert.Equal(8, Service.activeMenuPage);
 		string text = Regex.Replace(Regex.Replace(service.bookkeepingText.text, "<[^>]*>", " "), " +", " ").Replace(" \n", "\n").Trim();
 		Assert.Equal(
@@ -182,7 +161,7 @@ public class ServiceMenuTests
 			"\nApril 2024\n Games Played 2\n Coins 1\n Service 0\n Earnings $ 0.50\n" +
 			"\nMarch 2024\n Games Played 3\n Coins 2\n Service 1\n Earnings $ 0.50", text);
 
-		ServiceScene.Tap(Back);
+		TestGame.Tap(Back);
 		Assert.Equal(0, Service.activeMenuPage);
 	}
 
@@ -194,12 +173,12 @@ public class ServiceMenuTests
 		GlobalVars.instance.gamePass = "operator:s3cret@";
 		GlobalVars.venueName = "Arcade operator:s3cret@venue";
 		// Holding back while pressing enter opens the debug page from any row.
-		ServiceScene.Tap(Back, Enter);
+		TestGame.Tap(Back, Enter);
 		Assert.Equal(6, Service.activeMenuPage);
 		Assert.Contains("Arcade ___:___@venue", service.debugText.text);
 		Assert.DoesNotContain("s3cret", service.debugText.text);
 
-		ServiceScene.Tap(Enter);
+		TestGame.Tap(Enter);
 		Assert.Equal(0, Service.activeMenuPage);
 		Assert.False(Service.inDebugMenu);
 	}
@@ -211,27 +190,27 @@ public class ServiceMenuTests
 		List<string> logs = new List<string>();
 		Application.logMessageReceived += (condition, stackTrace, type) => logs.Add(type + ": " + condition);
 
-		ServiceScene.Tap(Down, 6);
-		ServiceScene.Tap(Enter);
+		TestGame.Tap(Down, 6);
+		TestGame.Tap(Enter);
 		Assert.Equal(5, Service.activeMenuPage);
 		// Row 1, the mode: 9 goes on from wired to wireless, 8 back.
 		Assert.Equal(NetworkMode.wired, GlobalVars.instance.networkMode);
-		ServiceScene.Tap(Enter);
+		TestGame.Tap(Enter);
 		Assert.Equal(NetworkMode.wireless, GlobalVars.instance.networkMode);
-		ServiceScene.Tap(Back);
+		TestGame.Tap(Back);
 		Assert.Equal(NetworkMode.wired, GlobalVars.instance.networkMode);
 
 		// Row 2 scans through the operator's script, whose program is not on this machine.
-		ServiceScene.Tap(Down);
-		ServiceScene.Tap(Enter);
+		TestGame.Tap(Down);
+		TestGame.Tap(Enter);
 		Assert.Contains(logs, log => log.StartsWith("Log: Service | QueryWirelessNetworkList(): No wifi-mock file exists"));
 		Assert.Contains(logs, log => log.StartsWith("Exception: ") && log.Contains("D:/Python27/python"));
 		Assert.Equal(0, service.networkEnum);
 		Assert.Equal(service.networkMenuText, service.newNetworkMenuText);
 
 		// The next row that can be chosen is the back row, and it still leaves.
-		ServiceScene.Tap(Down);
-		ServiceScene.Tap(Enter);
+		TestGame.Tap(Down);
+		TestGame.Tap(Enter);
 		Assert.Equal(0, Service.activeMenuPage);
 	}
 }

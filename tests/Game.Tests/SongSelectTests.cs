@@ -16,11 +16,6 @@ public static class SongSelectScene
 {
 	public const int Minute = 60 * 60;
 
-	public static string Data([CallerFilePath] string file = "")
-	{
-		return Path.Combine(Path.GetDirectoryName(file), "data", "songselect");
-	}
-
 	/// <summary>A new player's folder with the test library; beforeStart may set saved data before the startup scene runs.</summary>
 	public static string Start(Action beforeStart = null)
 	{
@@ -33,7 +28,7 @@ public static class SongSelectScene
 	public static void Begin(string folder, Action beforeStart)
 	{
 		Scenes.Setup(folder);
-		EngineHost.SetFolders(folder, Data(), null, null);
+		EngineHost.SetFolders(folder, TestGame.Data("songselect"), null, null);
 		ResetTicketBoard();
 		// A start again within a test: what the last one left in static fields (between tests FreshProcess puts them back).
 		GlobalVars.timeInactive = 0;
@@ -119,6 +114,23 @@ public static class SongSelectScene
 	{
 		Press(9);
 		TestGame.RunUntil(() => SceneManager.GetActiveScene().buildIndex == HelperConsts.GAMEPLAY_SCENE, Minute, "the game");
+	}
+
+	/// <summary>The selected song played at its level (the difficulty item that is neither beginner nor pro), as the
+	/// player chooses it: enter, down to the level, enter; returns once the game's scene is loaded.</summary>
+	public static void PlaySelectedSong(int level)
+	{
+		TestGame.RunUntil(() => !GlobalVars.loadingScreenShowing && !SongSelect.instance.controlLock, Minute, "the controls");
+		EnterSong();
+		Func<bool> atLevel = () =>
+		{
+			DifficultyItem item = SongSelect.instance.selectedDifficulty.GetComponent<DifficultyItem>();
+			return item.difficultySetting == level && !item.beginnerMode && !item.proMode;
+		};
+		for (int i = 0; i < SongSelect.instance.difficulties.Count && !atLevel(); i++)
+			Press(7);
+		Assert.True(atLevel(), "no difficulty item of level " + level);
+		EnterDifficulty();
 	}
 }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Text.Json;
 using TMPro;
 using UnityEngine;
@@ -68,11 +67,6 @@ public class StoreTests
 		}
 	}
 
-	static T Field<T>(object target, string name)
-	{
-		return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-	}
-
 	static Backend StartLoggedIn(TestServer server)
 	{
 		PhoneGame.ServeLogin(server);
@@ -83,8 +77,8 @@ public class StoreTests
 		return backend;
 	}
 
-	static UIConfirmPopup BuyPopup { get { return Field<UIConfirmPopup>(Scenes.confirmPopups, "buyProductForCost"); } }
-	static UIInsufficientPopup InsufficientPopup { get { return Field<UIInsufficientPopup>(Scenes.confirmPopups, "insufficientCredits"); } }
+	static UIConfirmPopup BuyPopup { get { return Scenes.GetField<UIConfirmPopup>(Scenes.confirmPopups, "buyProductForCost"); } }
+	static UIInsufficientPopup InsufficientPopup { get { return Scenes.GetField<UIInsufficientPopup>(Scenes.confirmPopups, "insufficientCredits"); } }
 
 	static UISongInfoDisplay OpenSongInfo()
 	{
@@ -144,21 +138,21 @@ public class StoreTests
 			StartLoggedIn(server);
 			// The song: 300, less its owned unlock (100), at 80%; the unlock shows as owned.
 			UISongInfoDisplay info = OpenSongInfo();
-			Assert.Equal("160", Field<TextMeshProUGUI>(info, "buyCostField").text);
-			Assert.False(Field<Image>(info, "buyCheck").enabled);
-			Assert.True(Field<Button>(info, "buyButton").interactable);
-			Assert.Equal("100", Field<TextMeshProUGUI>(info, "unlockCostField").text);
-			Assert.True(Field<Image>(info, "unlockCheck").enabled);
+			Assert.Equal("160", Scenes.GetField<TextMeshProUGUI>(info, "buyCostField").text);
+			Assert.False(Scenes.GetField<Image>(info, "buyCheck").enabled);
+			Assert.True(Scenes.GetField<Button>(info, "buyButton").interactable);
+			Assert.Equal("100", Scenes.GetField<TextMeshProUGUI>(info, "unlockCostField").text);
+			Assert.True(Scenes.GetField<Image>(info, "unlockCheck").enabled);
 
 			// The pack: its songs not yet owned (150), at the sale's 50%, with its owned song checked.
 			UISongPackDisplay pack = OpenPacks();
-			Assert.Equal("75", Field<TextMeshProUGUI>(pack, "coinNumber").text);
-			Assert.True(Field<GameObject>(pack, "saleIcon").activeSelf);
-			Assert.False(Field<GameObject>(pack, "coinCheck").activeSelf);
-			GameObject[] checks = Field<GameObject[]>(pack, "bannerChecks");
+			Assert.Equal("75", Scenes.GetField<TextMeshProUGUI>(pack, "coinNumber").text);
+			Assert.True(Scenes.GetField<GameObject>(pack, "saleIcon").activeSelf);
+			Assert.False(Scenes.GetField<GameObject>(pack, "coinCheck").activeSelf);
+			GameObject[] checks = Scenes.GetField<GameObject[]>(pack, "bannerChecks");
 			Assert.True(checks[0].activeSelf);
 			Assert.False(checks[1].activeSelf);
-			Assert.Equal("third", Field<UIBannerInfo[]>(pack, "bannerDisplays")[1].songName);
+			Assert.Equal("third", Scenes.GetField<UIBannerInfo[]>(pack, "bannerDisplays")[1].songName);
 			UISongPackWindow.HideWindow();
 			Assert.False(GlobalVars.instance.mobileSongPacksWindow.gameObject.activeSelf);
 		}
@@ -177,7 +171,7 @@ public class StoreTests
 			BuyPopup.Accept();
 			Assert.True(InsufficientPopup.gameObject.activeSelf);
 			Assert.Equal("0", InsufficientPopup.creditsText.text);
-			Assert.True(Field<Button>(info, "buyButton").interactable);
+			Assert.True(Scenes.GetField<Button>(info, "buyButton").interactable);
 			Assert.Empty(server.Requests("user_buy_products.php"));
 
 			Reign.InAppPurchaseManager.MakeNextPurchaseSucceed("receipt-2");
@@ -188,8 +182,8 @@ public class StoreTests
 			EngineHost.RunFrames(5);
 			Assert.Single(server.Requests("user_buy_products.php"));
 			Assert.True(IAPController.instance.products[10].owned);
-			Assert.True(Field<Image>(info, "buyCheck").enabled);
-			Assert.False(Field<Button>(info, "buyButton").interactable);
+			Assert.True(Scenes.GetField<Image>(info, "buyCheck").enabled);
+			Assert.False(Scenes.GetField<Button>(info, "buyButton").interactable);
 			Assert.Equal(115, InGameCredits.GoldCredits);
 			Assert.Equal("115", IAPController.instance.GoldCreditText.text);
 		}
@@ -222,7 +216,7 @@ public class StoreTests
 			EngineHost.RunFrames(5);
 			Assert.True(IAPController.instance.products[13].owned);
 			Assert.True(IAPController.instance.products[20].GetOwned());
-			Assert.True(Field<GameObject>(pack, "coinCheck").activeSelf);
+			Assert.True(Scenes.GetField<GameObject>(pack, "coinCheck").activeSelf);
 			Assert.Equal(25, InGameCredits.GoldCredits);
 		}
 	}

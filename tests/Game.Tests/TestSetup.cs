@@ -1,5 +1,13 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -35,10 +43,156 @@ public static class TestGame
 		return folder;
 	}
 
+	/// <summary>A new player's start from the startup scene to song select (a first start's choices on the title, if
+	/// any, are set before), with the game's StreamingAssets or streamingAssets; returns the persistent folder.</summary>
+	public static string StartToSongSelect(string streamingAssets = null)
+	{
+		string folder = Setup();
+		if (streamingAssets != null)
+			EngineHost.SetFolders(folder, streamingAssets, null, null);
+		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
+		// Two minutes at 60 frames a second.
+		RunUntil(Scenes.SongSelectReady, 2 * 60 * 60, "song select");
+		return folder;
+	}
+
+	/// <summary>The test data folder data/name, which a test uses as the game's StreamingAssets.</summary>
+	public static string Data(string name, [CallerFilePath] string file = "")
+	{
+		return Path.Combine(Path.GetDirectoryName(file), "data", name);
+	}
+
 	/// <summary>Runs frames until condition holds, failing the test if it does not within maxFrames.</summary>
 	public static void RunUntil(Func<bool> condition, int maxFrames, string what)
 	{
 		Assert.True(EngineHost.RunUntil(condition, maxFrames), "gave up waiting for " + what);
+	}
+
+	/// <summary>Presses the keys together (held two frames), then waits out the game's tap rate (0.12 s).</summary>
+	public static void Tap(params KeyCode[] keys)
+	{
+		foreach (KeyCode key in keys)
+			EngineHost.PressKey(key);
+		EngineHost.RunFrames(2);
+		foreach (KeyCode key in keys)
+			EngineHost.ReleaseKey(key);
+		EngineHost.RunFrames(8);
+	}
+
+	public static void Tap(KeyCode key, int times)
+	{
+		for (int i = 0; i < times; i++)
+			Tap(key);
+	}
+
+	/// <summary>Runs routine as a coroutine of host, and frames until it is done.</summary>
+	public static void RunCoroutine(MonoBehaviour host, IEnumerator routine, int maxFrames, string what)
+	{
+		bool done = false;
+		host.StartCoroutine(Then(host, routine, () => done = true));
+		RunUntil(() => done, maxFrames, what);
+	}
+
+	static IEnumerator Then(MonoBehaviour host, IEnumerator routine, Action done)
+	{
+		yield return host.StartCoroutine(routine);
+		done();
+	}
+}
+
+/// <summary>
+/// The game's web servers, played on this machine: an HttpListener on a free port of 127.0.0.1, with the host names
+/// that the game's addresses name pointed at it (WWW.hostOverrides). Each page has its answer: a text, bytes, or null
+/// for "404 Not Found". A page is the end of a request's path: its last part ("save.php") or more, from a '/'
+/// ("/game/gamedata/Android/Android"). Online (unless told otherwise), the version check and the address check answer,
+/// so the game goes online.
+/// </summary>
+public sealed class TestServer : IDisposable
+{
+	readonly HttpListener listener = new HttpListener();
+	readonly string[] hosts = { "game-server.example", "game-backend.example", "avatars-host.example" };
+	readonly Dictionary<string, Func<NameValueCollection, object>> pages = new Dictionary<string, Func<NameValueCollection, object>>();
+	readonly List<string> requests = new List<string>();
+
+	public TestServer(bool online = true)
+	{
+		int port = FreePort();
+		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		listener.Start();
+		foreach (string host in hosts)
+			WWW.hostOverrides[host] = "http://127.0.0.1:" + port;
+		if (online)
+			Online();
+		new Thread(Serve) { IsBackground = true }.Start();
+	}
+
+	/// <summary>A port of 127.0.0.1 that nothing listens on.</summary>
+	public static int FreePort()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		return port;
+	}
+
+	/// <summary>The version check (this version) and the address check answer from now on.</summary>
+	public void Online()
+	{
+		On("check_latest_version.php", q => "1.0.0");
+		On("checkip.php", q => "127.0.0.1");
+	}
+
+	public void On(string page, Func<NameValueCollection, object> answer)
+	{
+		lock (pages)
+			pages[page] = answer;
+	}
+
+	static bool IsPage(string path, string page)
+	{
+		return path.EndsWith(page.StartsWith("/") ? page : "/" + page);
+	}
+
+	/// <summary>The requests made so far (of page, if given): each one's path and query, un-escaped, in order.</summary>
+	public List<string> Requests(string page = null)
+	{
+		lock (requests)
+			return requests.FindAll(r => page == null || IsPage(r.Split('?')[0], page));
+	}
+
+	void Serve()
+	{
+		while (listener.IsListening)
+		{
+			HttpListenerContext context;
+			try { context = listener.GetContext(); }
+			catch (Exception) { return; }
+			string path = context.Request.Url.AbsolutePath;
+			lock (requests)
+				requests.Add(Uri.UnescapeDataString(context.Request.Url.PathAndQuery));
+			Func<NameValueCollection, object> answer = null;
+			object reply = null;
+			lock (pages)
+				foreach (KeyValuePair<string, Func<NameValueCollection, object>> page in pages)
+					if (IsPage(path, page.Key))
+						answer = page.Value;
+			try { reply = answer == null ? null : answer(context.Request.QueryString); }
+			catch (Exception) { }
+			byte[] body = reply as byte[] ?? Encoding.UTF8.GetBytes(reply as string ?? "");
+			if (reply == null)
+				context.Response.StatusCode = 404;
+			context.Response.ContentLength64 = body.Length;
+			context.Response.OutputStream.Write(body, 0, body.Length);
+			context.Response.Close();
+		}
+	}
+
+	public void Dispose()
+	{
+		foreach (string host in hosts)
+			WWW.hostOverrides.Remove(host);
+		listener.Close();
 	}
 }
 

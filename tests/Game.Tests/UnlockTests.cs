@@ -1,69 +1,6 @@
-using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
-
-/// <summary>
-/// The game's web server, played on this machine for one test: the code's host name points at it, and it answers
-/// each request with what answer gives for its path and query (404 for null).
-/// </summary>
-sealed class TestWebServer : IDisposable
-{
-	const string Host = "game-server.example";
-	readonly HttpListener listener = new HttpListener();
-	readonly Func<string, string, string> answer;
-	public readonly List<string> requests = new List<string>();
-
-	public TestWebServer(Func<string, string, string> answer)
-	{
-		this.answer = answer;
-		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-		free.Start();
-		int port = ((IPEndPoint)free.LocalEndpoint).Port;
-		free.Stop();
-		listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-		listener.Start();
-		WWW.hostOverrides[Host] = "http://127.0.0.1:" + port;
-		Task.Run(Serve);
-	}
-
-	async Task Serve()
-	{
-		while (listener.IsListening)
-		{
-			HttpListenerContext context;
-			try { context = await listener.GetContextAsync(); }
-			catch (Exception) { return; }
-			string path = context.Request.Url.AbsolutePath, query = WebUtility.UrlDecode(context.Request.Url.Query);
-			lock (requests)
-				requests.Add(path + query);
-			string body = answer(path, query);
-			context.Response.StatusCode = body == null ? 404 : 200;
-			byte[] bytes = Encoding.UTF8.GetBytes(body ?? "");
-			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-			context.Response.Close();
-		}
-	}
-
-	/// <summary>The requests whose path ends with path, with their queries.</summary>
-	public string[] Requests(string path)
-	{
-		lock (requests)
-			return requests.Where(r => r.Split('?')[0].EndsWith(path)).ToArray();
-	}
-
-	public void Dispose()
-	{
-		WWW.hostOverrides.Remove(Host);
-		listener.Stop();
-		listener.Close();
-	}
-}
 
 /// <summary>Issue 28: songs locked by level or by score goals, and unlock-all.</summary>
 public class UnlockTests : System.IDisposable
@@ -103,8 +40,10 @@ public class UnlockTests : System.IDisposable
 		Assert.DoesNotContain("DELTA", SongSelectScene.Wheel());
 
 		int level = 4;
-		using (TestWebServer server = new TestWebServer((path, query) => path.EndsWith(UserData) ? "12**0**0**0**0**" + level : path.EndsWith(Conditions) ? "0" : null))
+		using (TestServer server = new TestServer(false))
 		{
+			server.On(UserData, q => "12**0**0**0**0**" + level);
+			server.On(Conditions, q => "0");
 			LogIn();
 			PullUserData();
 			Assert.Equal(4, GlobalVars.playerLevel);
@@ -124,8 +63,10 @@ public class UnlockTests : System.IDisposable
 		SongSelectScene.Start();
 		Assert.DoesNotContain("ECHO", SongSelectScene.Wheel());
 		// The server answers "1": the player has 80% on ALPHA at level 5.
-		using (TestWebServer server = new TestWebServer((path, query) => path.EndsWith(UserData) ? "12**0**0**0**0**0" : path.EndsWith(Conditions) ? "1" : null))
+		using (TestServer server = new TestServer(false))
 		{
+			server.On(UserData, q => "12**0**0**0**0**0");
+			server.On(Conditions, q => "1");
 			LogIn();
 			PullUserData();
 			Assert.Contains("ECHO", SongSelectScene.Wheel());
@@ -141,9 +82,9 @@ public class UnlockTests : System.IDisposable
 		SongSelectScene.Start();
 		Assert.Equal(20, SongSelect.instance.songTransforms.Count);
 		// The player buys unlock-all with 125 of his 200 gold; the credit server takes them.
-		using (TestWebServer server = new TestWebServer((path, query) => path.EndsWith(Credits)
-			? WWW.EscapeURL("{\"success\":true,\"user\":\"tester\",\"gold\":75,\"silver\":0}") : null))
+		using (TestServer server = new TestServer(false))
 		{
+			server.On(Credits, q => WWW.EscapeURL("{\"success\":true,\"user\":\"tester\",\"gold\":75,\"silver\":0}"));
 			LogIn();
 			InGameCredits.GoldCredits = 200;
 			// The confirm popup's accept.
