@@ -196,8 +196,8 @@ public sealed class TestServer : IDisposable
 	}
 }
 
-/// <summary>Before each test the game's static fields go back to the values a new process starts with, as if the
-/// game were started anew; the engine's own state is reset by Scenes.Setup.</summary>
+/// <summary>Before each test the static fields of the game and of the stand-ins go back to the values a new process
+/// starts with, as if the game were started anew; the stand-in engine's core is reset by Scenes.Setup.</summary>
 [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Method)]
 public sealed class FreshProcessAttribute : Xunit.Sdk.BeforeAfterTestAttribute
 {
@@ -208,18 +208,27 @@ public sealed class FreshProcessAttribute : Xunit.Sdk.BeforeAfterTestAttribute
 		if (s_Start == null)
 		{
 			s_Start = new System.Collections.Generic.List<(System.Reflection.FieldInfo, object)>();
-			foreach (Type type in typeof(GlobalVars).Assembly.GetTypes())
-			{
-				if (type.ContainsGenericParameters)
-					continue;
-				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
-				foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-					if (!field.IsLiteral && !field.IsInitOnly)
-						s_Start.Add((field, Copy(field.GetValue(null))));
-			}
+			foreach (System.Reflection.Assembly assembly in new[] { typeof(GlobalVars).Assembly, typeof(EngineHost).Assembly })
+				foreach (Type type in assembly.GetTypes())
+				{
+					if (type.ContainsGenericParameters || type.Namespace == "UnityEngine")
+						continue;
+					System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+					foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+						if (!field.IsLiteral && (!field.IsInitOnly || IsCollection(field.GetValue(null))))
+							s_Start.Add((field, Copy(field.GetValue(null))));
+				}
 		}
 		foreach ((System.Reflection.FieldInfo field, object value) in s_Start)
-			field.SetValue(null, Copy(value));
+			if (field.IsInitOnly)
+				Refill(field.GetValue(null), value);
+			else
+				field.SetValue(null, Copy(value));
+	}
+
+	static bool IsCollection(object value)
+	{
+		return value is System.Collections.IEnumerable && !(value is string) && !(value is Array) && value.GetType().IsGenericType;
 	}
 
 	// Arrays and collections are copied, so what a test puts in them is not there for the next.
@@ -227,8 +236,20 @@ public sealed class FreshProcessAttribute : Xunit.Sdk.BeforeAfterTestAttribute
 	{
 		if (value is Array array)
 			return array.Clone();
-		if (value is System.Collections.IEnumerable && !(value is string) && value.GetType().IsGenericType)
+		if (IsCollection(value))
 			return Activator.CreateInstance(value.GetType(), value);
 		return value;
+	}
+
+	// A collection that a read-only field holds is emptied and given its first contents again.
+	static void Refill(object collection, object start)
+	{
+		collection.GetType().GetMethod("Clear").Invoke(collection, null);
+		if (collection is System.Collections.IDictionary dictionary)
+			foreach (System.Collections.DictionaryEntry entry in (System.Collections.IDictionary)start)
+				dictionary.Add(entry.Key, entry.Value);
+		else
+			foreach (object item in (System.Collections.IEnumerable)start)
+				collection.GetType().GetMethod("Add").Invoke(collection, new[] { item });
 	}
 }
