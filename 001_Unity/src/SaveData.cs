@@ -8,25 +8,25 @@ using UnityEngine;
 /// <summary>
 /// The game's settings store, used like PlayerPrefs: ints, floats and strings by key. Everything
 /// lives in one text file under Application.persistentDataPath, one entry a line, so settings
-/// and the coin/credit balance last across starts. The file is read on first use; the first use
-/// after persistentDataPath has changed reads the file of the new folder (unsaved values of the
-/// old folder are dropped). Values reach the file only on Save.
+/// and the coin/credit balance last across starts. The file is read on first use. Values reach
+/// the file on Save, and when the application quits.
 /// </summary>
 public static class SaveData {
 	private const string fileName = "savedata.txt";
 
 	private static Dictionary<string, object> values;
-	private static string loadedFolder;
+
+	static SaveData() {
+		Application.quitting += Save;
+	}
 
 	// Each line is "type TAB key TAB value" with type i, f or s; a backslash escapes a backslash,
 	// tab or line break inside the key or value.
 	private static Dictionary<string, object> Values {
 		get {
-			string folder = Application.persistentDataPath;
-			if (values == null || folder != loadedFolder) {
+			if (values == null) {
 				values = new Dictionary<string, object>();
-				loadedFolder = folder;
-				string path = Path.Combine(folder, fileName);
+				string path = Path.Combine(Application.persistentDataPath, fileName);
 				if (File.Exists(path)) {
 					foreach (string line in File.ReadAllLines(path, Encoding.UTF8)) {
 						string[] parts = line.Split('\t');
@@ -90,8 +90,7 @@ public static class SaveData {
 	}
 
 	/// <summary>
-	/// Writes every value to the file. A temporary file is written first and then moved over the
-	/// old one, so a power cut leaves either the old or the new file whole.
+	/// Writes every value to the file.
 	/// </summary>
 	public static void Save() {
 		Dictionary<string, object> current = Values;
@@ -101,10 +100,7 @@ public static class SaveData {
 			string value = (pair.Value is float) ? ((float)pair.Value).ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
 			lines.Add(type + "\t" + Escape(pair.Key) + "\t" + Escape(value));
 		}
-		Directory.CreateDirectory(loadedFolder);
-		string path = Path.Combine(loadedFolder, fileName);
-		File.WriteAllLines(path + ".tmp", lines.ToArray(), Encoding.UTF8);
-		File.Move(path + ".tmp", path, true);
+		File.WriteAllLines(Path.Combine(Application.persistentDataPath, fileName), lines.ToArray(), Encoding.UTF8);
 	}
 
 	private static string Escape(string text) {

@@ -44,6 +44,8 @@ public static partial class Scenes
 		vars.song = song;
 		vars.majorVersion = "1";
 		vars.gameVersion = "1.0.0";
+		// The game restarts itself (RenderOptions.Reboot) after this many songs, so a session of several games plays on.
+		vars.loadsUntilReload = 20;
 		// The web host is the one the game's own addresses name; with no server there, the game runs offline.
 		vars.webPrefixURL = "https://";
 		vars.baseURL = "game-server.example/game";

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (not the engine itself): Application (folders the host sets, OpenURL recorded, Quit ends the loop) and its enums.
+// Stand-in for the Unity engine (not the engine itself): Application (folders the host sets, OpenURL recorded, Quit ends the loop and raises quitting) and its enums.
 using System;
 
 namespace UnityEngine
@@ -48,6 +48,11 @@ namespace UnityEngine
 		public static void OpenURL(string url) { EngineHost.openedURLs.Add(url); }
 
 		public static void Quit() { EngineHost.quitRequested = true; }
+
+		/// <summary>Raised when the application quits, after OnApplicationQuit.</summary>
+		public static event Action quitting;
+
+		internal static void RaiseQuitting() { if (quitting != null) quitting(); }
 	}
 
 	public enum RuntimePlatform

@@ -284,6 +284,7 @@ namespace UnityEngine
 			if (s_QuitSent) return;
 			s_QuitSent = true;
 			SendToAll("OnApplicationQuit", null, null);
+			Application.RaiseQuitting();
 		}
 
 		// ---- coroutines ----

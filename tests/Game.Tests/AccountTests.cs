@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -10,12 +9,11 @@ public static class PhoneGame
 	public const string User = "alice", Password = "secret", PlayerName = "Alice";
 	const int Minute = 60 * 60;
 
-	/// <summary>A new start in folder (a new process: what a start before it in the same test left of the player is put
-	/// back), from the title (a first start takes the first control option and no calibration) to song select, online;
-	/// with the game's StreamingAssets or streamingAssets.</summary>
+	/// <summary>A new start in folder (a new process), from the title (a first start takes the first control option and
+	/// no calibration) to song select, online; with the game's StreamingAssets or streamingAssets.</summary>
 	public static void StartToSongSelect(string folder, string streamingAssets = null)
 	{
-		Forget();
+		TestGame.NewProcess();
 		Scenes.Setup(folder);
 		if (streamingAssets != null)
 			EngineHost.SetFolders(folder, streamingAssets, null, null);
@@ -30,17 +28,6 @@ public static class PhoneGame
 		}
 		TestGame.RunUntil(Scenes.SongSelectReady, 2 * Minute, "song select");
 		Assert.True(GlobalVars.online);
-	}
-
-	/// <summary>Puts back what a login left in static state, as a new process has it: no player, the store not set up
-	/// (between tests FreshProcess does it).</summary>
-	static void Forget()
-	{
-		GlobalVars.playerLogin = false;
-		GlobalVars.playerID = 0;
-		GlobalVars.playerAvatarCustom = false;
-		InGameCredits.CurrentPlayerID = 0;
-		typeof(IAPController).GetField("created", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 	}
 
 	/// <summary>The login server's answer: for User with Password or with a token it gave, the player's record with

@@ -89,13 +89,6 @@ public static class GameplaySong
 		}
 	}
 
-	/// <summary>The game restarts itself (RenderOptions.Reboot) once loadsUntilReload songs have been loaded since it
-	/// started; a test that goes back to song select stays under it.</summary>
-	public static void NoReboot()
-	{
-		GlobalVars.instance.loadsUntilReload = 10;
-	}
-
 	public static void RunToResults()
 	{
 		TestGame.RunUntil(() => Render.gameOver, 20 * Second, "the end of the song");
@@ -206,7 +199,7 @@ public class GameplayTests
 	[Fact]
 	public void HoldingBackQuitsTheSong()
 	{
-		GameplaySong.Start(GameplaySong.NoReboot);
+		GameplaySong.Start();
 		GameplaySong.Tap(0, 0);
 		EngineHost.PressKey(KeyCode.Escape);
 		TestGame.RunUntil(() => GameplaySong.Render.aborted, 4 * GameplaySong.Second, "the quit");

@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Reflection;
 using Google2u;
 using TMPro;
 using UnityEngine;
@@ -43,11 +42,8 @@ public class LanguageTests
 			Assert.Equal("中文", label.text);
 			Assert.Equal("zh-CN", CultureInfo.CurrentUICulture.Name);
 
-			// A new run: the language is read again from a fresh load of the save file.
-			Lang.language = Localization.English;
-			typeof(Lang).GetField("languagePulled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-			Scenes.Setup(TestGame.NewPersistentFolder());
-			Assert.False(SaveData.HasKey("options-main-language"));
+			// A new run: the language is read again from the save file.
+			TestGame.NewProcess();
 			Scenes.Setup(folder);
 			EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
 			EngineHost.RunFrame();

@@ -73,27 +73,28 @@ public class LogTests
 	}
 
 	[Fact]
-	public void FinishedGameIsInTheLocalGameLog()
+	public void FinishedGameIsInTheLocalGameLogAndSent()
 	{
-		TestGame.StartToSongSelect();
-		string log = Path.Combine(Application.persistentDataPath, "logs", "games.txt");
-		Assert.False(File.Exists(log));
-		// The app restarts itself after loadsUntilReload games (1 unless the scene says more), which would end
-		// this run before the save: this machine restarts after two.
-		GlobalVars.instance.loadsUntilReload = 2;
+		using (TestServer server = new TestServer())
+		{
+			TestGame.StartToSongSelect();
+			string log = Path.Combine(Application.persistentDataPath, "logs", "games.txt");
+			Assert.False(File.Exists(log));
 
-		// A game played to its end (no note pressed), through the results and the replay, back to song select.
-		SongSelectScene.PlaySelectedSong(3);
-		TestGame.RunUntil(() => RenderOptions.instance != null, Minute, "gameplay");
-		TestGame.RunUntil(() => SceneManager.GetActiveScene().buildIndex == HelperConsts.SELECT_SCENE, 5 * Minute, "the way back to song select");
-		TestGame.RunUntil(() => File.Exists(log), Minute, "the game log");
+			// A game played to its end (no note pressed), through the results and the replay, back to song select.
+			SongSelectScene.PlaySelectedSong(3);
+			TestGame.RunUntil(() => RenderOptions.instance != null, Minute, "gameplay");
+			TestGame.RunUntil(() => SceneManager.GetActiveScene().buildIndex == HelperConsts.SELECT_SCENE, 5 * Minute, "the way back to song select");
+			TestGame.RunUntil(() => File.Exists(log), Minute, "the game log");
 
-		string[] lines = File.ReadAllLines(log);
-		Assert.Single(lines);
-		Assert.StartsWith("0\tGAMENO=0&", lines[0]);
-		Assert.Contains("&TITLE=Starter&", lines[0]);
-		Assert.Contains("&MISS=" + Communications.lastNotesMissed + "&", lines[0]);
-		Assert.Equal(1, SaveData.GetInt("Games"));
+			string[] lines = File.ReadAllLines(log);
+			Assert.Single(lines);
+			Assert.StartsWith("0\tGAMENO=0&", lines[0]);
+			Assert.Contains("&TITLE=Starter&", lines[0]);
+			Assert.Contains("&MISS=" + Communications.lastNotesMissed + "&", lines[0]);
+			Assert.Equal(1, SaveData.GetInt("Games"));
+			TestGame.RunUntil(() => server.Requests("save.php").Exists(r => r.Contains("&TITLE=Starter&")), Minute, "the score request");
+		}
 	}
 
 	[Fact]

@@ -38,7 +38,7 @@ public class ResultsTests
 	[Fact]
 	public void ResultsShowTheGameThenEnterReturnsWithTheScoreKeptLocally()
 	{
-		GameplaySong.Start(GameplaySong.NoReboot);
+		GameplaySong.Start();
 		PlayAllButTwo();
 
 		EvaluationGUI e = Scenes.evaluationGUI;
@@ -96,7 +96,7 @@ public class ResultsTests
 		{
 			// The server has the machine's games up to 4.
 			server.On("save.php", q => q["READ"] == "true" ? "4" : "OK");
-			GameplaySong.Start(GameplaySong.NoReboot);
+			GameplaySong.Start();
 			PlayAllButTwo();
 			Enter();
 			TestGame.RunUntil(() => server.Requests("save.php").Count == 2, 5 * GameplaySong.Second, "the score");
@@ -126,16 +126,32 @@ public class ResultsTests
 	}
 
 	[Fact]
-	public void AtTheLoadLimitEnterRestartsTheGameWithTheLastGameKept()
+	public void AtTheLoadLimitEnterRestartsTheGameWhichResumesTheLastGame()
 	{
 		// Each load of a song counts; at loadsUntilReload (1 here) leaving the results restarts the game.
-		GameplaySong.Start(() => GlobalVars.instance.loadsUntilReload = 1);
+		string folder = null;
+		GameplaySong.Start(() => { GlobalVars.instance.loadsUntilReload = 1; folder = Application.persistentDataPath; });
 		PlayAllButTwo();
 		Scenes.touchSelect.OnPointerEnter();
 		EngineHost.RunFrames(2);
 
 		Assert.True(EngineHost.quitRequested);
-		Assert.Equal(1, SaveData.GetInt("temp-restart"));
-		Assert.Equal(2300000, SaveData.GetInt("temp-lastscore"));
+		Assert.Contains("i\ttemp-restart\t1", System.IO.File.ReadAllLines(System.IO.Path.Combine(folder, "savedata.txt")));
+
+		// The next start resumes as a scheduled reboot: silently, without the I/O test, with the last game's values.
+		int difficulty = Notefield.lastDifficulty;
+		TestGame.NewProcess();
+		Scenes.Setup(folder);
+		EngineHost.SetFolders(folder, TestGame.Data("gameplay"), null, null);
+		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
+		TestGame.RunUntil(Scenes.SongSelectReady, 30 * GameplaySong.Second, "song select after the reboot");
+		Assert.Equal(0, SaveData.GetInt("temp-restart"));
+		Assert.Equal(230f, SongOptions.instance.lastScore, 4);
+		Assert.Equal(0.901961f, SongOptions.instance.lastPercent, 6);
+		Assert.Equal("GameplayTest", SongOptions.instance.lastSong);
+		Assert.Equal(difficulty, Notefield.lastDifficulty);
+		Assert.DoesNotContain(Lang.Str("startup_loadneonfm"), Scenes.startup.loadingLog.text);
+		Assert.DoesNotContain(Lang.Str("startup_iotest"), Scenes.startup.loadingLog.text);
+		Assert.DoesNotContain(Lang.Str("startup_complete"), Scenes.startup.loadingLog.text);
 	}
 }

@@ -8,9 +8,11 @@ public class SettingsTests
 {
 	const int Minute = 60 * 60;
 
-	// A start of the game on this persistent folder, from the startup scene (which loads the settings) to song select.
+	// A start of the game (a new process) on this persistent folder, from the startup scene (which loads the settings)
+	// to song select.
 	static void Run(string persistent, string deviceModel)
 	{
+		TestGame.NewProcess();
 		Scenes.Setup(persistent);
 		EngineHost.deviceModel = deviceModel;
 		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);

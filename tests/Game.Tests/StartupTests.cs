@@ -48,7 +48,7 @@ public class StartupTests
 	public void StartupScene(int preset, bool onScreenController, float speed)
 	{
 		// A first start with a stored I/O test value and the control preset chosen on the title.
-		string folder = TestGame.Setup();
+		TestGame.Setup();
 		SaveData.SetInt("test-io", 5);
 		SaveData.Save();
 		GlobalVars.firstStartupValue = preset;
@@ -78,35 +78,5 @@ public class StartupTests
 		Assert.Equal(speed, SongOptions.instance.speedCurrentMultiplier);
 		Assert.Equal(0, GlobalVars.firstStartupValue);
 		Assert.Equal(onScreenController ? 1 : 0, SaveData.GetInt("options-devicesettings-osc"));
-
-		// The app restarts for a scheduled reboot: the last game's values come back from the temp-* keys,
-		// the start stays silent, the I/O test is skipped and the preset is not applied again.
-		SaveData.SetInt("temp-restart", 1);
-		SaveData.SetInt("temp-lastscore", 123450);
-		SaveData.SetInt("temp-lastpercent", 875000);
-		SaveData.SetString("temp-lastselectedsongname", "STARTER");
-		SaveData.SetString("temp-lastsong", "Starter");
-		SaveData.SetString("temp-lastname", "Player");
-		SaveData.SetInt("temp-graces", 2);
-		SaveData.SetInt("temp-lastdifficulty", 9);
-		SaveData.SetInt("options-devicesettings-speed", 8);
-		SaveData.Save();
-		Scenes.Setup(folder);
-		EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
-		TestGame.RunUntil(InSongSelect, 2 * Minute, "song select after the reboot");
-
-		Assert.Equal(0, SaveData.GetInt("temp-restart"));
-		Assert.False(GlobalVars.scheduledReboot);
-		Assert.Equal(12.345f, SongOptions.instance.lastScore, 4);
-		Assert.Equal(0.875f, SongOptions.instance.lastPercent, 6);
-		Assert.Equal("STARTER", SongOptions.instance.lastSelectedSongName);
-		Assert.Equal("Starter", SongOptions.instance.lastSong);
-		Assert.Equal("Player", SongOptions.instance.lastName);
-		Assert.Equal(2, GlobalVars.gracesRemaining);
-		Assert.Equal(9, Notefield.lastDifficulty);
-		Assert.Equal(io, SaveData.GetInt("test-io"));
-		Assert.DoesNotContain(Lang.Str("startup_loadneonfm"), Scenes.startup.loadingLog.text);
-		Assert.DoesNotContain(Lang.Str("startup_complete"), Scenes.startup.loadingLog.text);
-		Assert.Equal(2f, SongOptions.instance.speedNewMultiplier);
 	}
 }

@@ -35,6 +35,12 @@ public static class TestGame
 		return folder;
 	}
 
+	/// <summary>A new process within a test: the static fields go back to their start, as before each test.</summary>
+	public static void NewProcess()
+	{
+		new FreshProcessAttribute().Before(null);
+	}
+
 	/// <summary>Scenes.Setup with a new persistent folder (returned); load a scene next.</summary>
 	public static string Setup()
 	{
