@@ -24,6 +24,7 @@ namespace UnityEngine
 		static readonly List<GameObject> s_Pending = new List<GameObject>();
 		static int s_Suspend;
 		static bool s_QuitSent;
+		static bool s_Initialised;
 
 		sealed class InvokeEntry { public MonoBehaviour owner; public string name; public double due; public float rate; public int frame; public bool dead; }
 		sealed class DestroyEntry { public Object obj; public double at; }
@@ -37,7 +38,7 @@ namespace UnityEngine
 			}
 			s_GameObjects.Clear(); s_Behaviours.Clear(); s_StartQueue.Clear(); s_Coroutines.Clear(); s_Invokes.Clear();
 			s_Destroys.Clear(); s_SceneLoads.Clear(); s_Pending.Clear();
-			s_Suspend = 0; s_QuitSent = false; ActiveSceneHandle = 0;
+			s_Suspend = 0; s_QuitSent = false; s_Initialised = false; ActiveSceneHandle = 0;
 			Object.ResetIds();
 		}
 
@@ -254,6 +255,12 @@ namespace UnityEngine
 			s_Behaviours.RemoveAll(b => b.m_Destroyed);
 			Time.Advance();
 			Input.NextFrame();
+			// As the application initialises, the scripts of its first scene hear that it is not paused (after Awake).
+			if (!s_Initialised)
+			{
+				s_Initialised = true;
+				SendToAll("OnApplicationPause", false, typeof(bool));
+			}
 			RunStarts();
 			double fdt = Time.fixedDeltaTime;
 			if (fdt > 0)

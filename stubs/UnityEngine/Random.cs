@@ -1,12 +1,12 @@
 // Stand-in for the Unity engine (not the engine itself): UnityEngine.Random, a seedable xorshift128 generator.
-// It starts from a fixed seed so that runs repeat exactly; InitState sets another.
+// Each run starts from another seed, as the engine's does; InitState sets a fixed one.
 namespace UnityEngine
 {
 	public static class Random
 	{
 		static uint s0, s1, s2, s3;
 
-		static Random() { InitState(0); }
+		static Random() { InitState((int)System.DateTime.Now.Ticks); }
 
 		public static void InitState(int seed)
 		{

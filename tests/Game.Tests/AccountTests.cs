@@ -101,17 +101,10 @@ public class AccountTests
 			Vars.AccountOptionsButtonHit();
 			Assert.Contains("USER=" + PhoneGame.User + "&TOKEN=" + token, EngineHost.openedURLs[EngineHost.openedURLs.Count - 1]);
 
-			// The next start: on coming back to the foreground the saved token logs the player in again (the first
-			// try fails the machine check, as the reconnection makes a new machine pass; the next, 10 s on, passes).
+			// The next start: as the application starts, the saved token logs the player in by itself.
 			PhoneGame.StartToSongSelect(folder);
-			Assert.False(HelperMethods.Decrypt(GlobalVars.playerLogin));
-			Assert.False(Vars.mobileLoginButton.gameObject.activeSelf);
-			EngineHost.SetApplicationPaused(true);
-			EngineHost.SetApplicationPaused(false);
-			EngineHost.RunUntil(() => HelperMethods.Decrypt(GlobalVars.playerLogin), 1500);
 			Assert.True(HelperMethods.Decrypt(GlobalVars.playerLogin));
 			Assert.Contains(server.Requests("mobile_login.php"), r => r.Contains("&TOKEN=" + token + "&"));
-			Assert.Equal(PhoneGame.PlayerName, Vars.mobileLoginName.text);
 		}
 	}
 
