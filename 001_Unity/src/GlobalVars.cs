@@ -2050,6 +2050,7 @@ public partial class GlobalVars : MonoBehaviour {
             samePlayer = true;
             // Set before the avatar check below, so that check depends only on playerAvatarCustom.
             playerLogin = true;
+            StartCoroutine(InGameCredits.OnMobileLogin(this));
             if(playerstate != state.singlegame && playerstate != state.netgame)
                 playerNoTroll = true;
 

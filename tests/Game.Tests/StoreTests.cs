@@ -67,11 +67,13 @@ public class StoreTests
 		}
 	}
 
-	static Backend StartLoggedIn(TestServer server)
+	// The player logs in at song select, with gold on his account.
+	static Backend StartLoggedIn(TestServer server, int gold = 0)
 	{
 		PhoneGame.ServeLogin(server);
 		PhoneGame.StartToSongSelect(TestGame.NewPersistentFolder());
 		Backend backend = new Backend(server, SongSelect.instance.originalSongTransforms[0].GetComponent<SongInfo>().GetUniqueName());
+		backend.gold = gold;
 		PhoneGame.LogIn(PhoneGame.User, PhoneGame.Password);
 		Assert.True(IAPController.instance.productsPulled);
 		return backend;
@@ -113,7 +115,7 @@ public class StoreTests
 			StartLoggedIn(server);
 			BuyCoins(2);
 			Assert.Equal(0, InGameCredits.GoldCredits);
-			Assert.Empty(server.Requests("user_credits.php"));
+			Assert.DoesNotContain(server.Requests("user_credits.php"), r => r.Contains("\"type\":\"ADD\""));
 			Assert.False(IAPController.inDialogue);
 			Assert.True(GlobalVars.instance.mobilePurchaseWindow.gameObject.activeSelf);
 
@@ -122,11 +124,28 @@ public class StoreTests
 			Assert.Equal(600, InGameCredits.GoldCredits);
 			Assert.Equal("600", IAPController.instance.GoldCreditText.text);
 			Assert.False(GlobalVars.instance.mobilePurchaseWindow.gameObject.activeSelf);
-			Assert.Contains("\"receipt\":\"receipt-1\"", server.Requests("user_credits.php")[0]);
+			Assert.Contains(server.Requests("user_credits.php"), r => r.Contains("\"receipt\":\"receipt-1\""));
 
 			// The purchase was the store's one paid answer: the next is unpaid again.
 			BuyCoins(0);
 			Assert.Equal(600, InGameCredits.GoldCredits);
+		}
+	}
+
+	[Fact]
+	public void LoginFetchesTheBalanceThatPaysForASong()
+	{
+		using (TestServer server = new TestServer())
+		{
+			StartLoggedIn(server, 300);
+			Assert.Equal(300, InGameCredits.GoldCredits);
+			Assert.Equal("300", IAPController.instance.GoldCreditText.text);
+			Assert.Equal("300", GlobalVars.instance.mobileGoldCredits.text);
+			OpenSongInfo().BuySong();
+			BuyPopup.Accept();
+			EngineHost.RunFrames(5);
+			Assert.False(InsufficientPopup.gameObject.activeSelf);
+			Assert.True(IAPController.instance.products[10].owned);
 		}
 	}
 
