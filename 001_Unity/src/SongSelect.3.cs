@@ -425,8 +425,8 @@ public partial class SongSelect : MonoBehaviour {
 		LoadDifficulties();
 
 		//If creditsRequired has not yet been met, back out.
-		if (InGameCredits.HasEnoughCredits(
-			song.GetCreditsRequired(), HelperMethods.Decrypt(song.requiresGold), HelperMethods.Decrypt(GlobalVars.playerLogin)) == false ||
+		if ((GlobalVars.instance.freePlay == false && GlobalVars.autoplay == false && InGameCredits.HasEnoughCredits(
+			song.GetCreditsRequired(), HelperMethods.Decrypt(song.requiresGold), HelperMethods.Decrypt(GlobalVars.playerLogin)) == false) ||
 			song.IsSelectable(GlobalVars.playerLevel) == false){
 
 			StartCoroutine(BackOutOfDifficultySelect());

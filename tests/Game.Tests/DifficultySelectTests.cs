@@ -39,6 +39,18 @@ public class DifficultySelectTests : System.IDisposable
 	}
 
 	[Fact]
+	public void FreePlayOpensAPricedSongsDifficultySelectWithoutCredits()
+	{
+		SongSelectScene.Start(() => SaveData.SetString("lastSelectedSongName", "foxtrot"));
+		// Free play on, as the service menu sets it.
+		GlobalVars.instance.freePlay = true;
+		SongSelectScene.EnterSong();
+		EngineHost.RunFrames(30);
+		Assert.Equal(state.difficultyselect, GlobalVars.playerstate);
+		Assert.True(SongSelect.instance.difficultyContainer.activeSelf);
+	}
+
+	[Fact]
 	public void WithoutCreditsTheGameDoesNotStartAndWithThemItStartsAndTakesThem()
 	{
 		SongSelectScene.Start(() => SaveData.SetString("lastSelectedSongName", "foxtrot"));
