@@ -1,4 +1,4 @@
-// Stand-in for the Reign plugin's in-app purchases (Reign.InAppPurchaseManager and its types): no store is reached, so it answers unpaid and every purchase fails. For tests only: InAppPurchaseManager.MakeNextPurchaseSucceed(receipt) makes the next Buy succeed with that receipt.
+// Stand-in for the Reign plugin's in-app purchases (Reign.InAppPurchaseManager and its types): no store is reached, so it answers unpaid and every purchase fails; product information lists the products and prices that the game gave to Init. For tests only: InAppPurchaseManager.MakeNextPurchaseSucceed(receipt) makes the next Buy succeed with that receipt.
 using System;
 
 namespace Reign
@@ -127,10 +127,11 @@ namespace Reign
 			}
 		}
 
-		// No store answers, so there are no store prices.
+		// Each product of the list given to Init, at the price and currency it was given there.
 		public void GetProductInfo(InAppPurchaseGetProductInfoCallbackMethod productInfoCallback)
 		{
-			productInfoCallback(new InAppPurchaseInfo[0], false);
+			InAppPurchaseInfo[] infos = Array.ConvertAll(inAppIDs, id => new InAppPurchaseInfo { ID = id.ID, FormattedPrice = id.CurrencySymbol + id.Price });
+			productInfoCallback(infos, true);
 		}
 
 		// No purchase was ever left unfinished, so there is nothing to award.

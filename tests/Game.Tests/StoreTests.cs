@@ -150,6 +150,22 @@ public class StoreTests
 	}
 
 	[Fact]
+	public void CoinWindowShowsTheStoresPricesAndTheGoldOfEachPack()
+	{
+		using (TestServer server = new TestServer())
+		{
+			StartLoggedIn(server);
+			GlobalVars.instance.CoinsButtonHit();
+			EngineHost.RunFrame();
+			Assert.Equal(new[] { "$1.99", "$4.99", "$9.99", "$19.99", "$49.99", "$99.99" }, Array.ConvertAll(Scenes.purchaseWindow.coinPurchaseTexts, t => t.text));
+			Assert.Equal(new[] { "100", "275", "600", "1300", "3500", "7500" }, Array.ConvertAll(Scenes.purchaseWindow.coinTokenTexts, t => t.text));
+			// The bonus against the first pack's gold per dollar: 275 for $4.99 is 10% more.
+			Assert.False(Scenes.purchaseWindow.coinBonusTexts[0].transform.parent.gameObject.activeSelf);
+			Assert.StartsWith("10<", Scenes.purchaseWindow.coinBonusTexts[1].text);
+		}
+	}
+
+	[Fact]
 	public void ProductListMarksOwnedSongsAndDiscounts()
 	{
 		using (TestServer server = new TestServer())
