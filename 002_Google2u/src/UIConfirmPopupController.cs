@@ -11,6 +11,7 @@ public class UIConfirmPopupController : MonoBehaviour
 	[SerializeField] private UIConfirmPopup areYouSure;
 	[SerializeField] private UIConfirmPopup buyProduct;
   [SerializeField] private UIConfirmPopup buyProductForCost;
+  [SerializeField] private UIConfirmPopup multiBuy;
   [SerializeField] private UIInsufficientPopup insufficientCredits;
 	
 	private void Awake() 
@@ -40,6 +41,10 @@ public class UIConfirmPopupController : MonoBehaviour
      
       case UIConfirmPopup.ConfirmType.BuyProductForCost:
       buyProductForCost.Set(productName, costName, accept, decline);
+      break;
+
+      case UIConfirmPopup.ConfirmType.MultiBuy:
+      multiBuy.Set(productName, costName, accept, decline);
       break;
     }
   }
@@ -78,6 +83,10 @@ public class UIConfirmPopupController : MonoBehaviour
      
       case UIConfirmPopup.ConfirmType.BuyProductForCost:
       buyProductForCost.Localize(confirmText);
+      break;
+
+      case UIConfirmPopup.ConfirmType.MultiBuy:
+      multiBuy.Localize(confirmText);
       break;
     }
   }
@@ -123,6 +132,10 @@ public class UIConfirmPopupController : MonoBehaviour
       case UIConfirmPopup.ConfirmType.BuyProductForCost:
       buyProductForCost.Show();
       break;
+      
+      case UIConfirmPopup.ConfirmType.MultiBuy:
+      multiBuy.Show();
+      break;
     }
   }
 
@@ -162,6 +175,10 @@ public class UIConfirmPopupController : MonoBehaviour
       case UIConfirmPopup.ConfirmType.BuyProductForCost:
       buyProductForCost.Hide(autoDecline);
       break;
+      
+      case UIConfirmPopup.ConfirmType.MultiBuy:
+      multiBuy.Hide(autoDecline);
+      break;
     }
   }
 
@@ -178,6 +195,7 @@ public class UIConfirmPopupController : MonoBehaviour
     areYouSure.Hide(true);
     buyProduct.Hide(true);
     buyProductForCost.Hide(true);
+    multiBuy.Hide(true);
     // This popup's Hide takes no decline flag.
     insufficientCredits.Hide();
   }

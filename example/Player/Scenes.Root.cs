@@ -21,7 +21,7 @@ public static partial class Scenes
 	/// <summary>The phone store's coin window (its panel is GlobalVars.mobilePurchaseWindow).</summary>
 	public static UIMobilePurchaseWindow purchaseWindow;
 
-	/// <summary>The store's confirm popups (buy, buy for gold, not enough gold).</summary>
+	/// <summary>The store's confirm popups (buy, buy for gold, unlock all, not enough gold).</summary>
 	public static UIConfirmPopupController confirmPopups;
 
 	static void BuildRoot()
@@ -123,7 +123,7 @@ public static partial class Scenes
 		vars.mobileSongPacksWindow.gameObject.SetActive(false);
 		// ...and the confirm popups, which the controller hides in its Start.
 		confirmPopups = CreateUI<UIConfirmPopupController>("ConfirmPopups", ui);
-		foreach (string popup in new string[] { "areYouSure", "buyProduct", "buyProductForCost" })
+		foreach (string popup in new string[] { "areYouSure", "buyProduct", "buyProductForCost", "multiBuy" })
 			SetField(confirmPopups, popup, CreateUI<UIConfirmPopup>(popup, confirmPopups.transform));
 		SetField(confirmPopups, "insufficientCredits", CreateUI<UIInsufficientPopup>("insufficientCredits", confirmPopups.transform));
 
