@@ -2,13 +2,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Issue 22: coins and credits, the ticket wheel and the ticket dispenser (the stand-in Redemption board).</summary>
-public class CoinsAndRedemptionTests : System.IDisposable
+public class CoinsAndRedemptionTests
 {
-	public void Dispose()
-	{
-		SongSelectScene.ResetTicketBoard();
-	}
-
 	[Fact]
 	public void CoinsGiveCreditsByTheCoinSettingsWithBonusAndCap()
 	{

@@ -3,13 +3,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Issue 15: choosing the difficulty, paying the credits and starting the game.</summary>
-public class DifficultySelectTests : System.IDisposable
+public class DifficultySelectTests
 {
-	public void Dispose()
-	{
-		SongSelectScene.ResetTicketBoard();
-	}
-
 	[Fact]
 	public void DifficultyListOfASongAndBackToTheWheel()
 	{

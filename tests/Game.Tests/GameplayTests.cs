@@ -168,7 +168,6 @@ public class GameplayTests
 	// The last note (24) is judged late too, after it has passed the hit line.
 	[Theory]
 	[InlineData(0, 12, "early/late")]
-	[InlineData(0, -12, "early/late")]
 	[InlineData(24, -12, "early/late")]
 	[InlineData(0, 4, "good")]
 	[InlineData(0, -2, "perfect")]

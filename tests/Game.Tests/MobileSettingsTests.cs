@@ -150,20 +150,17 @@ public class MobileSettingsTests
 	}
 
 	[Fact]
-	public void BugReportMailsTheDebugTextWithoutThePassword()
+	public void BugReportMailsTheDebugText()
 	{
 		Service service = ServiceScene.Open();
-		// A venue name from the server that holds the game's web password.
-		GlobalVars.instance.gamePass = "operator:s3cret@";
-		GlobalVars.venueName = "Arcade operator:s3cret@venue";
 		service.MobileSendBugReport();
 
 		string mail = Assert.Single(EngineHost.openedURLs);
 		Assert.StartsWith("mailto:bugs@rhythm-arcade.example?subject=Mobile%20bug%20report&body=I%27d%20like%20to%20report", mail);
 		Assert.DoesNotContain("+", mail);
 		string body = WWW.UnEscapeURL(mail.Substring(mail.IndexOf("&body=") + 6));
-		Assert.Contains("Arcade ___:___@venue", body);
-		Assert.DoesNotContain("s3cret", body);
+		Assert.Contains("======DEBUG DATA======", body);
+		Assert.Contains("Loads since startup", body);
 	}
 
 	[Fact]

@@ -27,13 +27,9 @@ public static class SongSelectScene
 	/// <summary>Song select as it shows its songs to a player, started from the startup scene with folder as the persistent folder.</summary>
 	public static void Begin(string folder, Action beforeStart)
 	{
+		TestGame.NewProcess();
 		Scenes.Setup(folder);
 		EngineHost.SetFolders(folder, TestGame.Data("songselect"), null, null);
-		ResetTicketBoard();
-		// A start again within a test: what the last one left in static fields (between tests FreshProcess puts them back).
-		GlobalVars.timeInactive = 0;
-		GlobalVars.popularSonglist = null;
-		SongInfo.freeSongList = null;
 		if (beforeStart != null)
 			beforeStart();
 		SaveData.Save();
@@ -45,14 +41,6 @@ public static class SongSelectScene
 	public static void WaitForSongSelect()
 	{
 		TestGame.RunUntil(() => Scenes.SongSelectReady() && !GlobalVars.loadingScreenShowing, 2 * Minute, "song select");
-	}
-
-	/// <summary>The ticket board (a stand-in, whose static fields FreshProcess does not put back) as a new machine has
-	/// it; put back before each test of song select and after it.</summary>
-	public static void ResetTicketBoard()
-	{
-		Redemption.answer = 65535;
-		Redemption.handedOut.Clear();
 	}
 
 	/// <summary>Reloads song select as the game does on leaving a game (the transition scene, then scene 2).</summary>
@@ -135,13 +123,8 @@ public static class SongSelectScene
 }
 
 /// <summary>Issue 14: the song library, the wheel, browsing and the song's information.</summary>
-public class SongSelectTests : IDisposable
+public class SongSelectTests
 {
-	public void Dispose()
-	{
-		SongSelectScene.ResetTicketBoard();
-	}
-
 	[Fact]
 	public void WheelHoldsTheSelectableSongsInEachSortOrder()
 	{

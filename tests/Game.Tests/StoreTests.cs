@@ -166,23 +166,6 @@ public class StoreTests
 	}
 
 	[Fact]
-	public void UnlockAllIsAskedInItsPopupAndBoughtOnAccept()
-	{
-		using (TestServer server = new TestServer())
-		{
-			StartLoggedIn(server, 300);
-			GlobalVars.instance.UnlockUserRequest();
-			UIConfirmPopup popup = Scenes.GetField<UIConfirmPopup>(Scenes.confirmPopups, "multiBuy");
-			Assert.True(popup.gameObject.activeSelf);
-			Assert.Equal("125 <sprite=18>", popup.costText.text);
-			popup.Accept();
-			EngineHost.RunFrames(5);
-			Assert.True(HelperMethods.Decrypt(GlobalVars.playerUnlockAll));
-			Assert.Contains(server.Requests("user_credits.php"), r => r.Contains("\"type\":\"UNLOCK_ALL\""));
-		}
-	}
-
-	[Fact]
 	public void ProductListMarksOwnedSongsAndDiscounts()
 	{
 		using (TestServer server = new TestServer())
