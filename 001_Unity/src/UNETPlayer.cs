@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 [NetworkSettings(channel = 1, sendInterval = 0.5f)]
 [System.Serializable]
-public class UNETPlayer : NetworkBehaviour {
+public partial class UNETPlayer : NetworkBehaviour {
 	//Historical Info
 	[SyncVar] public int connectionID = -1;
 	[SyncVar] public string playerGOName = string.Empty;
@@ -60,7 +60,7 @@ public class UNETPlayer : NetworkBehaviour {
 		GameObject gameGO = (UNETClient.instance.gamesByGameID.ContainsKey(currentGameName) ? UNETClient.instance.gamesByGameID[currentGameName].gameObject : null);
 
 		if (gameGO == null) {
-			CmdKillPlayer();
+			CallCmdKillPlayer();
 			return;
 		}
 
@@ -68,7 +68,7 @@ public class UNETPlayer : NetworkBehaviour {
 
 		// The player is removed unless it joins from difficulty select or the net lobby.
 		if (GlobalVars.playerstate != state.difficultyselect && GlobalVars.playerstate != state.netlobby) {
-			CmdKillPlayer();
+			CallCmdKillPlayer();
 			return;
 		}
 
@@ -90,7 +90,7 @@ public class UNETPlayer : NetworkBehaviour {
 	}
 
 	public virtual void SendPlayerInfo(string playerUserIn, string playerNameIn, int playerSongCountIn, float playerBestScoreIn, float playerBestPercentIn, float playerGameScoreIn, float playerNoteScoreIn, int playerLevelIn, int playerDifficultyIn, int playerDifficultyCategoryIn, int venueIDIn, string venueUserIn, string venueNameIn, string venuePlayerIn, bool playerAvatarCustomIn) {
-		CmdSetPlayerInfo(playerUserIn, playerNameIn, playerSongCountIn, playerBestScoreIn, playerBestPercentIn, playerGameScoreIn, playerNoteScoreIn, playerLevelIn, playerDifficultyIn, playerDifficultyCategoryIn, venueIDIn, venueUserIn, venueNameIn, venuePlayerIn, playerAvatarCustomIn);
+		CallCmdSetPlayerInfo(playerUserIn, playerNameIn, playerSongCountIn, playerBestScoreIn, playerBestPercentIn, playerGameScoreIn, playerNoteScoreIn, playerLevelIn, playerDifficultyIn, playerDifficultyCategoryIn, venueIDIn, venueUserIn, venueNameIn, venuePlayerIn, playerAvatarCustomIn);
 	}
 	#endregion
 	#region Gather Lobby Start
@@ -179,7 +179,7 @@ public class UNETPlayer : NetworkBehaviour {
 
 	public virtual void FinishNetGame(bool completedSongIn) {
 		if (isLocalPlayer) {
-			CmdSetFinished(completedSongIn);
+			CallCmdSetFinished(completedSongIn);
 			// Repeating sends are cancelled before the final send, so no periodic update can
 			// arrive after the final result.
 			CancelInvoke("SendScoresToServer");
@@ -191,11 +191,11 @@ public class UNETPlayer : NetworkBehaviour {
 		UpdateGUIScores();
 		// holdsTotal counts hold ticks. Dividing by realHoldNoteEvery and flooring sends a whole
 		// number of hold notes.
-		CmdReceiveScores((ushort)Evaluation.nonholdsHit, (ushort)Evaluation.nonholdsTotal, (ushort)Evaluation.holdsHit, (ushort)Mathf.FloorToInt(Evaluation.holdsTotal/Notefield.instance.realHoldNoteEvery), Evaluation.score);
+		CallCmdReceiveScores((ushort)Evaluation.nonholdsHit, (ushort)Evaluation.nonholdsTotal, (ushort)Evaluation.holdsHit, (ushort)Mathf.FloorToInt(Evaluation.holdsTotal/Notefield.instance.realHoldNoteEvery), Evaluation.score);
 	}
 	public virtual void SendScoresToServerFinal() {
 		UpdateGUIScores();
-		CmdReceiveScoresFinal((ushort)Evaluation.nonholdsHit, (ushort)Evaluation.nonholdsTotal, (ushort)Evaluation.holdsHit, (ushort)Mathf.FloorToInt(Evaluation.holdsTotal/Notefield.instance.realHoldNoteEvery), Evaluation.score);
+		CallCmdReceiveScoresFinal((ushort)Evaluation.nonholdsHit, (ushort)Evaluation.nonholdsTotal, (ushort)Evaluation.holdsHit, (ushort)Mathf.FloorToInt(Evaluation.holdsTotal/Notefield.instance.realHoldNoteEvery), Evaluation.score);
 	}
 
 	[Command]
@@ -237,7 +237,7 @@ public class UNETPlayer : NetworkBehaviour {
 			if (score < 0) score = 0;
 
 			string currentNetStat = NetworkingHelperMethods.GenerateNetStat(score, currentStats.notesTotal, currentStats.holdsTotal, uniquePlayerName);
-			CmdSetNetStat(currentNetStat);
+			CallCmdSetNetStat(currentNetStat);
 		}
 		// lastScore is recorded even when the net-stat branch is skipped, so the change check
 		// above always compares against the most recent synced score.

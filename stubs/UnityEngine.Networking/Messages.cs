@@ -26,6 +26,7 @@ namespace UnityEngine.Networking
 	public class MsgType
 	{
 		public const short Rpc = 2;
+		public const short Command = 5;
 		public const short UpdateVars = 8;
 		public const short SyncList = 9;
 		public const short Connect = 32;

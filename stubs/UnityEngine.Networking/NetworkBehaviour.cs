@@ -48,6 +48,19 @@ namespace UnityEngine.Networking
 		{
 		}
 
+		// A command goes to the server over this object's connection: NetworkClient.sent records it as a MsgType.Command
+		// message whose bytes are what the writer holds after the message's header (its size and type, 4 bytes).
+		protected void SendCommandInternal(NetworkWriter writer, int channelId, string cmdName)
+		{
+			NetworkConnection connection = connectionToServer;
+			if (connection == null || !connection.isConnected)
+			{
+				Debug.LogError("Send command attempted with no client running [client=" + connection + "].");
+				return;
+			}
+			NetworkClient.sent.Add(new NetworkClient.SentMessage(MsgType.Command, writer.ToArray()[4..]));
+		}
+
 		protected static void RegisterRpcDelegate(Type invokeClass, int cmdHash, CmdDelegate func)
 		{
 			s_CmdHandlerDelegates[cmdHash] = new Invoker { invokeClass = invokeClass, invokeFunction = func };

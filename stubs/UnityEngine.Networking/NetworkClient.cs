@@ -16,7 +16,8 @@
 //       a still connecting one gets MsgType.Error with a timeout (NetworkManager.OnClientError, errorCode 6).
 //   NetworkClient.sent
 //       what clients sent, in order: a SentMessage(msgType, bytes) per Send, bytes being what the message's
-//       Serialize wrote (read back with new NetworkReader(bytes).ReadMessage<T>()). Clear it as needed.
+//       Serialize wrote (read back with new NetworkReader(bytes).ReadMessage<T>()), and one per command that a
+//       behaviour sent (MsgType.Command: packed hash, netId, args; see NetworkBehaviour). Clear it as needed.
 using System.Collections.Generic;
 
 namespace UnityEngine.Networking
