@@ -111,7 +111,7 @@ public static class HelperMethods {
 	/// The player name in a net stat; a stat with no name gives "P" and the player's place.
 	/// </summary>
 	public static string ParseNetStatName(string netStat, int position) {
-		string name = NetworkingHelperMethods.ParseNetStatName(netStat);
+		string name = netStat.Length == 0 ? string.Empty : NetworkingHelperMethods.ParseNetStatName(netStat);
 		return string.IsNullOrEmpty(name) ? "P" + position : name;
 	}
 
