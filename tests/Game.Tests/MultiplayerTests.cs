@@ -28,6 +28,7 @@ public class MultiplayerTests : IDisposable
 	readonly TestServer web;
 	UNETGame server; // the server's own copy of the room, which writes the state that it sends
 	UNETGame game; // the room as spawned here
+	UNETPlayer serverPlayer; // the server's own copy of this machine's player
 
 	public MultiplayerTests()
 	{
@@ -175,7 +176,8 @@ public class MultiplayerTests : IDisposable
 		Connect();
 		ToLobby(Venue, Player("rival", 2, 40), Player("third", 3, 41));
 
-		// The lobby: the room in the list of games, the other players among the lobby's players.
+		// The lobby: the room in the list of games, the other players among the lobby's players (their synced names, shown
+		// on the server's call).
 		Assert.Equal(new[] { Room }, UNETClient.instance.gameLobbyNamesSortedByNumPlayers);
 		Assert.Equal(Song, Shown(Scenes.songSelectGUI.textMultiRoom.text));
 		Assert.Equal(new[] { "ME", "RIVAL", "THIRD" }, LobbyPlayers());
@@ -194,14 +196,19 @@ public class MultiplayerTests : IDisposable
 		CallRpc(game, "kRpcRpcPlayNetMusic", w => w.Write(0.0));
 		TestGame.RunUntil(() => RenderOptions.instance.ready, 5 * Second, "the song to start");
 		Assert.Equal(state.netgame, GlobalVars.playerstate);
+		// No player has a stat yet: each shows as P and its place.
+		EngineHost.RunFrames(Second / 2);
+		Assert.Equal(new[] { "P1", "P2", "P3" }, Scenes.gameplayGUI.multiLobbyPlayers.Take(3).Select(text => Shown(text.text)));
 
-		// The players' scores as the server sends them (the list again each time): the game shows them highest first.
-		SendStats(300, 100, 500);
+		// The player hits the first note. The players' stats as the server sends them (the list again each time), this
+		// player's made by the game from its own score: the game shows them highest first.
+		GameplaySong.Tap(0, 0);
+		SendStats(0, 1000);
 		EngineHost.RunFrames(Second / 2);
 		Assert.Equal(2, GameplayGUI.playerRank);
 		Assert.Equal(string.Format(Lang.Str("game_multiplayers"), 3), Scenes.gameplayGUI.multiLobbyTitle.text);
 		Assert.Equal(new[] { "THIRD", "ME", "RIVAL" }, Scenes.gameplayGUI.multiLobbyPlayers.Take(3).Select(text => Shown(text.text)));
-		SendStats(600, 100, 500);
+		SendStats(0, 0);
 		EngineHost.RunFrames(Second / 2);
 		Assert.Equal(1, GameplayGUI.playerRank);
 		Assert.Equal(string.Format(Lang.Str("game_multiplayers"), 3), Scenes.gameplayGUI.multiLobbyTitle.text);
@@ -211,6 +218,13 @@ public class MultiplayerTests : IDisposable
 		TestGame.RunUntil(() => Scenes.evaluationGUI.multiListLabels.text.Contains("#01."), 30 * Second, "the results");
 		EngineHost.RunFrames(2 * Second);
 		Assert.Equal(0, Communications.lastMultiWin);
+		// The game's final score command carried the one note hit and the score that the results keep.
+		NetworkReader final = Command(GlobalVars.netPlayerCom, "kCmdCmdReceiveScoresFinal");
+		Assert.Equal(1u, final.ReadPackedUInt32());
+		final.ReadPackedUInt32(); // the notes passed, the holds hit and the holds passed
+		final.ReadPackedUInt32();
+		final.ReadPackedUInt32();
+		Assert.Equal(Communications.lastScoreSet, final.ReadSingle());
 		CallRpc(game, "kRpcRpcFinalizeScores", null);
 		TestGame.RunUntil(() => Communications.lastMultiWin == 1, 5 * Second, "the final results");
 		Assert.Equal(new[] { "#01. ME", "#02. THIRD", "#03. RIVAL", "" }, Shown(Scenes.evaluationGUI.multiListLabels.text).Split('\n'));
@@ -322,7 +336,7 @@ public class MultiplayerTests : IDisposable
 		SpawnRoom(10, GameID, Song, creatorVenue, new[] { Player("me", 1, Venue) }.Concat(others).ToArray());
 		Assert.Same(game, GlobalVars.netGameCom);
 		foreach (UNETPlayer player in UNETClient.instance.playersByName.Values)
-			player.RpcUpdateOtherMultiplayerItem();
+			CallRpc(player, "kRpcRpcUpdateOtherMultiplayerItem", null);
 
 		Tap(9);
 		TestGame.RunUntil(() => GlobalVars.playerstate == state.netlobby && !SongSelect.instance.controlLock, 10 * Second, "the lobby");
@@ -330,7 +344,8 @@ public class MultiplayerTests : IDisposable
 
 	/// <summary>
 	/// The server's room gameID for song (created at creatorVenue) with these players, spawned here as the engine does:
-	/// the room with its state, then its players; connection 1 is this machine's player. server and game are this room's.
+	/// the room with its state, then its players with theirs; connection 1 is this machine's player. server and game are
+	/// this room's, serverPlayer is the server's copy of this machine's player.
 	/// </summary>
 	void SpawnRoom(uint netId, string gameID, string song, int creatorVenue, params UNETGame.PlayerInfo[] players)
 	{
@@ -346,42 +361,73 @@ public class MultiplayerTests : IDisposable
 			server.connectedVenues.Add(player.venueID);
 		}
 		game = Spawn<UNETGame>(gameID, netId, false);
-		NetworkWriter initial = new NetworkWriter();
-		server.OnSerialize(initial, true);
-		game.OnDeserialize(new NetworkReader(initial), true);
+		SendState(server, game);
 		game.OnStartClient();
 
 		foreach (UNETGame.PlayerInfo info in players)
 		{
+			UNETPlayer copy = EngineHost.CreatePrefab("server's player", typeof(UNETPlayer)).GetComponent<UNETPlayer>();
+			copy.connectionID = info.connectionID;
+			copy.playerGOName = info.goName;
+			copy.playerJoinID = info.connectionID;
+			copy.currentGameName = gameID;
+			copy.venueID = info.venueID;
+			copy.displayPlayerName = info.goName.ToUpper();
+			copy.uniquePlayerName = NetworkingHelperMethods.GenerateNetName(copy.displayPlayerName, info.connectionID);
 			UNETPlayer player = Spawn<UNETPlayer>(info.goName, ++netId, info.connectionID == 1);
-			player.connectionID = info.connectionID;
-			player.playerGOName = info.goName;
-			player.playerJoinID = info.connectionID;
-			player.currentGameName = gameID;
-			player.venueID = info.venueID;
-			player.displayPlayerName = info.goName.ToUpper();
-			player.uniquePlayerName = NetworkingHelperMethods.GenerateNetName(player.displayPlayerName, info.connectionID);
+			SendState(copy, player);
 			player.OnStartClient();
 			if (player.isLocalPlayer)
+			{
+				serverPlayer = copy;
 				player.OnStartLocalPlayer();
+			}
 		}
 	}
 
-	/// <summary>The server's new scores of the room's players, in the order of its list, with their names as the game makes them.</summary>
-	void SendStats(params float[] scores)
+	/// <summary>The state of the server's object as the engine sends it with a spawn (all its synced fields, written by
+	/// the game's own OnSerialize), read by the object spawned here.</summary>
+	static void SendState(NetworkBehaviour serverCopy, NetworkBehaviour spawned)
 	{
-		for (int i = 0; i < scores.Length; i++)
+		NetworkWriter initial = new NetworkWriter();
+		serverCopy.OnSerialize(initial, true);
+		spawned.OnDeserialize(new NetworkReader(initial), true);
+	}
+
+	/// <summary>The server sends the changes of its object (the synced fields of dirtyBits) to the object spawned here.</summary>
+	static void UpdateVars(NetworkBehaviour serverCopy, NetworkBehaviour spawned, uint dirtyBits)
+	{
+		serverCopy.SetDirtyBit(dirtyBits);
+		NetworkWriter w = new NetworkWriter();
+		w.Write(spawned.netId);
+		serverCopy.OnSerialize(w, false);
+		serverCopy.ClearAllDirtyBits();
+		Assert.True(NetworkClient.SimulateMessage(MsgType.UpdateVars, w.ToArray()));
+	}
+
+	/// <summary>
+	/// The server's part as this machine's player reports its score: it takes the player's next score command into the
+	/// player's synced stats and, once the game has sent the stat it makes of them, sends the room's list of stats: that
+	/// one first, then the other players' with these scores and their names as the game makes them.
+	/// </summary>
+	void SendStats(params float[] otherScores)
+	{
+		UNETPlayer me = GlobalVars.netPlayerCom;
+		NetworkClient.sent.Clear();
+		TestGame.RunUntil(() => Command(me, "kCmdCmdReceiveScores") != null, Second, "the player's score");
+		NetworkReader scores = Command(me, "kCmdCmdReceiveScores");
+		serverPlayer.currentStats = new UNETPlayer.GameStats { notesHit = (ushort)scores.ReadPackedUInt32(), notesTotal = (ushort)scores.ReadPackedUInt32(), holdsHit = (ushort)scores.ReadPackedUInt32(), holdsTotal = (ushort)scores.ReadPackedUInt32(), score = scores.ReadSingle() };
+		UpdateVars(serverPlayer, me, 1u << 22); // the bit of currentStats
+		NetworkClient.sent.Clear();
+		TestGame.RunUntil(() => Command(me, "kCmdCmdSetNetStat") != null, Second, "the player's stat");
+
+		for (int i = 0; i < server.connectedPlayers.Count; i++)
 		{
 			UNETGame.PlayerInfo player = server.connectedPlayers[i];
-			player.stat = NetworkingHelperMethods.GenerateNetStat(scores[i], 100, 10, UNETClient.instance.playersByName[player.goName].uniquePlayerName);
+			player.stat = i == 0 ? Command(me, "kCmdCmdSetNetStat").ReadString() : NetworkingHelperMethods.GenerateNetStat(otherScores[i - 1], 100, 10, UNETClient.instance.playersByName[player.goName].uniquePlayerName);
 			server.connectedPlayers[i] = player;
 		}
-		server.SetDirtyBit(256); // the list's bit
-		NetworkWriter w = new NetworkWriter();
-		w.Write(game.netId);
-		server.OnSerialize(w, false);
-		server.ClearAllDirtyBits();
-		Assert.True(NetworkClient.SimulateMessage(MsgType.UpdateVars, w.ToArray()));
+		UpdateVars(server, game, 256); // the list's bit
 	}
 
 	/// <summary>The names on the lobby's player items, in alphabetical order.</summary>
@@ -417,12 +463,28 @@ public class MultiplayerTests : IDisposable
 	/// <summary>The server calls rpc (by its hash field) on behaviour's object: the call goes to this client as a message.</summary>
 	static void CallRpc(NetworkBehaviour behaviour, string rpc, Action<NetworkWriter> arguments)
 	{
-		NetworkWriter w = new NetworkWriter();
-		w.WritePackedUInt32((uint)(int)behaviour.GetType().GetField(rpc, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
-		w.Write(behaviour.netId);
+		NetworkWriter w = Call(behaviour, rpc);
 		if (arguments != null)
 			arguments(w);
 		Assert.True(NetworkClient.SimulateMessage(MsgType.Rpc, w.ToArray()));
+	}
+
+	/// <summary>The arguments of the last call of command (by its hash field) that the game sent for behaviour's object,
+	/// to be read in the order of the command's parameters; null if it sent none.</summary>
+	static NetworkReader Command(NetworkBehaviour behaviour, string command)
+	{
+		byte[] call = Call(behaviour, command).ToArray();
+		NetworkClient.SentMessage sent = NetworkClient.sent.LastOrDefault(m => m.msgType == MsgType.Command && m.bytes.AsSpan().StartsWith(call));
+		return sent == null ? null : new NetworkReader(sent.bytes[call.Length..]);
+	}
+
+	/// <summary>How a remote call starts: the hash of the call (its hash field on behaviour's class), then the object's netId.</summary>
+	static NetworkWriter Call(NetworkBehaviour behaviour, string hashField)
+	{
+		NetworkWriter w = new NetworkWriter();
+		w.WritePackedUInt32((uint)(int)behaviour.GetType().GetField(hashField, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+		w.Write(behaviour.netId);
+		return w;
 	}
 
 	/// <summary>The last message of this type that the game sent, read back with its own Deserialize.</summary>
