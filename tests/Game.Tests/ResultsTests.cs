@@ -129,8 +129,8 @@ public class ResultsTests
 	public void AtTheLoadLimitEnterRestartsTheGameWhichResumesTheLastGame()
 	{
 		// Each load of a song counts; at loadsUntilReload (1 here) leaving the results restarts the game.
-		string folder = null;
-		GameplaySong.Start(() => { GlobalVars.instance.loadsUntilReload = 1; folder = Application.persistentDataPath; });
+		GameplaySong.Start(() => GlobalVars.instance.loadsUntilReload = 1);
+		string folder = Application.persistentDataPath;
 		PlayAllButTwo();
 		Scenes.touchSelect.OnPointerEnter();
 		EngineHost.RunFrames(2);
