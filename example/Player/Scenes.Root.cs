@@ -7,8 +7,9 @@ using TMPro;
 /// The root that lives across scenes: one GameObject with the game's singletons (their Awake order is the
 /// order of the components: GlobalVars before Software, whose Awake reads it), their UI under a canvas, and
 /// "Game Settings" (the selected song and its evaluation, found by that name in scenes 2, 3 and 4).
-/// It is made with the title, where Communications.Start cannot find "Startup" yet; Communications.Setup
-/// runs Start again from the startup scene.
+/// It is made with scene 5, which the title loads just before the startup scene or the arcade login (7); on the
+/// way through the arcade login Communications.Start cannot find "Startup", and Communications.Setup runs Start
+/// again from the startup scene.
 /// </summary>
 public static partial class Scenes
 {

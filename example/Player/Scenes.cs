@@ -9,7 +9,8 @@ using UnityEngine.UI;
 /// What the engine reads from the game's scene files, which are not part of this code: the objects of each
 /// scene (the game's own MonoBehaviours on GameObjects, with the values, arrays and prefabs that the game's
 /// code reads), made when the game loads a scene. The objects that live across scenes sit on one root, made
-/// with the first scene built; UTF on it keeps it with DontDestroyOnLoad.
+/// with the first scene built after the title (the title loads scene 5, "options", on both of its ways on);
+/// UTF on it keeps it with DontDestroyOnLoad.
 /// Scene numbers are those of HelperConsts. Each scene has its own file (Scenes.Title.cs, ...).
 /// </summary>
 public static partial class Scenes
@@ -32,10 +33,10 @@ public static partial class Scenes
 		EngineHost.sceneCreator = Build;
 	}
 
-	/// <summary>Makes the objects of scene index (and, the first time, the root that lives across scenes).</summary>
+	/// <summary>Makes the objects of scene index (and, the first time after the title, the root that lives across scenes).</summary>
 	public static void Build(int index)
 	{
-		if (!root)
+		if (!root && index != HelperConsts.TITLE_SCENE)
 			BuildRoot();
 		switch (index)
 		{
@@ -44,7 +45,7 @@ public static partial class Scenes
 			case HelperConsts.SELECT_SCENE: BuildSongSelect(); break;
 			case HelperConsts.GAMEPLAY_SCENE: BuildGameplay(); break;
 			case HelperConsts.SERVICE_SCENE: BuildService(); break;
-			case HelperConsts.TRANSITION_SCENE: break; // the transition scene holds nothing
+			case HelperConsts.TRANSITION_SCENE: break; // the transition (options) scene holds only the root, made above
 			case HelperConsts.CALIBRATION_SCENE: BuildCalibration(); break;
 			case HelperConsts.ARCADE_LOGIN_SCENE: BuildArcadeLogin(); break;
 		}

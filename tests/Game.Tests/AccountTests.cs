@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 
 /// <summary>The game on a phone, online with TestServer, at song select; and the player's login there.</summary>
@@ -101,10 +102,16 @@ public class AccountTests
 			Vars.AccountOptionsButtonHit();
 			Assert.Contains("USER=" + PhoneGame.User + "&TOKEN=" + token, EngineHost.openedURLs[EngineHost.openedURLs.Count - 1]);
 
-			// The next start: as the application starts, the saved token logs the player in by itself.
+			// The next start: once the client reaches the game server (played here), the saved token logs the player
+			// in by itself, with the machine ID that the startup set.
 			PhoneGame.StartToSongSelect(folder);
-			Assert.True(HelperMethods.Decrypt(GlobalVars.playerLogin));
-			Assert.Contains(server.Requests("mobile_login.php"), r => r.Contains("&TOKEN=" + token + "&"));
+			TestGame.RunUntil(() => UNETClient.instance.client != null, 60 * 60, "a connection to the game server");
+			NetworkClient.SimulateConnect();
+			TestGame.RunUntil(() => HelperMethods.Decrypt(GlobalVars.playerLogin), 60 * 60, "the automatic login");
+			Assert.NotEqual(0, GlobalVars.machineID);
+			Assert.Contains(server.Requests("mobile_login.php"), r => r.Contains("&TOKEN=" + token + "&MID=" + GlobalVars.machineID + "&"));
+			Assert.Equal(42, GlobalVars.playerID);
+			Assert.Equal(PhoneGame.PlayerName, Vars.mobileLoginName.text);
 		}
 	}
 

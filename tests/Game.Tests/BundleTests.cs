@@ -34,7 +34,7 @@ public class BundleTests
 			+ "song_selection_data_alpha.nfmbundle.mono\n00000000000000000000000000000002\n\n"
 			+ "alpha.sm.txt\nbeta.sm.txt\nalpha.sm.txt\rgamma.sm.txt\ndelta.sm.txt\n");
 		EngineHost.SetFolders(persistent, streaming, null, null);
-		EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
+		EngineHost.LoadScene(HelperConsts.TRANSITION_SCENE);
 
 		RunCoroutine(AssetLoader.instance.WaitForSongInstructionsToLoad(), "the instructions bundle");
 		RunCoroutine(AssetLoader.instance.GetOfflineBundleList(), "the offline list");
@@ -123,9 +123,9 @@ public class BundleTests
 		{
 			EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
 			TestGame.RunUntil(() => Scenes.title.startText.text == Lang.Str("title_start"), Minute, "the version check");
-			Assert.Contains(Data + "Android", server.Requests());
 			EngineHost.LoadScene(HelperConsts.STARTUP_SCENE);
 			TestGame.RunUntil(Scenes.SongSelectReady, 3 * Minute, "song select");
+			Assert.Contains(Data + "Android", server.Requests());
 
 			// Online: the chart and the selection data come from the server, and the manifest's hash is kept for later.
 			Assert.Contains(Data + "all_song_instructions.nfmbundle", server.Requests());

@@ -31,6 +31,8 @@ public class LanguageTests
 		try
 		{
 			EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
+			EngineHost.RunFrame();
+			EngineHost.LoadScene(HelperConsts.TRANSITION_SCENE);
 			TextMeshProUGUI label = Scenes.Create("LanguageName", null, typeof(RectTransform), typeof(TextMeshProUGUI), typeof(TextFormat)).GetComponent<TextMeshProUGUI>();
 			label.GetComponent<TextFormat>().key = "lang_name";
 			EngineHost.RunFrame();

@@ -13,7 +13,7 @@ public class LogTests
 	public void LoggedMessagesReachTheLogBox()
 	{
 		TestGame.Setup();
-		EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
+		EngineHost.LoadScene(HelperConsts.TRANSITION_SCENE);
 		Text box = Scenes.root.transform.Find("logText").GetComponent<Text>();
 
 		Debug.Log("first");
