@@ -8,13 +8,16 @@ using UnityEngine;
 /// <summary>
 /// The game's settings store, used like PlayerPrefs: ints, floats and strings by key. Everything
 /// lives in one text file under Application.persistentDataPath, one entry a line, so settings
-/// and the coin/credit balance last across starts. The file is read on first use. Values reach
-/// the file on Save, and when the application quits.
+/// and the coin/credit balance last across starts. The file is read on first use, and again when
+/// another program has written it since SaveData last read or wrote it. Values reach the file on
+/// Save, and when the application quits.
 /// </summary>
 public static class SaveData {
 	private const string fileName = "savedata.txt";
 
 	private static Dictionary<string, object> values;
+	// The file's last write time when SaveData last read or wrote it.
+	private static DateTime fileTime;
 
 	static SaveData() {
 		Application.quitting += Save;
@@ -24,9 +27,10 @@ public static class SaveData {
 	// tab or line break inside the key or value.
 	private static Dictionary<string, object> Values {
 		get {
-			if (values == null) {
+			string path = Path.Combine(Application.persistentDataPath, fileName);
+			if (values == null || File.GetLastWriteTimeUtc(path) != fileTime) {
 				values = new Dictionary<string, object>();
-				string path = Path.Combine(Application.persistentDataPath, fileName);
+				fileTime = File.GetLastWriteTimeUtc(path);
 				if (File.Exists(path)) {
 					foreach (string line in File.ReadAllLines(path, Encoding.UTF8)) {
 						string[] parts = line.Split('\t');
@@ -100,7 +104,9 @@ public static class SaveData {
 			string value = (pair.Value is float) ? ((float)pair.Value).ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
 			lines.Add(type + "\t" + Escape(pair.Key) + "\t" + Escape(value));
 		}
-		File.WriteAllLines(Path.Combine(Application.persistentDataPath, fileName), lines.ToArray(), Encoding.UTF8);
+		string path = Path.Combine(Application.persistentDataPath, fileName);
+		File.WriteAllLines(path, lines.ToArray(), Encoding.UTF8);
+		fileTime = File.GetLastWriteTimeUtc(path);
 	}
 
 	private static string Escape(string text) {

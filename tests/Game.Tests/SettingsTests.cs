@@ -56,11 +56,19 @@ public class SettingsTests
 		// The network mode is stored but always starts wired.
 		Assert.Equal(NetworkMode.wired, vars.networkMode);
 
-		// Another program's change to the store is taken in (within 5 s) when it raises the flag.
-		SaveData.SetInt("options-coin-redemption-tickets", 77);
-		SaveData.SetInt("external-prefs-update", 1);
-		TestGame.RunUntil(() => vars.redemptionTickets == 77, 6 * 60, "the external change");
-		Assert.Equal(0, SaveData.GetInt("external-prefs-update"));
+		// Another program rewrites the store while the game runs and raises its flag: the game's next poll (every 5 s)
+		// takes the change in and lowers the flag on disk.
+		string store = Path.Combine(second, "savedata.txt");
+		Assert.Equal(2, vars.redemptionSpins);
+		string[] lines = File.ReadAllLines(store);
+		for (int i = 0; i < lines.Length; i++)
+			if (lines[i].StartsWith("i\toptions-coin-redemption-spins\t"))
+				lines[i] = "i\toptions-coin-redemption-spins\t8";
+			else if (lines[i].StartsWith("i\texternal-prefs-update\t"))
+				lines[i] = "i\texternal-prefs-update\t1";
+		File.WriteAllLines(store, lines);
+		TestGame.RunUntil(() => vars.redemptionSpins == 8, 6 * 60, "the outside change");
+		Assert.Contains("i\texternal-prefs-update\t0", File.ReadAllLines(store));
 	}
 
 	[Fact]
