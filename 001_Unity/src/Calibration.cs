@@ -299,7 +299,7 @@ public class Calibration : MonoBehaviour
 			}
 		}
 		Helpers.ClearSystemMessage();
-		if(testStage != VIDEO && !showedVideoSystemMessage) StartCoroutine(Helpers.ShowSystemMessage(systemMessageText, 4f, 0f, systemMessage, systemMessageTrans, this));
+		if(testStage != VIDEO || !showedVideoSystemMessage) StartCoroutine(Helpers.ShowSystemMessage(systemMessageText, 4f, 0f, systemMessage, systemMessageTrans, this));
 		
 		if(testStage == VIDEO) {
 			textItems[1].gameObject.SetActive(false);

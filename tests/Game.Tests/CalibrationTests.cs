@@ -94,6 +94,8 @@ public class CalibrationTests
 		Assert.Equal(128f, Cal.bpm);
 		Assert.Equal(30, TapRound(n => Late, 100));
 		Assert.Equal(2, Stage);
+		// The video round shows its instructions.
+		Assert.StartsWith(Lang.Str("mob_calibration_round3"), Cal.systemMessage.text);
 
 		// The video round, by hand: from the saved video offset, two steps of +10 ms, then confirm.
 		Assert.True(Scenes.videoOffsetUpButton.gameObject.activeInHierarchy);
