@@ -454,7 +454,7 @@ public class Communications : MonoBehaviour
             externalIP = new WWW(HelperMethods.Decrypt(checkIPUrl));
             if (startup != null)
             {
-                while ((!externalIP.isDone || externalIP.error != null) && connectionTimeElapsed < tryForSecs + firstTryAt)
+                while ((!externalIP.isDone || externalIP.error != null) && connectionTimeElapsed < tryForSecs)
                 {
                     connectionTimeElapsed = PreciseTime.realtimeSinceStartup - firstTryAt;
                     if (!(connectionTimeElapsed < numDots + 5))
@@ -659,7 +659,7 @@ public class Communications : MonoBehaviour
                 yield break;
             }
             double timeSinceLastConnection = PreciseTime.unscaledTime - lastConnectionAttempt;
-            double timeToWait = default(double);
+            double timeToWait = GlobalVars.online ? GlobalVars.instance.timeBetweenOnlineConnectionChecks : GlobalVars.instance.timeBetweenOfflineConnectionChecks;
             if (forceCheckingIP || lastConnectionAttempt == 0.0 || timeSinceLastConnection >= timeToWait)
             {
                 StartCoroutine_Auto(CheckIP());
@@ -759,6 +759,7 @@ public class Communications : MonoBehaviour
                 }
                 for (int i = 0; i < GlobalVars.highScoreCount; i++)
                 {
+                    scoredataArray = null;
                     if (!string.IsNullOrEmpty(scoredataList[i]) && scoredataList[i] != "\n")
                     {
                         scoredataArray = Helpers.SplitString("**", scoredataList[i], BreakOptions.NoLines);
