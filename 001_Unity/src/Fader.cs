@@ -78,6 +78,10 @@ public class Fader : MonoBehaviour
 	public virtual IEnumerator WaitForFadeIn()
 	{
 		FadeIn();
+		if (fadeAmount <= 0f)
+		{
+			blackFade.SetActive(false);
+		}
 		while (blackFade.activeSelf)
 		{
 			yield return null;
@@ -149,8 +153,8 @@ public class Fader : MonoBehaviour
 	/// </summary>
 	public virtual void FadeDip(Color col, float time)
 	{
-		dip = true;
-		Fade(1f, col, time / 2f);
+		dip = fadeAmount < 1f;
+		Fade(dip ? 1f : 0f, col, time / 2f);
 	}
 
 	public virtual void FadeIn()
