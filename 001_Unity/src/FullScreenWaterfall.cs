@@ -42,8 +42,11 @@ public class FullScreenWaterfall : PostEffectsBase
 	{
 		CheckSupport(false);
 		waterMaterial = CheckShaderAndCreateMaterial(waterShader, waterMaterial);
-		// Runs before the support check, so a null material here throws instead of disabling.
-		waterMaterial.SetTexture(1, waterTexture);
+		// Runs before the support check, so a null material is skipped here and left to that check.
+		if (waterMaterial != null)
+		{
+			waterMaterial.SetTexture(1, waterTexture);
+		}
 		if (!isSupported)
 		{
 			ReportAutoDisable();
