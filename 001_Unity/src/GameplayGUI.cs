@@ -656,7 +656,7 @@ public class GameplayGUI : MonoBehaviour
                 int playerRankIndex = sortedStats.Count - 1;
                 for (int i = 0; i < sortedStats.Count; i++)
                 {
-                    string thisCheckedName = HelperMethods.ParseNetStatName(playerNetStats[i], i + 1).ToUpper();
+                    string thisCheckedName = HelperMethods.ParseNetStatName(sortedStats[i], i + 1).ToUpper();
                     if (localPlayerName == thisCheckedName) playerRankIndex = i;
                 }
                 int firstRankToShow = 0;
