@@ -19,6 +19,7 @@ public class Helpers : MonoBehaviour {
 	[NonSerialized] public static bool systemMessageClear;
 	[NonSerialized] public static bool systemMessageInProgress;
 	[NonSerialized] public static string rgbToHexFormat = "X6";
+	[NonSerialized] private static int systemMessageId;
 
 	/// <summary>
 	/// The running message sees this on its next frame after any entry slide. It then stops pulsing
@@ -242,6 +243,7 @@ public class Helpers : MonoBehaviour {
 		}
 
 		systemMessageInProgress = true;
+		int messageId = ++systemMessageId;
 
 		sysMess.text = displaystring;
 
@@ -256,7 +258,7 @@ public class Helpers : MonoBehaviour {
 		if (!systemMessageClear)
 			yield return instance.StartCoroutine(TweenObjectX(sysTrans, -1000, 0.2f, instance));
 
-		while (showFor > 0 && !systemMessageClear) {
+		while (showFor > 0 && !systemMessageClear && messageId == systemMessageId) {
 
 			// t runs from 0 to 0.5 every half second, so the colour pulses from white to half-way
 			// red and then snaps back. At time 10.3, t is 0.3, which is 30% toward red.
@@ -269,6 +271,10 @@ public class Helpers : MonoBehaviour {
 			yield return null;
 		}
 
+		// A newer message has taken over the panel, so this one leaves it alone.
+		if (messageId != systemMessageId)
+			yield break;
+
 		// Resets x to initialPos before sliding a further 1000 left, so the exit always starts
 		// from the rest position.
 		position = sysTrans.localPosition;
@@ -277,6 +283,9 @@ public class Helpers : MonoBehaviour {
 
 		if (!systemMessageClear)
 			yield return instance.StartCoroutine(TweenObjectX(sysTrans, -1000, 0.2f, instance));
+
+		if (messageId != systemMessageId)
+			yield break;
 
 		// Both flags are reset so the next call starts a new message.
 		sysTrans.gameObject.SetActive(false);
@@ -605,7 +614,7 @@ public class Helpers : MonoBehaviour {
 	/// pause the yielding method until the tween is complete.
 	/// </returns>
 	public static IEnumerator TweenObject(Transform tweenedObject, Vector3 tweenFrom, Vector3 tweenTo, float tweenTime, MonoBehaviour instance) {
-		Vector3 tweenVector = tweenFrom - tweenTo;
+		Vector3 tweenVector = tweenTo - tweenFrom;
 		yield return instance.StartCoroutine(TweenObject(tweenedObject, tweenVector, tweenTime, instance));
 	}
 
@@ -656,7 +665,7 @@ public class Helpers : MonoBehaviour {
 		// the target, and tweenTime is used as SmoothDamp's smoothing time, not as a duration.
 		if (tweenSmooth) {
 
-			while (!Helpers.CompareVectors(tweenedObject.transform.position, targetPosition)) {
+			while (!Helpers.CompareVectors(tweenWorld ? tweenedObject.position : tweenedObject.localPosition, targetPosition)) {
 
 				if (tweenWorld)
 					tweenedObject.position = Vector3.SmoothDamp(
@@ -930,12 +939,13 @@ public class Helpers : MonoBehaviour {
 
 			if (breakops == BreakOptions.NoLines || breakops == BreakOptions.NoLinesOrSpaces) {
 
-				input.TrimEnd(System.Environment.NewLine.ToCharArray());
-				input.Replace("\\n", string.Empty);
-				input.Replace("\n", string.Empty);
-				input.Replace("<br>", string.Empty);
-				input.Replace("\\r", string.Empty);
-				input.Replace("\r", string.Empty);
+				input = input.TrimEnd(System.Environment.NewLine.ToCharArray());
+				input = input.Replace("\\n", string.Empty);
+				input = input.Replace("\n", string.Empty);
+				if (splitter != "<br>")
+					input = input.Replace("<br>", string.Empty);
+				input = input.Replace("\\r", string.Empty);
+				input = input.Replace("\r", string.Empty);
 
 				// 10 is the line-feed character, and only one trailing one is removed.
 				if (input.Length >= 1 && input[input.Length-1] == 10)
@@ -945,9 +955,9 @@ public class Helpers : MonoBehaviour {
 
 			if (breakops == BreakOptions.NoSpaces || breakops == BreakOptions.NoLinesOrSpaces) {
 
-				input.Replace("&nbsp;", string.Empty);
-				input.Replace(" ", string.Empty);
-				input.Replace("%20", string.Empty);
+				input = input.Replace("&nbsp;", string.Empty);
+				input = input.Replace(" ", string.Empty);
+				input = input.Replace("%20", string.Empty);
 
 			}
 
