@@ -70,6 +70,12 @@ public class InputDragSongs : MonoBehaviour {
 	public virtual void OnEndDrag(BaseEventData data) { // drag ended
 		PointerEventData eventData = data as PointerEventData;		
 
+		if(SongSelect.instance.controlLock){
+			StopWheel(data);
+			return;
+		}
+
+		dragDistance -= wheelDistance;
 		wheelDistance=0;
 
 		//calculate drag velocity based on the last two dragDistances
