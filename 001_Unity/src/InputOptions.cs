@@ -255,8 +255,7 @@ public class InputOptions : MonoBehaviour
         if (GlobalVars.usbEnabled)
             ue_NeonFMGetButtons(neonButtonsUSB, neonPressure, neonButtonsTime);
         // USB values are copied into neonButtons every frame even when USB is disabled. Keyboard
-        // and custom input called after this can only set buttons, not clear them; the keyboard
-        // always writes the back button.
+        // and custom input called after this can only set buttons, not clear them.
         for (int i = 0; i < neonButtonsUSB.Length; i++)
             neonButtons[i] = neonButtonsUSB[i];
     }
@@ -1512,8 +1511,9 @@ public class InputOptions : MonoBehaviour
 
     public void GetKeyboardInput()
     {
-        // Escape drives the back button directly and replaces whatever the USB read wrote to it.
-        neonButtons[8] = Helpers.Bool2Int(Input.GetKey(KeyCode.Escape));
+        // Escape sets the back button in addition to whatever the USB read wrote to it.
+        if (Input.GetKey(KeyCode.Escape))
+            neonButtons[8] = 1;
     }
 
     /// <summary>
