@@ -221,6 +221,7 @@ public class Note : MonoBehaviour {
 				}
 			}
 			
+			if (n1 != index && Notefield.noteInfo[n1].com.noteType != noteType) n1 = index;
 			// Scans backward to the previous note in the same lane; if none exists p1 stays equal
 			// to index.
 			while (p1 > 0)
@@ -233,6 +234,7 @@ public class Note : MonoBehaviour {
 				}
 			}
 			
+            if (p1 != index && Notefield.noteInfo[p1].com.noteType != noteType) p1 = index;
             if (n1 == index) finalN = true; //Check if same index then no next or prev notes
             if (p1 == index) finalP = true;
             // A note with no neighbour in its lane on either side can never be a drill note, so it
