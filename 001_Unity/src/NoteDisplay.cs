@@ -310,7 +310,7 @@ public virtual void Awake ()
 					text.AppendFormat("notes2D_0_bubble_{0}", i);
 					bubbleSprites[i] = SpriteCache.RequestSprite(text.ToString());
 
-					if (i == 0)
+					if (i == 0 && bubbleSprite != null)
 						bubbleSprite.sprite = bubbleSprites[i];
 				}
 				
