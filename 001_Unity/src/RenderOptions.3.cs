@@ -556,9 +556,8 @@ public partial class RenderOptions : MonoBehaviour
 					{
 						continue;
 					}
-					// Five fields pass this check but x[5] is read below, so the short form needs
-					// at least six fields in practice.
-					if ( x.Length < 5 )
+					// The short form reads up to x[5], so it needs at least six fields.
+					if ( x.Length < 6 )
 					{
 						continue;
 					}
@@ -924,9 +923,9 @@ public partial class RenderOptions : MonoBehaviour
 		{
 			yield return 0;
 		}
-		// Once playing, timeAtSongStart is set from the precise clock plus the current music time;
+		// Once playing, timeAtSongStart is set from the precise clock minus the current music time;
 		// lastGoodTime starts from the same value.
-		timeAtSongStart = PreciseTime.time + SoundManager.instance.musicPlayer[1].time;
+		timeAtSongStart = PreciseTime.time - SoundManager.instance.musicPlayer[1].time;
 		lastGoodTime = timeAtSongStart;
 	}
 	

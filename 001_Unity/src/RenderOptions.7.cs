@@ -130,9 +130,8 @@ public partial class RenderOptions : MonoBehaviour {
 		while (!SoundManager.instance.musicPlayer[1].isPlaying) {
 			yield return null;
 		}
-		// This adds the player time where the seek above subtracts it, so the two starts follow
-		// opposite sign rules.
-		timeAtSongStart = PreciseTime.time + SoundManager.instance.musicPlayer[1].time;
+		// Subtracting the player time backdates the start, as the seek below does.
+		timeAtSongStart = PreciseTime.time - SoundManager.instance.musicPlayer[1].time;
 		lastGoodTime = timeAtSongStart;
 	}
 
