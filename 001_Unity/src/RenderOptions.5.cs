@@ -414,7 +414,7 @@ public partial class RenderOptions : MonoBehaviour {
 				Evaluation.lastBestPercent = GlobalVars.playerBestPercent;
 			}
 			
-			EvaluationGUI.audioFullTime = SoundManager.instance.musicPlayer[1].clip.length;
+			if (SoundManager.instance.musicPlayer[1].clip != null) EvaluationGUI.audioFullTime = SoundManager.instance.musicPlayer[1].clip.length;
 			
 			//single evaluation
 			if (!Evaluation.proFail && SoundManager.instance.musicPlayer[1].clip != null) {
