@@ -123,14 +123,14 @@ public partial class RenderOptions : MonoBehaviour {
 			if (noteComCNV.passedBeat == false) {
 				noteComCNV.passedBeat = true;
 				Notefield.instance.IncrementNotesPassed(nf, ni);
+				// Failing notes that were neither hit nor missed add to the totals of that type.
+				// Connectors are not counted.
+				if (nf != noteform.connector && noteComCNV.failNote && noteComCNV.missed == false && noteComCNV.hit == false)
+					if (nf == noteform.note)
+						Evaluation.nonholdsTotal++;
+					else
+						Evaluation.holdsTotal++;
 			}
-			// Failing notes that were neither hit nor missed add to the totals of that type.
-			// Connectors are not counted.
-			if (nf != noteform.connector && noteComCNV.failNote && noteComCNV.missed == false && noteComCNV.hit == false)
-				if (nf == noteform.note)
-					Evaluation.nonholdsTotal++;
-				else
-					Evaluation.holdsTotal++;
 		}
 		// A note past the far edge of the arc has not arrived yet. Recording ni - 1 tells the
 		// caller where to stop scanning this type.
@@ -198,14 +198,14 @@ public partial class RenderOptions : MonoBehaviour {
 		yield return StartCoroutine(Fader.instance.WaitForFadeIn());
 		StartCoroutine(UpdateLoadingScreen());
 		yield return StartCoroutine(Assets.instance.LoadSongData());
-		// After a load error this waits for a tap before exiting. Setup then carries on, because
-		// this branch does not end the coroutine.
+		// After a load error this waits for a tap before exiting. Setup then ends here.
 		if (Assets.errorLoading) {
 			while (LoadingScreenController.instance.GetInputRecieved() == false) {
 				LoadingScreenController.instance.ShowErrorText();
 				yield return null;
 			}
 			StartCoroutine(ForceExitGameplayLevel());
+			yield break;
 		}
 		InGameCredits.CreditCheckFailed = false;
 		// The flag is cleared before AcceptCredit, so only a failure from this check triggers the

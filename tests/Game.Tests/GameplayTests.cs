@@ -141,6 +141,9 @@ public class GameplayTests
 		Assert.Equal(15, missesToEmpty);
 		Assert.Equal(1, Evaluation.instance.fails);
 		Assert.Equal(0, Evaluation.notesHit);
+		// Each note and hold note counts once in the totals, also the ones that exploded and passed the line.
+		Assert.Equal(25, Evaluation.nonholdsTotal);
+		Assert.Equal(5, Evaluation.holdsTotal);
 		// With the option on the game drops to the lower difficulty; without (a phone's default), the notes only explode.
 		Assert.Equal(difficulty, Notefield.currentDifficulty);
 		Assert.Equal(shown, Notefield.currentDifficultyDisplayed);
