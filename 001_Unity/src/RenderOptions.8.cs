@@ -89,7 +89,10 @@ public partial class RenderOptions : MonoBehaviour
 							Evaluation.lastBestScore = GlobalVars.playerBestScore;
 							Evaluation.lastBestPercent = GlobalVars.playerBestPercent;
 						}
-						EvaluationGUI.audioFullTime = SoundManager.instance.musicPlayer[1].clip.length;
+						if (SoundManager.instance.musicPlayer[1].clip != null)
+						{
+							EvaluationGUI.audioFullTime = SoundManager.instance.musicPlayer[1].clip.length;
+						}
 						if (Evaluation.proFail || SoundManager.instance.musicPlayer[1].clip == null)
 						{
 							EvaluationGUI.audioTime = Evaluation.proFailTime;
