@@ -868,9 +868,9 @@ public partial class RenderOptions : MonoBehaviour
 
                     var timingDelta = currentMusicTime - estimatedTime;
 
-                    // Only a lagging estimate is corrected; when the estimate runs ahead of the
-                    // audio it is left alone and the gap closes as the audio catches up.
-                    if (timingDelta > 0f)
+                    // The estimate is corrected whether it lags behind or runs ahead of the
+                    // audio.
+                    if (timingDelta != 0f)
                     {
                         // Small lags are closed by 1% per call for smooth motion; a lag above 25
                         // ms is closed fully at once, e.g. a 40 ms lag snaps immediately while 10
