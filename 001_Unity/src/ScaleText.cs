@@ -380,7 +380,7 @@ public class ScaleText : MonoBehaviour
 			{
 				if (System.Globalization.CultureInfo.CurrentCulture.TextInfo.IsRightToLeft)
 				{
-					return char.ToUpper(str[str.Length - 1]) + str.Substring(0, str.Length - 1);
+					return char.ToUpper(str[0]) + str.Substring(1);
 				}
 				return char.ToUpper(str[0]) + str.Substring(1);
 			}
