@@ -99,6 +99,7 @@ public class ShowFPS : MonoBehaviour
 		}
 		fpslog.Clear();
 		mslog.Clear();
+		lastTime = PreciseTime.realtimeSinceStartup;
 		recording = true;
 	}
 
@@ -145,8 +146,7 @@ public class ShowFPS : MonoBehaviour
 			mslog.Add(PreciseTime.time, ms);
 		}
 
-		// Past 600 entries, the fastest and slowest are dropped from each log, so extremes get
-		// trimmed.
+		// Past 600 entries, the earliest and latest are dropped from each log.
 		count = fpslog.Count;
 		if (count > 600)
 		{
@@ -161,12 +161,12 @@ public class ShowFPS : MonoBehaviour
 		count = fpslog.Count;
 		if (count > 0)
 		{
-			// The logs are sorted by time key, so the first and last entries are the earliest and
-			// latest samples.
-			maxFPS = (System.Single)(fpslog.GetByIndex(count - 1));
-			minFPS = (System.Single)(fpslog.GetByIndex(0));
-			maxMS = Convert.ToSingle(mslog.GetByIndex(count - 1));
-			minMS = Convert.ToSingle(mslog.GetByIndex(0));
+			// The logs are sorted by time key, so extremes start from the first entry and are
+			// widened in the loops below.
+			maxFPS = (System.Single)(fpslog.GetByIndex(0));
+			minFPS = maxFPS;
+			maxMS = Convert.ToSingle(mslog.GetByIndex(0));
+			minMS = maxMS;
 		}
 
 		float total = 0;
@@ -175,6 +175,8 @@ public class ShowFPS : MonoBehaviour
 		{
 			nextVal = (System.Single)(fpslog.GetByIndex(i));
 			total += nextVal;
+			maxFPS = Mathf.Max(maxFPS, nextVal);
+			minFPS = Mathf.Min(minFPS, nextVal);
 		}
 		
 		if (count > 0)
@@ -188,6 +190,8 @@ public class ShowFPS : MonoBehaviour
 		{
 			nextVal = Convert.ToSingle(mslog.GetByIndex(i));
 			total += nextVal;
+			maxMS = Mathf.Max(maxMS, nextVal);
+			minMS = Mathf.Min(minMS, nextVal);
 		}
 		
 		if (count > 0)
@@ -200,10 +204,10 @@ public class ShowFPS : MonoBehaviour
 			maxFPStext.text = maxFPS.ToString("F0");
 			avgFPStext.text = avgFPS.ToString("F0");
 			minFPStext.text = minFPS.ToString("F0");
-			// The milliseconds labels take minMS and maxMS in crossed order.
-			maxMStext.text = minMS.ToString("F2");
+			// The milliseconds labels take maxMS and minMS in matching order.
+			maxMStext.text = maxMS.ToString("F2");
 			avgMStext.text = avgMS.ToString("F2");
-			minMStext.text = maxMS.ToString("F2");
+			minMStext.text = minMS.ToString("F2");
 		}
 
 		accum = 0.0f;
