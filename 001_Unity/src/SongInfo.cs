@@ -273,12 +273,12 @@ public class SongInfo : MonoBehaviour
     /// <summary>
     /// Unlocked when the player has unlock-all, owns a SONG_UNLOCK product named after this song,
     /// or neither the level lock nor any score condition still holds. A null levelLock counts as
-    /// level-locked here, so a song with no level lock can only open through the other routes.
+    /// not level-locked here.
     /// </summary>
     public virtual bool IsUnlocked( int userLevel )
     {
-        // Locked unless a level lock exists and its IsMet passes for userLevel.
-        bool levelLocked      = levelLock == null || !levelLock.IsMet( userLevel );
+        // Locked only when a level lock exists and its IsMet fails for userLevel.
+        bool levelLocked      = levelLock != null && !levelLock.IsMet( userLevel );
         // Starts true only when there are conditions; each pass can only clear it. The song stays
         // condition-locked only while every listed condition is a valid index and still unmet. An
         // index out of range, or a null scoreUnlockConditions list, clears the lock.
@@ -312,9 +312,8 @@ public class SongInfo : MonoBehaviour
             }
         }
 
-        // With no conditions and no level lock (levelLock null), levelLocked is true, so this
-        // returns false unless bought or unlock-all. IsSelectable covers that case through its
-        // !unlockable term.
+        // With no conditions and no level lock (levelLock null), levelLocked is false, so this
+        // returns true. IsSelectable also covers that case through its !unlockable term.
         return ( unlocked ||
                ( !levelLocked && !conditionsLocked ));
     }
@@ -442,8 +441,8 @@ public class SongInfo : MonoBehaviour
         other.preloaded     = preloaded;
         other.manualDifficulty = manualDifficulty;
 
-        // Resets this instance's cache, not other's; other keeps whatever price it cached before.
-        cachedCredits = -1;
+        // Resets other's cache so it recomputes its price from the copied info.
+        other.cachedCredits = -1;
 
         other.diffSelections.Clear( );
         for ( int i = 0; i < diffSelections.Count; i++ )
@@ -644,6 +643,7 @@ public class SongInfo : MonoBehaviour
         if ( initialPassForUpcoming )
         {
             initialPassForUpcoming = false;
+            if ( GlobalVars.upcomingSongData == null ) GlobalVars.upcomingSongData = new List<string[]>();
             // Copies entries 0..latestTrackIndex in reverse, so the marked entry comes first. For
             // example, latestTrackIndex 2 adds entries 2, 1, 0.
             for ( int counter = 0; counter <= latestTrackIndex; counter++ )
@@ -807,7 +807,7 @@ public class SongInfo : MonoBehaviour
 
     /// <summary>
     /// -1 marks "not computed yet". Ownership or free-list changes are not seen until cachedCredits
-    /// is set back to -1. CopyInfoTo does that on the source, not on the copy.
+    /// is set back to -1. CopyInfoTo does that on the copy.
     /// </summary>
     public virtual int GetCreditsRequiredCached( )
     {
