@@ -558,7 +558,8 @@ public partial class SongSelect : MonoBehaviour {
             // preview delay.
             loadSongInfo = false;
             songChangeTimeRem = 0;
-            yield return !loadSongInfo;
+            while (!loadSongInfo || !selectedSongInfo.preloaded) yield return null;
+            yield return null;
         }
        	StartCoroutine(SelectSong());
         if (!attractQueueAutoplay && GlobalVars.onServer) {

@@ -363,9 +363,8 @@ public partial class SongSelect : MonoBehaviour {
 			}
 			loadSongInfo = false;
 			songChangeTimeRem = 0;
-			// Yielding a bool only waits one frame, so this does not wait for loadSongInfo to
-			// become true again.
-			yield return !loadSongInfo;
+			while (!loadSongInfo || !selectedSongInfo.preloaded) yield return null;
+			yield return null;
 		}
         StartCoroutine(SelectSong());
         
