@@ -481,8 +481,10 @@ public partial class SongSelect : MonoBehaviour {
 			AudioPreviews();
 		}
 
-		// This runs even when song is null, even though the preview check above tests for null.
-		song.beatsElapsed = 1;
+		// Like the preview check above, this runs only when a song is assigned.
+		if (song != null){
+			song.beatsElapsed = 1;
+		}
 
 		if (videoPlayDelayRemaining > 0){
 			videoPlayDelayRemaining -= (float)PreciseTime.deltaTime;
