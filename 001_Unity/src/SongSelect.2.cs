@@ -561,11 +561,12 @@ public partial class SongSelect : MonoBehaviour {
             while (!loadSongInfo || !selectedSongInfo.preloaded) yield return null;
             yield return null;
         }
-       	StartCoroutine(SelectSong());
+       	Coroutine selectSong = StartCoroutine(SelectSong());
         if (!attractQueueAutoplay && GlobalVars.onServer) {
         	MultiItemReset();
         	UNETClient.instance.JoinOrCreateRoom(song.shortTitle.ToString());
         }
+		yield return selectSong;
 		transitioningState = false;
 		controlLock = false;
 		if (!GlobalVars.instance.freePlay && !inAttractMode) GlobalVars.instance.IncrementTimer();

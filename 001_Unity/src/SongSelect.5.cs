@@ -366,7 +366,7 @@ public partial class SongSelect : MonoBehaviour {
 			while (!loadSongInfo || !selectedSongInfo.preloaded) yield return null;
 			yield return null;
 		}
-        StartCoroutine(SelectSong());
+        Coroutine selectSong = StartCoroutine(SelectSong());
         
         if (!attractQueueAutoplay && GlobalVars.onServer)
 		{
@@ -374,8 +374,9 @@ public partial class SongSelect : MonoBehaviour {
 			UNETClient.instance.JoinOrCreateRoom (SongSelect.instance.song.shortTitle.ToString ());
 		}
         
+        yield return selectSong;
         transitioningState = false;
-        controlLock = false;
+        controlLock = GlobalVars.playerstate == state.singlegame;
         if (!GlobalVars.instance.freePlay && !inAttractMode)
             GlobalVars.instance.IncrementTimer();
     }
