@@ -208,9 +208,9 @@ public partial class SongSelect : MonoBehaviour {
 
 					// Load in new assets
 					cdLoadCount++;
-					// Only the first file builds its song view here. Later views come from the
-					// repeated copies below.
-					if(i==0) yield return StartCoroutine(SongSelectGUI.instance.MakeSongView(song.transform));
+					// Only the first selectable file builds its song view here. Later views come
+					// from the repeated copies below.
+					if(cdLoadCount==1) yield return StartCoroutine(SongSelectGUI.instance.MakeSongView(song.transform));
 
 					originalSongTransforms.Add(song.transform);
 					originalCdTransforms.Add(CD.transform);
@@ -246,7 +246,7 @@ public partial class SongSelect : MonoBehaviour {
 				// After the last file, a selected ID that points past the loaded songs is replaced
 				// by a random one and saved. Because Range(int,int) excludes its upper bound, the
 				// last song is never picked here.
-				if(i==songFileNames.Length-1 && HelperMethods.Decrypt(selectedID) >= id ){
+				if(i==songFileNames.Length-1 && HelperMethods.Decrypt(selectedID) >= id && songTransforms.Count > 0){
 					selectedID = UnityEngine.Random.Range(0, songTransforms.Count-1);
 					StartCoroutine(LoadSelectedSongInfo(HelperMethods.Decrypt(selectedID), (songTransforms[HelperMethods.Decrypt(selectedID)].GetComponent(typeof(SongInfo)) as SongInfo)));
 
@@ -266,7 +266,7 @@ public partial class SongSelect : MonoBehaviour {
 			if(GlobalVars.instance != null) StartCoroutine(GlobalVars.instance.SetUnlockBanner(GlobalVars.playerLevel));
 
 			//Load in other assets
-			var fastLoadAmount = Mathf.FloorToInt(30/cdLoadCount);
+			var fastLoadAmount = cdLoadCount > 0 ? Mathf.FloorToInt(30/cdLoadCount) : 0;
 			if(cdLoadCount < 30){
 				for(var j=1; j<fastLoadAmount; j++){
 
