@@ -746,6 +746,9 @@ public partial class SongSelect : MonoBehaviour {
 		if (!multiplayerItemObject.ContainsKey(playerID))
 			MultiItemAdd(playerID, playerJoinID);
 		
+		if (!multiplayerItemObject.ContainsKey(playerID))
+			return;
+		
 		MultiplayerItem targetItem = multiplayerItemObject[playerID].GetComponent(typeof(MultiplayerItem)) as MultiplayerItem;
 		targetItem.netPlayerConnectionID = playerID;
 		targetItem.playerUser = playerUser;
