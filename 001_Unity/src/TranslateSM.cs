@@ -545,6 +545,11 @@ public partial class TranslateSM : MonoBehaviour{
 	public virtual void CreateNote(int notetype, double notetime) {
 	  StartCoroutine(CreateNote(notetype, notetime, -1, null));
 	}
+
+	private bool FitsGrid(double beat, double grid) {
+	  double remainder = beat % grid;
+	  return Math.Min(remainder, grid - remainder) < 0.0001;
+	}
 	/// <summary>
 	/// When beatNotesOnly is set, notes that are not on a half-beat boundary are dropped before
 	/// anything is created or counted.
@@ -640,17 +645,17 @@ public partial class TranslateSM : MonoBehaviour{
 		// Picks the coarsest grid the beat fits. For example, 2.5 beats is not whole but does fit
 		// the half-beat grid, so it becomes an 8th note. A beat that fits no grid falls back to
 		// 64.
-		if (ApproximateEqualZero(notetime % timing[2])) noteCom.timing = 4;
-		else if (ApproximateEqualZero(notetime % timing[3])) noteCom.timing = 8;
-		else if (ApproximateEqualZero(notetime % timing[4])) noteCom.timing = 12;
-		else if (ApproximateEqualZero(notetime % timing[5])) noteCom.timing = 16;
-		else if (ApproximateEqualZero(notetime % timing[6])) noteCom.timing = 24;
-		else if (ApproximateEqualZero(notetime % timing[7])) noteCom.timing = 32;
-		else if (ApproximateEqualZero(notetime % timing[8])) noteCom.timing = 48;
-		else if (ApproximateEqualZero(notetime % timing[9])) noteCom.timing = 64;
-		else if (ApproximateEqualZero(notetime % timing[10])) noteCom.timing = 96;
-		else if (ApproximateEqualZero(notetime % timing[11])) noteCom.timing = 128;
-		else if (ApproximateEqualZero(notetime % timing[12])) noteCom.timing = 192;
+		if (FitsGrid(notetime, timing[2])) noteCom.timing = 4;
+		else if (FitsGrid(notetime, timing[3])) noteCom.timing = 8;
+		else if (FitsGrid(notetime, timing[4])) noteCom.timing = 12;
+		else if (FitsGrid(notetime, timing[5])) noteCom.timing = 16;
+		else if (FitsGrid(notetime, timing[6])) noteCom.timing = 24;
+		else if (FitsGrid(notetime, timing[7])) noteCom.timing = 32;
+		else if (FitsGrid(notetime, timing[8])) noteCom.timing = 48;
+		else if (FitsGrid(notetime, timing[9])) noteCom.timing = 64;
+		else if (FitsGrid(notetime, timing[10])) noteCom.timing = 96;
+		else if (FitsGrid(notetime, timing[11])) noteCom.timing = 128;
+		else if (FitsGrid(notetime, timing[12])) noteCom.timing = 192;
 		else noteCom.timing = 64;
 		noteCom.SetFixedColors();
 		// A firstNote of 0 means it is unset, so a note exactly at beat 0 never locks it.
