@@ -85,6 +85,7 @@ public class UNETClient : NetworkManager {
 		catch (Exception e)
 		{
 			Debug.Log(e.ToString());
+			connectingToServer = false;
 		}
 		// Set even when StartClient threw, so a failed attempt still counts against the throttle.
 		lastConnectionAttempt = PreciseTime.unscaledTime;
