@@ -223,10 +223,10 @@ public partial class UNETPlayer : NetworkBehaviour {
 								// nonholdsTotal 120, rival notesTotal 100, average 0.9 gives 20 ×
 								// 0.9 = +18.
 								score += (Evaluation.nonholdsTotal - currentStats.notesTotal) * currentStats.average;
-								// Hold ticks are scaled by 1 / realHoldNoteEvery to turn them into
-								// hold notes before applying holdScore. This mirrors the divisor
-								// used for holdsTotal when scores are sent.
-								score += (Evaluation.holdsTotal - currentStats.holdsTotal) * (1f / Notefield.instance.realHoldNoteEvery) * GlobalVars.instance.holdScore;
+								// Local hold ticks are turned into hold notes before the rival's
+								// hold notes are subtracted and holdScore is applied. This mirrors
+								// the divisor used for holdsTotal when scores are sent.
+								score += (Mathf.FloorToInt(Evaluation.holdsTotal/Notefield.instance.realHoldNoteEvery) - currentStats.holdsTotal) * GlobalVars.instance.holdScore;
 							}
 						}
 					}
