@@ -187,7 +187,7 @@ public class UnlockItem : MonoBehaviour
 			string diff = null;
 			
 			// Get difficulty string and highest category reached
-			if (lockDifficulty == 0)
+			if (Notefield.instance != null && lockDifficulty == 0)
 			{
 				diff = Notefield.instance.difficultyBeginnerName;
 				lockDifficultyCategory = 0;
