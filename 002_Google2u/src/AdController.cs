@@ -49,6 +49,12 @@ public class AdController : MonoBehaviour
     HideWaitingForConfirmation ();
 	}
 
+  void OnDestroy ()
+  {
+    Tapjoy.OnConnectSuccess -= HandleConnectSuccess;
+    TJPlacement.OnContentDismiss -= HandlePlacementContentDismiss;
+  }
+
   public static void ToggleTapjoyConnection ( bool active )
   {
     if (instance != null) 
@@ -105,6 +111,7 @@ public class AdController : MonoBehaviour
     showOffers.RequestContent ();
 #endif
 
+    userID.Length = 0;
     SetUserID ();
   }
 
