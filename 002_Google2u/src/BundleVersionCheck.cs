@@ -91,21 +91,41 @@ public class BundleVersionCheck : MonoBehaviour {
                 onlineBundleVersionCode = GetVersionCode(instance.onlineBundleVersion);
             }
 
-            // Dots are removed and the digits compared as one number, e.g. "1.2.10" gives 1210 and
-            // "1.3.0" gives 130, so versions whose parts have different widths can compare out of
-            // order.
-            return localBundleVersionCode >= onlineBundleVersionCode;
+            // Versions are compared part by part, so "1.2.10" is older than "1.3.0".
+            return CompareVersions(instance.localBundleVersion, instance.onlineBundleVersion) >= 0;
         }
 
         return false;
     }
 
     public static int GetVersionCode(string versionString) {
-        versionString = versionString.Replace(".", string.Empty);
-        // int.Parse throws on any text that is not all digits, including a failure reply or
-        // whitespace from the server.
-        int output = int.Parse(versionString);
+        versionString = versionString.Trim().Replace(".", string.Empty);
+        // Text that is not all digits, such as a failure reply from the server, gives -1.
+        int output;
+        if(!int.TryParse(versionString, out output)) {
+            output = -1;
+        }
         return output;
+    }
+
+    private static int CompareVersions(string a, string b) {
+        string[] aParts = a.Trim().Split('.');
+        string[] bParts = b.Trim().Split('.');
+        int count = Mathf.Max(aParts.Length, bParts.Length);
+        for(int i = 0; i < count; i++) {
+            int aValue = 0;
+            int bValue = 0;
+            if(i < aParts.Length) {
+                int.TryParse(aParts[i], out aValue);
+            }
+            if(i < bParts.Length) {
+                int.TryParse(bParts[i], out bValue);
+            }
+            if(aValue != bValue) {
+                return aValue.CompareTo(bValue);
+            }
+        }
+        return 0;
     }
 
     public static string GetLocalVersion() {

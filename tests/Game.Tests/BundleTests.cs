@@ -95,11 +95,14 @@ public class BundleTests
 		}
 	}
 
-	[Fact]
-	public void NewerServerVersionMakesTheTitleAskForAnUpdate()
+	// The game has 1.0.0; versions compare part by part.
+	[Theory]
+	[InlineData("1.0.1")]
+	[InlineData("1.1")]
+	public void NewerServerVersionMakesTheTitleAskForAnUpdate(string version)
 	{
 		TestGame.Setup();
-		using (TestServer server = BundleServer("1.0.1"))
+		using (TestServer server = BundleServer(version))
 		{
 			EngineHost.LoadScene(HelperConsts.TITLE_SCENE);
 			TestGame.RunUntil(() => Scenes.title.startText.text == Lang.Str("title_updateneeded"), Minute, "the version check");
