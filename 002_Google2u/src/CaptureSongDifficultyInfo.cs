@@ -35,9 +35,13 @@ public class CaptureSongDifficultyInfo {
                 }
             }
             if(string.IsNullOrEmpty(l_smFilePath)) {
-                // If no exact match is found, the first .sm file under the first match's folder is
-                // used instead.
-                l_smFilePath = Directory.GetFiles(Path.GetDirectoryName(l_originalFilePath[0]), "*.sm", SearchOption.AllDirectories)[0];
+                // If no exact match is found, the only .sm file under the first match's folder is
+                // used instead; if there is not exactly one, nothing is written.
+                string[] l_folderSmFiles = Directory.GetFiles(Path.GetDirectoryName(l_originalFilePath[0]), "*.sm", SearchOption.AllDirectories);
+                if(l_folderSmFiles.Length != 1) {
+                    return;
+                }
+                l_smFilePath = l_folderSmFiles[0];
             }
         }
         Debug.Log("sm file path: " + l_smFilePath);
@@ -81,15 +85,17 @@ public class CaptureSongDifficultyInfo {
         bool l_writeToFile = false;
         bool l_difficultiesFound = false;
         bool l_diffSelectionsFound = false;
+        bool l_notesFound = false;
         int l_offset = 0;
         int l_diffSelectionLinePosition = 0;
 
         // loop to find where to insert difficulty data
         for(int l_lineIndex = 0; l_lineIndex < originalFileLines.Count; ++l_lineIndex) {
-            if(originalFileLines[l_lineIndex].Contains("#NOTES") && !l_difficultiesFound) {
-                // Without an existing tag, the new line goes two lines above the last #NOTES; a
+            if(originalFileLines[l_lineIndex].Contains("#NOTES") && !l_difficultiesFound && !l_notesFound) {
+                // Without an existing tag, the new line goes two lines above the first #NOTES; a
                 // #NOTES on line 0 or 1 gives a negative index, and Insert throws.
                 l_offset = l_lineIndex - 2;
+                l_notesFound = true;
             }
 
             if(originalFileLines[l_lineIndex].Contains("#DIFFICULTIES")) {
