@@ -68,7 +68,7 @@ namespace MemoryManagementTools {
 				}
 			} else if(currentSize < maxSize) {
 				//storage is empty, so nothing could be retrieved. Instead, build a new instance
-				output = MakeNew();
+				output = MakeNew(startPosition, startRotation);
 			}
 
 			//detach the instance from the pool container
