@@ -75,6 +75,10 @@ public class UIMobilePurchaseWindow : MonoBehaviour
       // texts.
       instance.StartCoroutine(PullPrices());
     }
+    else
+    {
+      StartCoroutine(UpdateSaleTimes());
+    }
 	}
 
   public void Set(bool purchasedUnlock)
@@ -91,8 +95,7 @@ public class UIMobilePurchaseWindow : MonoBehaviour
     {
       windowObject.SetActive(false);
       UIConfirmPopupController.Hide(UIConfirmPopup.ConfirmType.BuyProductForCost, true);
-      // Stops the price wait and sale countdowns; a reopen restarts the countdown only if prices
-      // are pulled again.
+      // Stops the price wait and sale countdowns; a reopen starts the countdown again.
       StopAllCoroutines();
     }
 	}
@@ -172,9 +175,8 @@ public class UIMobilePurchaseWindow : MonoBehaviour
     int expiredSales = 0;
     saleTimeRemaining = new TimeSpan[coinSaleTexts.Length];
     saleSecsRemaining = new int[coinSaleTexts.Length];
-    // Loop runs while expiredSales is below length - 1, so it can end with one sale still
-    // counting.
-    while(expiredSales < (IAPController.instance.saleExpireTime.Length - 1))
+    // Loop runs while any sale is still counting.
+    while(expiredSales < IAPController.instance.saleExpireTime.Length)
     {
       expiredSales = 0;
       for(int i = 0; i < IAPController.instance.saleExpireTime.Length; i++)
