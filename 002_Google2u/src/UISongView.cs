@@ -143,6 +143,7 @@ public class UISongView : MonoBehaviour
             // The main title is placed first because it sets titleSize, which the other fields are
             // scaled against.
             ScaleAndPlaceTitleField(titleField, originalTitleY, true);            
+            SetFieldActive(titleField, true);
         }
         else
         {
@@ -508,13 +509,14 @@ public class UISongView : MonoBehaviour
             }
         }
 
-        // The genre is set before the title here, so its width uses titleSize from the previous
+        // The genre text is kept and set after the title, so its width and position use this
         // title.
-        SetGenreField(redemptionHelper.ToString(), otherFieldsColor);
+        string spinsText = redemptionHelper.ToString();
 
         redemptionHelper.Length = 0;
         redemptionHelper.Append("SPIN THE WHEEL");
         SetTitleFields(redemptionHelper.ToString(), null, null, titleColor);
+        SetGenreField(spinsText, otherFieldsColor);
 
         redemptionHelper.Length = 0;
 
