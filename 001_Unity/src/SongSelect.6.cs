@@ -9,41 +9,41 @@ using Boo.Lang;
 
 public partial class SongSelect : UnityEngine.MonoBehaviour
 {
-	internal sealed partial class iq : GenericGenerator<WaitForSeconds>
+	internal sealed partial class StopRedemptionWheelGenerator : GenericGenerator<WaitForSeconds>
 	{
-		internal sealed partial class ir : GenericGeneratorEnumerator<WaitForSeconds>, System.Collections.IEnumerator
+		internal sealed partial class StopRedemptionWheelEnumerator : GenericGeneratorEnumerator<WaitForSeconds>, System.Collections.IEnumerator
 		{
 			public override bool MoveNext()
 			{
 				switch (_state)
 				{
 				case 0:
-					axr.CancelInvoke("SwitchTicket");
+					self.CancelInvoke("SwitchTicket");
 					// The wheel steps through about half the tickets before stopping; with 7
-					// tickets axo is 3, so three switches follow, and with 0 or 1 ticket there are
+					// tickets switchCount is 3, so three switches follow, and with 0 or 1 ticket there are
 					// none and it goes straight to the payout wait.
-					axo = Mathf.FloorToInt(axr.tickets.Length / 2);
-					axp = 0;
+					switchCount = Mathf.FloorToInt(self.tickets.Length / 2);
+					switchesDone = 0;
 					return NextTicketSwitch();
 				case 2:
-					axr.SwitchTicket();
-					axp++;
+					self.SwitchTicket();
+					switchesDone++;
 					return NextTicketSwitch();
 				case 3:
-					axq = ((TicketItem)axr.selectedTicket.GetComponent(typeof(TicketItem))).ticketValue;
+					ticketValue = ((TicketItem)self.selectedTicket.GetComponent(typeof(TicketItem))).ticketValue;
 					// The value is added to redemptionPrizeDue before AwardPrize starts, and
 					// WaitForPrizeAwarded waits for that amount to drop back to zero.
-					GlobalVars.instance.redemptionPrizeDue += axq;
+					GlobalVars.instance.redemptionPrizeDue += ticketValue;
 					// When ticket processing is faked, the due amount is still added, but
 					// Redemption.ue_Tickets is not called.
 					if (!GlobalVars.instance.fakeTicketProcessing)
 					{
-						Redemption.ue_Tickets(axq);
+						Redemption.ue_Tickets(ticketValue);
 					}
-					axr.StartCoroutine_Auto(axr.AwardPrize());
+					self.StartCoroutine_Auto(self.AwardPrize());
 					// Category 6 gets the jackpot sound, and every other category gets the normal
 					// prize sound.
-					if (((TicketItem)axr.selectedTicket.GetComponent(typeof(TicketItem))).ticketCategory == 6)
+					if (((TicketItem)self.selectedTicket.GetComponent(typeof(TicketItem))).ticketCategory == 6)
 					{
 						SoundManager.instance.PlaySFX(1, sfxclip.jackpotwin, 1, 0.4f);
 					}
@@ -52,14 +52,14 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 						SoundManager.instance.PlaySFX(1, sfxclip.prizewin, 1, 0.4f);
 					}
 					SongSelectGUI.instance.ShowGUI();
-					axr.redemptionSpinning = false;
-					axr.redemptionSpun = false;
+					self.redemptionSpinning = false;
+					self.redemptionSpun = false;
 					// If more spins are owed, the wheel is made ready again and controls are
 					// unlocked right away, without waiting for the prize to be paid out.
 					if (GlobalVars.redemptionSpinsDue > 0)
 					{
-						axr.StartCoroutine_Auto(SongSelectGUI.instance.SpinReady());
-						axr.controlLock = false;
+						self.StartCoroutine_Auto(SongSelectGUI.instance.SpinReady());
+						self.controlLock = false;
 						YieldDefault(1);
 						return false;
 					}
@@ -73,12 +73,12 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 			
 			private bool NextTicketSwitch()
 			{
-				if (axp < axo)
+				if (switchesDone < switchCount)
 				{
 					// Each switch waits 0.1s longer than the one before (0.1, 0.2, 0.3 ...), so
 					// the wheel slows down. With 3 switches the spin takes 0.6s before the final
 					// 0.5s pause.
-					return Yield(2, new WaitForSeconds(0.1f + axp * 0.1f));
+					return Yield(2, new WaitForSeconds(0.1f + switchesDone * 0.1f));
 				}
 				// This final pause runs after the last switch, so the ticket left in
 				// selectedTicket is the one paid out in state 3.
@@ -98,29 +98,29 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 		}
 	}
 	[System.Serializable]
-	internal sealed class it : GenericGenerator<WaitForSeconds>
+	internal sealed class QuitRedemptionGenerator : GenericGenerator<WaitForSeconds>
 	{
 		internal SongSelect self;
 		
-		public it(SongSelect self_)
+		public QuitRedemptionGenerator(SongSelect self_)
 		{
 			self = self_;
 		}
 		
 		public override IEnumerator<WaitForSeconds> GetEnumerator()
 		{
-			return new iu(self);
+			return new QuitRedemptionEnumerator(self);
 		}
 		
 		[System.Serializable]
-		internal sealed class iu : GenericGeneratorEnumerator<WaitForSeconds>, System.Collections.IEnumerator
+		internal sealed class QuitRedemptionEnumerator : GenericGeneratorEnumerator<WaitForSeconds>, System.Collections.IEnumerator
 		{
 			internal UISongView activeSongView;
 			internal float unlockDisplayY;
 			internal Vector3 unlockDisplayPosition;
 			internal SongSelect self;
 			
-			public iu(SongSelect self_)
+			public QuitRedemptionEnumerator(SongSelect self_)
 			{
 				self = self_;
 			}
@@ -202,26 +202,26 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 		}
 	}
 	[System.Serializable]
-	internal sealed class iv : GenericGenerator<Coroutine>
+	internal sealed class BackOutOfNetLobbyDefaultGenerator : GenericGenerator<Coroutine>
 	{
 		internal SongSelect self;
 		
-		public iv(SongSelect self_)
+		public BackOutOfNetLobbyDefaultGenerator(SongSelect self_)
 		{
 			self = self_;
 		}
 		
 		public override IEnumerator<Coroutine> GetEnumerator()
 		{
-			return new iw(self);
+			return new BackOutOfNetLobbyDefaultEnumerator(self);
 		}
 		
 		[System.Serializable]
-		internal sealed class iw : GenericGeneratorEnumerator<Coroutine>, System.Collections.IEnumerator
+		internal sealed class BackOutOfNetLobbyDefaultEnumerator : GenericGeneratorEnumerator<Coroutine>, System.Collections.IEnumerator
 		{
 			internal SongSelect self;
 			
-			public iw(SongSelect self_)
+			public BackOutOfNetLobbyDefaultEnumerator(SongSelect self_)
 			{
 				self = self_;
 			}
@@ -242,12 +242,12 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 		}
 	}
 	[System.Serializable]
-	internal sealed class ix : GenericGenerator<YieldInstruction>
+	internal sealed class BackOutOfNetLobbyGenerator : GenericGenerator<YieldInstruction>
 	{
 		internal bool isImmediate;
 		internal SongSelect self;
 		
-		public ix(bool immediate, SongSelect self_)
+		public BackOutOfNetLobbyGenerator(bool immediate, SongSelect self_)
 		{
 			isImmediate = immediate;
 			self = self_;
@@ -255,18 +255,18 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 		
 		public override IEnumerator<YieldInstruction> GetEnumerator()
 		{
-			return new iy(isImmediate, self);
+			return new BackOutOfNetLobbyEnumerator(isImmediate, self);
 		}
 		
 		[System.Serializable]
-		internal sealed class iy : GenericGeneratorEnumerator<YieldInstruction>, System.Collections.IEnumerator
+		internal sealed class BackOutOfNetLobbyEnumerator : GenericGeneratorEnumerator<YieldInstruction>, System.Collections.IEnumerator
 		{
 			internal int containerY;
 			internal Vector3 containerPosition;
 			internal bool isImmediate;
 			internal SongSelect self;
 			
-			public iy(bool immediate, SongSelect self_)
+			public BackOutOfNetLobbyEnumerator(bool immediate, SongSelect self_)
 			{
 				isImmediate = immediate;
 				self = self_;
@@ -329,27 +329,27 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 		}
 	}
 	[System.Serializable]
-	internal sealed class iz : GenericGenerator<WaitForSeconds>
+	internal sealed class StartGameGenerator : GenericGenerator<WaitForSeconds>
 	{
 		internal SongSelect self;
 		
-		public iz(SongSelect self_)
+		public StartGameGenerator(SongSelect self_)
 		{
 			self = self_;
 		}
 		
 		public override IEnumerator<WaitForSeconds> GetEnumerator()
 		{
-			return new ja(self);
+			return new StartGameEnumerator(self);
 		}
 		
 		[System.Serializable]
-		internal sealed class ja : GenericGeneratorEnumerator<WaitForSeconds>, System.Collections.IEnumerator
+		internal sealed class StartGameEnumerator : GenericGeneratorEnumerator<WaitForSeconds>, System.Collections.IEnumerator
 		{
 			internal UISongView activeSongView;
 			internal SongSelect self;
 			
-			public ja(SongSelect self_)
+			public StartGameEnumerator(SongSelect self_)
 			{
 				self = self_;
 			}
@@ -466,26 +466,26 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 		}
 	}
 	[System.Serializable]
-	internal sealed class jb : GenericGenerator<Coroutine>
+	internal sealed class SelectSongGenerator : GenericGenerator<Coroutine>
 	{
 		internal SongSelect self;
 		
-		public jb(SongSelect self_)
+		public SelectSongGenerator(SongSelect self_)
 		{
 			self = self_;
 		}
 		
 		public override IEnumerator<Coroutine> GetEnumerator()
 		{
-			return new jc(self);
+			return new SelectSongEnumerator(self);
 		}
 		
 		[System.Serializable]
-		internal sealed class jc : GenericGeneratorEnumerator<Coroutine>, System.Collections.IEnumerator
+		internal sealed class SelectSongEnumerator : GenericGeneratorEnumerator<Coroutine>, System.Collections.IEnumerator
 		{
 			internal SongSelect self;
 			
-			public jc(SongSelect self_)
+			public SelectSongEnumerator(SongSelect self_)
 			{
 				self = self_;
 			}
@@ -538,26 +538,26 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 		}
 	}
 	[System.Serializable]
-	internal sealed class jd : GenericGenerator<Coroutine>
+	internal sealed class BackOutOfDifficultySelectDefaultGenerator : GenericGenerator<Coroutine>
 	{
 		internal SongSelect self;
 		
-		public jd(SongSelect self_)
+		public BackOutOfDifficultySelectDefaultGenerator(SongSelect self_)
 		{
 			self = self_;
 		}
 		
 		public override IEnumerator<Coroutine> GetEnumerator()
 		{
-			return new je(self);
+			return new BackOutOfDifficultySelectDefaultEnumerator(self);
 		}
 		
 		[System.Serializable]
-		internal sealed class je : GenericGeneratorEnumerator<Coroutine>, System.Collections.IEnumerator
+		internal sealed class BackOutOfDifficultySelectDefaultEnumerator : GenericGeneratorEnumerator<Coroutine>, System.Collections.IEnumerator
 		{
 			internal SongSelect self;
 			
-			public je(SongSelect self_)
+			public BackOutOfDifficultySelectDefaultEnumerator(SongSelect self_)
 			{
 				self = self_;
 			}
@@ -578,12 +578,12 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 		}
 	}
 	[System.Serializable]
-	internal sealed class jf : GenericGenerator<YieldInstruction>
+	internal sealed class BackOutOfDifficultySelectGenerator : GenericGenerator<YieldInstruction>
 	{
 		internal bool isImmediate;
 		internal SongSelect self;
 		
-		public jf(bool immediate, SongSelect self_)
+		public BackOutOfDifficultySelectGenerator(bool immediate, SongSelect self_)
 		{
 			isImmediate = immediate;
 			self = self_;
@@ -591,16 +591,16 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 		
 		public override IEnumerator<YieldInstruction> GetEnumerator()
 		{
-			return new jg(isImmediate, self);
+			return new BackOutOfDifficultySelectEnumerator(isImmediate, self);
 		}
 		
 		[System.Serializable]
-		internal sealed class jg : GenericGeneratorEnumerator<YieldInstruction>, System.Collections.IEnumerator
+		internal sealed class BackOutOfDifficultySelectEnumerator : GenericGeneratorEnumerator<YieldInstruction>, System.Collections.IEnumerator
 		{
 			internal bool isImmediate;
 			internal SongSelect self;
 			
-			public jg(bool immediate, SongSelect self_)
+			public BackOutOfDifficultySelectEnumerator(bool immediate, SongSelect self_)
 			{
 				isImmediate = immediate;
 				self = self_;
@@ -687,14 +687,14 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 		}
 	}
 	[System.Serializable]
-	internal sealed class jh : GenericGenerator<Coroutine>
+	internal sealed class LoadInAssetsGenerator : GenericGenerator<Coroutine>
 	{
 		internal SongInfo songInfo;
 		internal SongItem songItem;
 		internal Transform cd;
 		internal SongSelect self;
 		
-		public jh(SongInfo songInfoToLoad, SongItem songItemToLoad, Transform cdTransform, SongSelect self_)
+		public LoadInAssetsGenerator(SongInfo songInfoToLoad, SongItem songItemToLoad, Transform cdTransform, SongSelect self_)
 		{
 			songInfo = songInfoToLoad;
 			songItem = songItemToLoad;
@@ -704,11 +704,11 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 		
 		public override IEnumerator<Coroutine> GetEnumerator()
 		{
-			return new ji(songInfo, songItem, cd, self);
+			return new LoadInAssetsEnumerator(songInfo, songItem, cd, self);
 		}
 		
 		[System.Serializable]
-		internal sealed class ji : GenericGeneratorEnumerator<Coroutine>, System.Collections.IEnumerator
+		internal sealed class LoadInAssetsEnumerator : GenericGeneratorEnumerator<Coroutine>, System.Collections.IEnumerator
 		{
 			internal string uniqueName;
 			internal Texture2D bannerImage;
@@ -719,7 +719,7 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 			internal Transform cd;
 			internal SongSelect self;
 			
-			public ji(SongInfo songInfoToLoad, SongItem songItemToLoad, Transform cdTransform, SongSelect self_)
+			public LoadInAssetsEnumerator(SongInfo songInfoToLoad, SongItem songItemToLoad, Transform cdTransform, SongSelect self_)
 			{
 				songInfo = songInfoToLoad;
 				songItem = songItemToLoad;
@@ -793,16 +793,16 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 	[System.Serializable]
 	internal sealed partial class jj : GenericGenerator<Coroutine>
 	{
-		internal SongSelect azc;
+		internal SongSelect self;
 		
 		public jj(SongSelect self_)
 		{
-			azc = self_;
+			self = self_;
 		}
 		
 		public override IEnumerator<Coroutine> GetEnumerator()
 		{
-			return new jk(azc);
+			return new jk(self);
 		}
 		
 		[System.Serializable]
@@ -847,11 +847,11 @@ public partial class SongSelect : UnityEngine.MonoBehaviour
 			internal int ban;
 			internal int bao;
 			internal int bap;
-			internal SongSelect baq;
+			internal SongSelect self;
 			
 			public jk(SongSelect self_)
 			{
-				baq = self_;
+				self = self_;
 			}
 		}
 	}
