@@ -8,9 +8,9 @@ using TMPro;
 using UnityEngine.UI;
 using Array = UnityScript.Lang.Array;
 
-// Out of the build (Game.csproj): another program's carousel loader, cut from SongSelect.4.cs;
+// Out of the build (Game.csproj): another program's carousel loader, cut from SongSelect.Ordering.cs;
 // it uses types that this game does not have (Song, LoadDifficulty, AudioManager, CarouselLocation,
-// PlayerPrefStrings, GlobalVars.playerProfile, ...). This game loads its songs with LoadSongs (SongSelect.7.cs).
+// PlayerPrefStrings, GlobalVars.playerProfile, ...). This game loads its songs with LoadSongs (SongSelect.LoadSongs.cs).
 public partial class SongSelect : MonoBehaviour
 {
 
