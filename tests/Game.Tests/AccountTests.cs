@@ -61,7 +61,7 @@ public static class PhoneGame
 	}
 }
 
-/// <summary>The player's account (issue 23): log in, register, log out, on the phone's mobile menu.</summary>
+/// <summary>The player's account: log in, register, log out, on the phone's mobile menu.</summary>
 public class AccountTests
 {
 	static GlobalVars Vars { get { return GlobalVars.instance; } }

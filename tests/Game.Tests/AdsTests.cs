@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Offers and rewarded videos (issue 25): the ad connection during play.</summary>
+/// <summary>Offers and rewarded videos: the ad connection during play.</summary>
 public class AdsTests
 {
 	const int Second = 60;

@@ -5,7 +5,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The version check and the asset bundles, online and offline (issue 13).</summary>
+/// <summary>The version check and the asset bundles, online and offline.</summary>
 public class BundleTests
 {
 	const int Minute = 60 * 60;

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Calibration, scene 6 (issue 19): the audio rounds measure the taps, the results are kept, redone or saved.</summary>
+/// <summary>Calibration, scene 6: the audio rounds measure the taps, the results are kept, redone or saved.</summary>
 public class CalibrationTests
 {
 	// 64 frames a second: a beat at 64 bpm is 60 frames and at 128 bpm 30, so taps land exactly where they are aimed.

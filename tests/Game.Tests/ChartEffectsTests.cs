@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The chart's effects during play (issue 17). The test chart (data/gameplay) gives, at 120 BPM (half a second a
+/// The chart's effects during play. The test chart (data/gameplay) gives, at 120 BPM (half a second a
 /// beat): beat 2 "worldlight,B,FF0000,6,0,1,0", beat 4 "worldspeed,3,2", beat 6 "pixelate,8,2,0,1,0" and beat 8
 /// "pixelate,big,2,0,1,0".
 /// </summary>

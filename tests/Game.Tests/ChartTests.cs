@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The chart reader (issue 9): TranslateSM.LoadSong and WriteNotefield, called as song select and gameplay call them,
+/// The chart reader: TranslateSM.LoadSong and WriteNotefield, called as song select and gameplay call them,
 /// on the charts of data/songs, which stands as StreamingAssets (its folder all_song_instructions.nfmbundle is the
 /// song instructions bundle, loaded offline).
 /// </summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 22: coins and credits, the ticket wheel and the ticket dispenser (the stand-in Redemption board).</summary>
+/// <summary>Coins and credits, the ticket wheel and the ticket dispenser (the stand-in Redemption board).</summary>
 public class CoinsAndRedemptionTests
 {
 	[Fact]

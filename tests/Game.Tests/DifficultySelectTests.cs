@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 15: choosing the difficulty, paying the credits and starting the game.</summary>
+/// <summary>Choosing the difficulty, paying the credits and starting the game.</summary>
 public class DifficultySelectTests
 {
 	[Fact]

@@ -95,7 +95,7 @@ public static class GameplaySong
 	}
 }
 
-/// <summary>Playing a song (issue 16): judging, score, life and the difficulty drop, holds, and quitting.</summary>
+/// <summary>Playing a song: judging, score, life and the difficulty drop, holds, and quitting.</summary>
 public class GameplayTests
 {
 	[Fact]

@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The language table and Lang (issue 10).</summary>
+/// <summary>The language table and Lang.</summary>
 public class LanguageTests
 {
 	[Fact]

@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Logs, the FPS recorder and the developer keys (issue 29).</summary>
+/// <summary>Logs, the FPS recorder and the developer keys.</summary>
 public class LogTests
 {
 	const int Minute = 60 * 60;

@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// The phone settings menus of scene 4 (issue 21), driven through Service's UI callbacks: the menus edit
+/// The phone settings menus of scene 4, driven through Service's UI callbacks: the menus edit
 /// working copies that SetSettings writes to GlobalVars and saves. Menus: 0 main, 1 list, 2 graphics,
 /// 3 gameplay, 4 controls, 5 debug, 6 system.
 /// </summary>

@@ -12,7 +12,7 @@ using ZXing.Common;
 using ZXing.QrCode;
 
 /// <summary>
-/// Multiplayer (issue 27). The multiplayer server is played here: the test completes the connection, reads what the
+/// Multiplayer. The multiplayer server is played here: the test completes the connection, reads what the
 /// game sent (NetworkClient.sent) and hands it what the server would send: the game and player objects it spawns,
 /// their state (written by the game's own OnSerialize), its calls on them and its messages. The game's web server
 /// answers nothing until the test has the game go online.

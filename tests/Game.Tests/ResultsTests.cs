@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// The results screen, the replay and saving the score (issue 18), after a game of the test chart (data/gameplay)
+/// The results screen, the replay and saving the score, after a game of the test chart (data/gameplay)
 /// that hits every tap on time except two and lets the hold go: 23 true perfects, 2 misses, 230 of 255 points.
 /// </summary>
 public class ResultsTests

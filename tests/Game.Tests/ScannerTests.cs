@@ -5,7 +5,7 @@ using ZXing;
 using ZXing.Common;
 using ZXing.QrCode;
 
-/// <summary>The arcade login scanner, scene 7 (issue 26): QR codes from the back camera open the portal's addresses.</summary>
+/// <summary>The arcade login scanner, scene 7: QR codes from the back camera open the portal's addresses.</summary>
 public class ScannerTests : System.IDisposable
 {
 	const string PortalAddress = "https://gameportal.example/arcade/login?code=4711";

@@ -52,7 +52,7 @@ public static class ServiceScene
 	}
 }
 
-/// <summary>The operator's service menu (issue 20): the arcade pages moved through with the cabinet buttons.</summary>
+/// <summary>The operator's service menu: the arcade pages moved through with the cabinet buttons.</summary>
 public class ServiceMenuTests
 {
 	const KeyCode Up = KeyCode.UpArrow, Down = KeyCode.DownArrow, Enter = KeyCode.Return, Back = KeyCode.Escape;

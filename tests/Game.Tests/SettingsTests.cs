@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Settings, save data and the operator's preference files (issue 12).</summary>
+/// <summary>Settings, save data and the operator's preference files.</summary>
 public class SettingsTests
 {
 	const int Minute = 60 * 60;

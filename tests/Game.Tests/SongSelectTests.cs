@@ -122,7 +122,7 @@ public static class SongSelectScene
 	}
 }
 
-/// <summary>Issue 14: the song library, the wheel, browsing and the song's information.</summary>
+/// <summary>The song library, the wheel, browsing and the song's information.</summary>
 public class SongSelectTests
 {
 	[Fact]

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The start (issue 11): title to song select as a new player, and the startup scene's own rules.</summary>
+/// <summary>The start: title to song select as a new player, and the startup scene's own rules.</summary>
 public class StartupTests
 {
 	const int Minute = 60 * 60;

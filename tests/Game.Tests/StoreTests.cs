@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The store (issue 24): coin packs through the store stand-in, songs and song packs bought with gold from
+/// <summary>The store: coin packs through the store stand-in, songs and song packs bought with gold from
 /// the store backend, played by TestServer with the credits server.</summary>
 public class StoreTests
 {

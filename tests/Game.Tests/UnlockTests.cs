@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 28: songs locked by level or by score goals, and unlock-all.</summary>
+/// <summary>Songs locked by level or by score goals, and unlock-all.</summary>
 public class UnlockTests
 {
 	const string UserData = "getusersongdata.php";
