@@ -557,8 +557,8 @@ public class Calibration : MonoBehaviour
 		if(choice == 0) {
 			GlobalVars.instance.autoOffset = previousAutoOffset;
 			InputOptions.instance.SetMaxMiss();
-			SceneManager.LoadScene(5);
-			SceneManager.LoadScene(4);
+			SceneManager.LoadScene(HelperConsts.TRANSITION_SCENE);
+			SceneManager.LoadScene(HelperConsts.SERVICE_SCENE);
 		} else if (choice == 1) {
 			tempOffset = 0;
 			tempVideoOffset = 0;
@@ -571,8 +571,8 @@ public class Calibration : MonoBehaviour
 			GlobalVars.instance.SaveSettings();
 			GlobalVars.instance.autoOffset = previousAutoOffset;
 			InputOptions.instance.SetMaxMiss();
-			SceneManager.LoadScene(5);
-			SceneManager.LoadScene(4);
+			SceneManager.LoadScene(HelperConsts.TRANSITION_SCENE);
+			SceneManager.LoadScene(HelperConsts.SERVICE_SCENE);
 		}
 	}
 	

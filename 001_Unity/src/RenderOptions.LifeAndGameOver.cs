@@ -356,8 +356,8 @@ public partial class RenderOptions : MonoBehaviour {
 
 		// Scenes are loaded only when the service button was not pressed.
 		if (!InputOptions.serviceButtonPressed) {
-			SceneManager.LoadScene(5);
-			SceneManager.LoadScene(2);
+			SceneManager.LoadScene(HelperConsts.TRANSITION_SCENE);
+			SceneManager.LoadScene(HelperConsts.SELECT_SCENE);
 		}
 	}
 	

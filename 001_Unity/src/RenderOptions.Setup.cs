@@ -412,8 +412,8 @@ public partial class RenderOptions : MonoBehaviour {
 		if (!InputOptions.serviceButtonPressed) {
 			// Scene 5 is loaded first, then scene 2; in single mode the second call replaces the
 			// first.
-			SceneManager.LoadScene(5);
-			SceneManager.LoadScene(2);
+			SceneManager.LoadScene(HelperConsts.TRANSITION_SCENE);
+			SceneManager.LoadScene(HelperConsts.SELECT_SCENE);
 		}
 	}
 }

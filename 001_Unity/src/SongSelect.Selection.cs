@@ -561,8 +561,8 @@ public partial class SongSelect : MonoBehaviour {
 
 					// Scene 5 is loaded and then scene 3 in the same frame. Single-mode loads
 					// replace each other, so the second load decides which scene ends up active.
-					UnityEngine.SceneManagement.SceneManager.LoadScene(5);
-					UnityEngine.SceneManagement.SceneManager.LoadScene(3);
+					UnityEngine.SceneManagement.SceneManager.LoadScene(HelperConsts.TRANSITION_SCENE);
+					UnityEngine.SceneManagement.SceneManager.LoadScene(HelperConsts.GAMEPLAY_SCENE);
 				}
 			}
 		}

@@ -156,7 +156,7 @@ public class Startup : UnityEngine.MonoBehaviour
 			yield return null;
 		// The second LoadScene call is made right after the first, in single mode, so scene 5 may
 		// not stay loaded once it runs.
-		UnityEngine.SceneManagement.SceneManager.LoadScene(5);
+		UnityEngine.SceneManagement.SceneManager.LoadScene(HelperConsts.TRANSITION_SCENE);
 		// Scene 6 is used when calibration was requested, scene 2 otherwise.
 		UnityEngine.SceneManagement.SceneManager.LoadScene(!Startup.loadCalibration ? 2 : 6);
 	}

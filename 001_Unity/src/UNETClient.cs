@@ -325,7 +325,7 @@ public class UNETClient : NetworkManager {
 
 		// The display only refreshes while the scene with build index 2 is active and SongSelect
 		// exists, since UpdateGameLobbyInfo dereferences SongSelect.instance.
-		if (SceneManager.GetActiveScene().buildIndex == 2 && SongSelect.instance != null)
+		if (SceneManager.GetActiveScene().buildIndex == HelperConsts.SELECT_SCENE && SongSelect.instance != null)
 		{
 			UpdateGameLobbyInfo();
 			if (GlobalVars.netGameCom != null && GlobalVars.netGameCom.localPlayers.Count > 1 && !SongSelect.instance.playSong)

@@ -100,8 +100,8 @@ public class titlescreen : MonoBehaviour {
   // Note: We have to do a double scene change here. Primarily this is because we hang on "Checking for updates" long enough for Unity's
   // garbage collector to have a chance to do its thing and kill our singleton options manager. Doing it with two scene transaction resets the
   // heap and serves as a better option over trying to inject a few frames here to give garbage collector a chance to do its thing.
-  SceneManager.LoadScene(5); // Load options in order to get that set up
-  SceneManager.LoadScene(7); // Go to song select -- this triggers it to load the login screen
+  SceneManager.LoadScene(HelperConsts.TRANSITION_SCENE); // Load options in order to get that set up
+  SceneManager.LoadScene(HelperConsts.ARCADE_LOGIN_SCENE); // Go to song select -- this triggers it to load the login screen
  }
 
  public virtual void Update() {
@@ -143,10 +143,10 @@ public class titlescreen : MonoBehaviour {
    yield return null;
   }
   //When the fade is done, just go.
-  SceneManager.LoadScene(5);
+  SceneManager.LoadScene(HelperConsts.TRANSITION_SCENE);
   // Scene 5 is loaded first as the options scene, as in OnHitArcadeLogin, and then scene 1; both
   // calls finish in the same frame.
-  SceneManager.LoadScene(1);
+  SceneManager.LoadScene(HelperConsts.STARTUP_SCENE);
  }
 
  public virtual bool IsAPresetDevice(string name)
