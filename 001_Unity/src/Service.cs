@@ -1454,21 +1454,21 @@ public class Service : MonoBehaviour
 	/// </summary>
 	public virtual void SetTicketGraphics()
 	{
-		float num = 0;
-		float num2 = 0;
-		num2 = ticketDim.y * 1;
-		ShiftUV(ticketObject[0], num, num2);
-		num2 = ticketDim.y * 2;
-		ShiftUV(ticketObject[1], num, num2);
-		num2 = ticketDim.y * 0;
-		ShiftUV(ticketObject[2], num, num2);
-		num = ticketDim.x * 0.5f;
-		num2 = ticketDim.y * 1;
-		ShiftUV(ticketObject[3], num, num2);
-		num2 = ticketDim.y * 2;
-		ShiftUV(ticketObject[4], num, num2);
-		num2 = ticketDim.y * 0;
-		ShiftUV(ticketObject[5], num, num2);
+		float xOffset = 0;
+		float yOffset = 0;
+		yOffset = ticketDim.y * 1;
+		ShiftUV(ticketObject[0], xOffset, yOffset);
+		yOffset = ticketDim.y * 2;
+		ShiftUV(ticketObject[1], xOffset, yOffset);
+		yOffset = ticketDim.y * 0;
+		ShiftUV(ticketObject[2], xOffset, yOffset);
+		xOffset = ticketDim.x * 0.5f;
+		yOffset = ticketDim.y * 1;
+		ShiftUV(ticketObject[3], xOffset, yOffset);
+		yOffset = ticketDim.y * 2;
+		ShiftUV(ticketObject[4], xOffset, yOffset);
+		yOffset = ticketDim.y * 0;
+		ShiftUV(ticketObject[5], xOffset, yOffset);
 	}
 
 	/// <summary>
@@ -1508,67 +1508,67 @@ public class Service : MonoBehaviour
 		process.StartInfo.UseShellExecute = false;
 		process.StartInfo.RedirectStandardOutput = true;
 		process.StartInfo.FileName = "D:/Python27/python";
-		string text;
+		string scriptPath;
 		if (File.Exists(RuntimeServices.op_Addition(Application.streamingAssetsPath, "/wifi-mock.py")))
 		{
-			text = RuntimeServices.op_Addition(RuntimeServices.op_Addition("\"", Application.streamingAssetsPath), "/wifi-mock.py\"");
-			process.StartInfo.Arguments = RuntimeServices.op_Addition(text, " list");
-			Debug.Log((object)RuntimeServices.op_Addition(RuntimeServices.op_Addition("Service | QueryWirelessNetworkList(): Wifi-mock file exists, trying: '", process.StartInfo.Arguments), "'"));
+			scriptPath = RuntimeServices.op_Addition(RuntimeServices.op_Addition("\"", Application.streamingAssetsPath), "/wifi-mock.py\"");
+			process.StartInfo.Arguments = RuntimeServices.op_Addition(scriptPath, " list");
+			Debug.Log(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Service | QueryWirelessNetworkList(): Wifi-mock file exists, trying: '", process.StartInfo.Arguments), "'"));
 		}
 		else
 		{
-			Debug.Log((object)RuntimeServices.op_Addition("Service | QueryWirelessNetworkList(): No wifi-mock file exists: '", RuntimeServices.op_Addition(RuntimeServices.op_Addition(Application.streamingAssetsPath, "/wifi-mock.py"), "'")));
+			Debug.Log(RuntimeServices.op_Addition("Service | QueryWirelessNetworkList(): No wifi-mock file exists: '", RuntimeServices.op_Addition(RuntimeServices.op_Addition(Application.streamingAssetsPath, "/wifi-mock.py"), "'")));
 		}
 		process.Start();
 		// ReadToEnd before WaitForExit keeps a large output from blocking the script on a full
 		// pipe. The whole scan blocks the current frame.
-		string text2 = process.StandardOutput.ReadToEnd();
+		string output = process.StandardOutput.ReadToEnd();
 		process.WaitForExit();
 		// Output without any "##" counts as no networks, and the old arrays are kept but hidden
 		// through networkEnum = 0.
-		if (string.IsNullOrEmpty(text2) || text2.Length <= 1 || !text2.Contains("##"))
+		if (string.IsNullOrEmpty(output) || output.Length <= 1 || !output.Contains("##"))
 		{
 			networkEnum = 0;
-			Debug.Log((object)RuntimeServices.op_Addition(RuntimeServices.op_Addition("Service | QueryWirelessNetworkList(): No wireless networks found: '", text2), "'"));
+			Debug.Log(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Service | QueryWirelessNetworkList(): No wireless networks found: '", output), "'"));
 		}
 		else
 		{
 			string[] separator = new string[1] { "###" };
 			string[] separator2 = new string[1] { "##" };
-			string[] array = text2.Split(separator, StringSplitOptions.None);
+			string[] networks = output.Split(separator, StringSplitOptions.None);
 			// Results beyond maxNetworks are dropped, because ListWirelessNetworks and
 			// networkWireSignal only have rows for that many.
-			if (Extensions.get_length(array) > maxNetworks)
+			if (Extensions.get_length(networks) > maxNetworks)
 			{
-				Array.Resize(ref array, maxNetworks);
+				Array.Resize(ref networks, maxNetworks);
 			}
-			networkSSID = new string[Extensions.get_length(array)];
-			networkMAC = new string[Extensions.get_length(array)];
-			networkSignal = new int[Extensions.get_length(array)];
-			networkEncryption = new int[Extensions.get_length(array)];
-			networkEnum = array.Length;
-			for (int i = 0; i < Extensions.get_length(array); i++)
+			networkSSID = new string[Extensions.get_length(networks)];
+			networkMAC = new string[Extensions.get_length(networks)];
+			networkSignal = new int[Extensions.get_length(networks)];
+			networkEncryption = new int[Extensions.get_length(networks)];
+			networkEnum = networks.Length;
+			for (int i = 0; i < Extensions.get_length(networks); i++)
 			{
-				string[] array2 = array[i].Split(separator2, StringSplitOptions.None);
-				if (array2.Length >= 1)
+				string[] fields = networks[i].Split(separator2, StringSplitOptions.None);
+				if (fields.Length >= 1)
 				{
-					networkSSID[i] = array2[0];
+					networkSSID[i] = fields[0];
 				}
-				if (array2.Length >= 2)
+				if (fields.Length >= 2)
 				{
-					networkSignal[i] = int.Parse(array2[1]);
+					networkSignal[i] = int.Parse(fields[1]);
 				}
-				if (array2.Length >= 3)
+				if (fields.Length >= 3)
 				{
-					networkMAC[i] = array2[2];
+					networkMAC[i] = fields[2];
 				}
 				else
 				{
 					networkMAC[i] = string.Empty;
 				}
-				if (array2.Length >= 4)
+				if (fields.Length >= 4)
 				{
-					networkEncryption[i] = int.Parse(array2[3]);
+					networkEncryption[i] = int.Parse(fields[3]);
 				}
 				else
 				{
@@ -1687,54 +1687,54 @@ public class Service : MonoBehaviour
 			}
 			menuScreens[toScreen].SetActive(true);
 		}
-		string[] array = null;
-		bool flag = false;
+		string[] pageText = null;
+		bool skipBackRow = false;
 		GlobalVars.instance.menuObject.SetActive(true);
-		int num = toScreen;
-		string[] array2;
+		int page = toScreen;
+		string[] labels;
 		int j, k;
 		// Leaves a 10% strip free: below the view by default, above it when Software.menuAtTop is
 		// set. The video test on page 7 overrides this to fill the whole screen.
-		float num2 = (!Software.menuAtTop) ? 0.1f : 0;
+		float cameraY = (!Software.menuAtTop) ? 0.1f : 0;
 		Rect rect = Camera.main.rect;
-		rect.y = num2;
+		rect.y = cameraY;
 		Camera.main.rect = rect;
 		Rect rect3 = Camera.main.rect;
 		rect3.height = 0.9f;
 		Camera.main.rect = rect3;
 		((SetCameraToAspectRatio)((Component)Camera.main).gameObject.GetComponent(typeof(SetCameraToAspectRatio))).yOffsetControl = 0.1f;
 		((SetCameraToAspectRatio)((Component)Camera.main).gameObject.GetComponent(typeof(SetCameraToAspectRatio))).heightOffsetControl = 0.9f;
-		switch (num)
+		switch (page)
 		{
 			case 0:
-				array = mainMenuText;
-				flag = true;
+				pageText = mainMenuText;
+				skipBackRow = true;
 				break;
 			case 1:
-				array = inputMenuText;
-				flag = true;
+				pageText = inputMenuText;
+				skipBackRow = true;
 				break;
 			case 2:
-				array = coinMenuText;
+				pageText = coinMenuText;
 				break;
 			case 3:
-				array = ticketMenuText;
+				pageText = ticketMenuText;
 				break;
 			case 4:
-				array = gameMenuText;
+				pageText = gameMenuText;
 				break;
 			case 5:
-				array = newNetworkMenuText;
+				pageText = newNetworkMenuText;
 				break;
 			case 6:
-				array = debugMenuText;
-				flag = true;
+				pageText = debugMenuText;
+				skipBackRow = true;
 				inDebugMenu = true;
 				break;
 			case 7:
 				{
-					array = videoMenuText;
-					flag = true;
+					pageText = videoMenuText;
+					skipBackRow = true;
 					GlobalVars.instance.menuObject.SetActive(false);
 					Rect rect5 = Camera.main.rect;
 					rect5.y = 0f;
@@ -1747,28 +1747,28 @@ public class Service : MonoBehaviour
 					break;
 				}
 			case 8:
-				array = bookkeepingMenuText;
-				flag = true;
+				pageText = bookkeepingMenuText;
+				skipBackRow = true;
 				StartCoroutine(PopulateBookkeeping());
 				break;
 		}
-		array2 = new string[Extensions.get_length(array)];
-		for (j = 0; j < Extensions.get_length(array); j++)
+		labels = new string[Extensions.get_length(pageText)];
+		for (j = 0; j < Extensions.get_length(pageText); j++)
 		{
-			array2[j] = array[j];
+			labels[j] = pageText[j];
 		}
-		// Pages without flag get an empty row and a back row from genericText[2] appended. Each
+		// Pages without skipBackRow get an empty row and a back row from genericText[2] appended. Each
 		// Navigate*Menu treats the last row (menuSize) as back.
-		if (!flag)
+		if (!skipBackRow)
 		{
-			Array.Resize(ref array2, array2.Length + 2);
-			array2[array2.Length - 2] = string.Empty;
-			array2[array2.Length - 1] = genericText[2];
+			Array.Resize(ref labels, labels.Length + 2);
+			labels[labels.Length - 2] = string.Empty;
+			labels[labels.Length - 1] = genericText[2];
 		}
-		currentMenuLabels = new string[Extensions.get_length(array2)];
+		currentMenuLabels = new string[Extensions.get_length(labels)];
 		for (k = 0; k < Extensions.get_length(currentMenuLabels); k++)
 		{
-			currentMenuLabels[k] = array2[k];
+			currentMenuLabels[k] = labels[k];
 		}
 		if (fromScreen != toScreen || toScreen == 0)
 		{
@@ -2076,16 +2076,16 @@ public class Service : MonoBehaviour
 			initialScales[2] = menuOptions.preferredWidth;
 			newInitialScales = false;
 		}
-		int num = activeMenuPage;
-		float num2 = Helpers.ScaleMultiple(initialScales[0], 700f, BoundsType.Constrain);
+		int page = activeMenuPage;
+		float xScale = Helpers.ScaleMultiple(initialScales[0], 700f, BoundsType.Constrain);
 		Vector3 localScale = menuTitle.transform.localScale;
-		localScale.x = num2;
+		localScale.x = xScale;
 		menuTitle.transform.localScale = localScale;
-		num2 = Helpers.ScaleMultiple(initialScales[1], 900f, BoundsType.Constrain);
+		xScale = Helpers.ScaleMultiple(initialScales[1], 900f, BoundsType.Constrain);
 		localScale = menuLabels.transform.localScale;
-		localScale.x = num2;
+		localScale.x = xScale;
 		menuLabels.transform.localScale = localScale;
-		switch (num)
+		switch (page)
 		{
 			case 1:
 				menuInstructions.text = string.Format(Lang.Str("serv_instructions_input"), "<sprite=91>", "<sprite=92>");
@@ -2864,12 +2864,12 @@ public class Service : MonoBehaviour
 	public virtual string BuildBookkeepingBlock(int games, int coins, int service, float earnings)
 	{
 		StringBuilder sb = new StringBuilder();
-		int num = 5;
-		int num2 = 65;
-		float num3 = 26;
-		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition("<pos=", (object)num), "%>"));
+		int labelPosition = 5;
+		int valuePosition = 65;
+		float monospaceWidth = 26;
+		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition("<pos=", (object)labelPosition), "%>"));
 		sb.Append(Lang.Str("serv_book_gamesplayed"));
-		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("</pos><pos=", (object)num2), "%><mspace="), (object)num3), ">"));
+		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("</pos><pos=", (object)valuePosition), "%><mspace="), (object)monospaceWidth), ">"));
 		for (int i = 10; i > 0; i--)
 		{
 			if (i <= Extensions.get_length(games.ToString("F0")))
@@ -2881,9 +2881,9 @@ public class Service : MonoBehaviour
 		sb.Append(games.ToString("F0"));
 		sb.Append("</mspace></pos>");
 		sb.Append("\n");
-		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition("<pos=", (object)num), "%>"));
+		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition("<pos=", (object)labelPosition), "%>"));
 		sb.Append(Lang.Str("serv_book_coins"));
-		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("</pos><pos=", (object)num2), "%><mspace="), (object)num3), ">"));
+		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("</pos><pos=", (object)valuePosition), "%><mspace="), (object)monospaceWidth), ">"));
 		for (int j = 10; j > 0; j--)
 		{
 			if (j <= Extensions.get_length(coins.ToString("F0")))
@@ -2895,9 +2895,9 @@ public class Service : MonoBehaviour
 		sb.Append(coins.ToString("F0"));
 		sb.Append("</mspace></pos>");
 		sb.Append("\n");
-		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition("<pos=", (object)num), "%>"));
+		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition("<pos=", (object)labelPosition), "%>"));
 		sb.Append(Lang.Str("serv_book_service"));
-		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("</pos><pos=", (object)num2), "%><mspace="), (object)num3), ">"));
+		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("</pos><pos=", (object)valuePosition), "%><mspace="), (object)monospaceWidth), ">"));
 		for (int k = 10; k > 0; k--)
 		{
 			if (k <= Extensions.get_length(service.ToString("F0")))
@@ -2910,9 +2910,9 @@ public class Service : MonoBehaviour
 		sb.Append("</mspace></pos>");
 		sb.Append("\n");
 		sb.Append("<color=green>");
-		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition("<pos=", (object)num), "%>"));
+		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition("<pos=", (object)labelPosition), "%>"));
 		sb.Append(Lang.Str("serv_book_earnings"));
-		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("</pos><pos=", (object)num2), "%><mspace="), (object)num3), ">"));
+		sb.Append(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition(RuntimeServices.op_Addition("</pos><pos=", (object)valuePosition), "%><mspace="), (object)monospaceWidth), ">"));
 		for (int l = 8; l > 0; l--)
 		{
 			if (l <= Extensions.get_length(earnings.ToString("F2")))
@@ -3265,7 +3265,7 @@ public class Service : MonoBehaviour
 	/// </summary>
 	public virtual void ChangeCoins(int changeType)
 	{
-		float num3 = GlobalVars.instance.creditsPerCoin / GlobalVars.instance.coinsPerCredit;
+		float oldRatio = GlobalVars.instance.creditsPerCoin / GlobalVars.instance.coinsPerCredit;
 		switch (changeType)
 		{
 			case 0:
@@ -3313,11 +3313,11 @@ public class Service : MonoBehaviour
 		// never allowed below zero.
 		if (GlobalVars.coins > 0)
 		{
-			GlobalVars.coins = (int)((float)GlobalVars.coins + (float)InGameCredits.ArcadeCredits * num3);
+			GlobalVars.coins = (int)((float)GlobalVars.coins + (float)InGameCredits.ArcadeCredits * oldRatio);
 			InGameCredits.ArcadeCredits = 0;
-			float num6 = GlobalVars.instance.creditsPerCoin / GlobalVars.instance.coinsPerCredit;
-			InGameCredits.ArcadeCredits = (int)((float)GlobalVars.coins * num6);
-			GlobalVars.coins = (int)((float)GlobalVars.coins - (float)InGameCredits.ArcadeCredits * num6);
+			float newRatio = GlobalVars.instance.creditsPerCoin / GlobalVars.instance.coinsPerCredit;
+			InGameCredits.ArcadeCredits = (int)((float)GlobalVars.coins * newRatio);
+			GlobalVars.coins = (int)((float)GlobalVars.coins - (float)InGameCredits.ArcadeCredits * newRatio);
 			if (GlobalVars.coins < 0)
 			{
 				GlobalVars.coins = 0;
@@ -3523,12 +3523,12 @@ public class Service : MonoBehaviour
 					((Graphic)(Image)(object)buttonGraphics[i].GetComponent(typeof(Image))).color = ((InputOptions.instance.neonButtons[i] != 1) ? new Color(0.25f, 0.25f, 0.25f) : Color.white);
 					if (InputOptions.instance.neonButtons[i] == 1)
 					{
-						Debug.Log((object)"good coin");
+						Debug.Log("good coin");
 					}
 				}
 				else if (InputOptions.instance.neonButtons[i] == 1)
 				{
-					Debug.Log((object)"bad coin");
+					Debug.Log("bad coin");
 				}
 				continue;
 			}
@@ -3829,24 +3829,24 @@ public class Service : MonoBehaviour
 		{
 			InvokeRepeating("PassDown", 0.25f, 0.05f);
 		}
-		string text = networkPassword;
-		text = RuntimeServices.op_Addition(text, (object)passChars[networkCurrentChar]);
-		if (Extensions.get_length(text) > 0)
+		string typedPassword = networkPassword;
+		typedPassword = RuntimeServices.op_Addition(typedPassword, (object)passChars[networkCurrentChar]);
+		if (Extensions.get_length(typedPassword) > 0)
 		{
-			string text3 = string.Empty;
-			for (int i = 0; i < Extensions.get_length(text) - 1; i++)
+			string maskedPassword = string.Empty;
+			for (int i = 0; i < Extensions.get_length(typedPassword) - 1; i++)
 			{
-				text3 = RuntimeServices.op_Addition(text3, "*");
+				maskedPassword = RuntimeServices.op_Addition(maskedPassword, "*");
 			}
-			text3 = RuntimeServices.op_Addition(text3, (object)text[Extensions.get_length(text) - 1]);
-			if (text3.Length > 21)
+			maskedPassword = RuntimeServices.op_Addition(maskedPassword, (object)typedPassword[Extensions.get_length(typedPassword) - 1]);
+			if (maskedPassword.Length > 21)
 			{
-				string text4 = text3;
-				text3 = RuntimeServices.op_Addition(RuntimeServices.op_Addition("(", (object)(Extensions.get_length(text4) - 1)), ")");
-				text3 = RuntimeServices.op_Addition(text3, "...");
-				text3 = RuntimeServices.op_Addition(text3, text4.Substring(Extensions.get_length(text4) - 21 + Extensions.get_length(text3), 21 - Extensions.get_length(text3)));
+				string fullMaskedPassword = maskedPassword;
+				maskedPassword = RuntimeServices.op_Addition(RuntimeServices.op_Addition("(", (object)(Extensions.get_length(fullMaskedPassword) - 1)), ")");
+				maskedPassword = RuntimeServices.op_Addition(maskedPassword, "...");
+				maskedPassword = RuntimeServices.op_Addition(maskedPassword, fullMaskedPassword.Substring(Extensions.get_length(fullMaskedPassword) - 21 + Extensions.get_length(maskedPassword), 21 - Extensions.get_length(maskedPassword)));
 			}
-			newNetworkMenuOptions[activeMenuItem] = RuntimeServices.op_Addition(text3, "  \r");
+			newNetworkMenuOptions[activeMenuItem] = RuntimeServices.op_Addition(maskedPassword, "  \r");
 		}
 		menuInstructions.text = string.Format(Lang.Str(instructionsText[4]), "<sprite=93>", "<sprite=95>", "<sprite=91>", "<sprite=92>");
 	}
@@ -3884,22 +3884,22 @@ public class Service : MonoBehaviour
 		process.StartInfo.CreateNoWindow = true;
 		process.StartInfo.UseShellExecute = false;
 		process.StartInfo.RedirectStandardOutput = true;
-		string text = null;
+		string baseArguments = null;
 		process.StartInfo.FileName = "D:\\Python27\\python";
-		text = "D:\\wifi-mock.py connect";
-		process.StartInfo.Arguments = text;
-		bool flag = false;
+		baseArguments = "D:\\wifi-mock.py connect";
+		process.StartInfo.Arguments = baseArguments;
+		bool triedByMAC = false;
 		if (!string.IsNullOrEmpty(netMAC) && netMAC.Length == 17)
 		{
 			process.StartInfo.Arguments = RuntimeServices.op_Addition(process.StartInfo.Arguments, RuntimeServices.op_Addition(RuntimeServices.op_Addition(" \"", netMAC), "\""));
-			flag = true;
-			Debug.Log((object)RuntimeServices.op_Addition(RuntimeServices.op_Addition("Service | TryPassword(): Netpass trying: '", netMAC), "'"));
+			triedByMAC = true;
+			Debug.Log(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Service | TryPassword(): Netpass trying: '", netMAC), "'"));
 		}
 		else
 		{
 			process.StartInfo.Arguments = RuntimeServices.op_Addition(process.StartInfo.Arguments, RuntimeServices.op_Addition(RuntimeServices.op_Addition(" \"", netSSID), "\""));
-			flag = false;
-			Debug.Log((object)RuntimeServices.op_Addition(RuntimeServices.op_Addition("Service | TryPassword(): Netpass trying: '", netSSID), "'"));
+			triedByMAC = false;
+			Debug.Log(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Service | TryPassword(): Netpass trying: '", netSSID), "'"));
 		}
 		if (!string.IsNullOrEmpty(netPass))
 		{
@@ -3908,28 +3908,28 @@ public class Service : MonoBehaviour
 		process.Start();
 		// ReadToEnd comes before WaitForExit so a full stdout pipe cannot stall the child while
 		// this process waits on it.
-		string text2 = process.StandardOutput.ReadToEnd();
-		text2 = text2.Replace("\n", string.Empty);
+		string output = process.StandardOutput.ReadToEnd();
+		output = output.Replace("\n", string.Empty);
 		process.WaitForExit();
-		if (flag && text2.ToLower().Contains("unknown"))
+		if (triedByMAC && output.ToLower().Contains("unknown"))
 		{
-			Debug.Log((object)RuntimeServices.op_Addition(RuntimeServices.op_Addition("Service | TryPassword(): Connection result (MAC): '", text2), "'"));
-			process.StartInfo.Arguments = text;
+			Debug.Log(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Service | TryPassword(): Connection result (MAC): '", output), "'"));
+			process.StartInfo.Arguments = baseArguments;
 			process.StartInfo.Arguments = RuntimeServices.op_Addition(process.StartInfo.Arguments, RuntimeServices.op_Addition(RuntimeServices.op_Addition(" \"", netSSID), "\""));
 			process.StartInfo.Arguments = RuntimeServices.op_Addition(process.StartInfo.Arguments, RuntimeServices.op_Addition(RuntimeServices.op_Addition(" \"", netPass), "\""));
-			Debug.Log((object)RuntimeServices.op_Addition(RuntimeServices.op_Addition("Service | TryPassword(): Netpass trying: '", netSSID), "'"));
+			Debug.Log(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Service | TryPassword(): Netpass trying: '", netSSID), "'"));
 			process.Start();
-			text2 = process.StandardOutput.ReadToEnd();
-			text2 = text2.Replace("\n", string.Empty);
+			output = process.StandardOutput.ReadToEnd();
+			output = output.Replace("\n", string.Empty);
 			process.WaitForExit();
 		}
-		menuInstructions.text = text2;
-		Debug.Log((object)RuntimeServices.op_Addition(RuntimeServices.op_Addition("Service | TryPassword(): Connection result: '", text2), "'"));
-		int num;
+		menuInstructions.text = output;
+		Debug.Log(RuntimeServices.op_Addition(RuntimeServices.op_Addition("Service | TryPassword(): Connection result: '", output), "'"));
+		int connected;
 		// Success is judged only by the text "connected" in the script output, compared
 		// case-insensitively. On success the SSID, MAC and password that were passed in, escaped
 		// as above, become the stored wireless settings.
-		if (text2.ToLower().Contains("connected"))
+		if (output.ToLower().Contains("connected"))
 		{
 			newNetworkMenuOptions[activeMenuItem] = RuntimeServices.op_Addition(Lang.Str(genericText[3]), "  \r");
 			menuInstructions.text = HelperMethods.TextColor(menuInstructions.text, Color.cyan);
@@ -3938,15 +3938,15 @@ public class Service : MonoBehaviour
 			GlobalVars.instance.networkMAC = netMAC;
 			GlobalVars.instance.networkPass = netPass;
 			Communications.instance.ForceCheckIP();
-			num = 1;
+			connected = 1;
 		}
 		else
 		{
 			newNetworkMenuOptions[activeMenuItem] = RuntimeServices.op_Addition(Lang.Str(genericText[4]), "  \r");
 			menuInstructions.text = HelperMethods.TextColor(Lang.Str(instructionsText[5]), Color.red);
-			num = 0;
+			connected = 0;
 		}
-		return num != 0;
+		return connected != 0;
 	}
 
 	/// <summary>
@@ -4002,10 +4002,10 @@ public class Service : MonoBehaviour
 	/// </summary>
 	public virtual void ListWirelessNetworks()
 	{
-		int num = Mathf.Min(networkEnum, maxNetworks);
-		if (newNetworkMenuText.Length != Extensions.get_length(networkMenuText) + num)
+		int shownNetworks = Mathf.Min(networkEnum, maxNetworks);
+		if (newNetworkMenuText.Length != Extensions.get_length(networkMenuText) + shownNetworks)
 		{
-			newNetworkMenuText = new string[Extensions.get_length(networkMenuText) + num];
+			newNetworkMenuText = new string[Extensions.get_length(networkMenuText) + shownNetworks];
 			newNetworkMenuOptions = new string[Extensions.get_length(newNetworkMenuText) + 2];
 		}
 		int i = 0;
@@ -4021,37 +4021,37 @@ public class Service : MonoBehaviour
 		{
 			if (j < networkEnum)
 			{
-				int num2 = i + j;
-				bool flag = false;
+				int row = i + j;
+				bool isSavedNetwork = false;
 				if (string.Equals(networkSSID[j], GlobalVars.instance.networkSSID) && string.Equals(networkMAC[j], GlobalVars.instance.networkMAC))
 				{
-					flag = true;
+					isSavedNetwork = true;
 				}
 				// SSIDs longer than 30 characters are cut to 17 plus "...". An empty SSID shows
 				// genericText[6].
 				if (networkSSID[j].Length > 30)
 				{
-					newNetworkMenuText[num2] = RuntimeServices.op_Addition(networkSSID[j].Substring(0, 17), "...");
+					newNetworkMenuText[row] = RuntimeServices.op_Addition(networkSSID[j].Substring(0, 17), "...");
 				}
 				else if (string.IsNullOrEmpty(networkSSID[j]))
 				{
-					newNetworkMenuText[num2] = Lang.Str(genericText[6]);
+					newNetworkMenuText[row] = Lang.Str(genericText[6]);
 				}
 				else
 				{
-					newNetworkMenuText[num2] = networkSSID[j];
+					newNetworkMenuText[row] = networkSSID[j];
 				}
 				if (networkEncryption[j] == 0)
 				{
-					newNetworkMenuOptions[num2] = Lang.Str(genericText[7]);
+					newNetworkMenuOptions[row] = Lang.Str(genericText[7]);
 				}
 				else
 				{
-					newNetworkMenuOptions[num2] = Lang.Str(genericText[8]);
+					newNetworkMenuOptions[row] = Lang.Str(genericText[8]);
 				}
-				if (flag)
+				if (isSavedNetwork)
 				{
-					newNetworkMenuOptions[num2] = HelperMethods.TextColor(Lang.Str(genericText[9]), Color.yellow);
+					newNetworkMenuOptions[row] = HelperMethods.TextColor(Lang.Str(genericText[9]), Color.yellow);
 				}
 				((Component)networkWireSignal[j]).gameObject.SetActive(true);
 				// Signal bands: above 75, above 50, above 25, and anything else, mapped to sprites
