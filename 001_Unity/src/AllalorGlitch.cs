@@ -63,19 +63,19 @@ public class AllalorGlitch : PostEffectsBase
 			return;
 		}
 		RenderTexture renderTexture = RenderTexture.GetTemporary(source.width, source.height);
-		float num = 0.7f;
+		float amountScale = 0.7f;
 		// Offset scale: with glitchAmount 1 and seed 0.5, x and y stay within ±0.07.
-		float num2 = num * glitchAmount;
-		float num3 = UnityEngine.Random.value;
-		float x = (UnityEngine.Random.value * 2f - 1f) * num2 * (num3 / 5f);
-		float y = (UnityEngine.Random.value * 2f - 1f) * num2 * (num3 / 5f);
+		float scaledAmount = amountScale * glitchAmount;
+		float seed = UnityEngine.Random.value;
+		float x = (UnityEngine.Random.value * 2f - 1f) * scaledAmount * (seed / 5f);
+		float y = (UnityEngine.Random.value * 2f - 1f) * scaledAmount * (seed / 5f);
 		glitchMaterial.SetVector("_seed_xy", new Vector2(x, y));
-		glitchMaterial.SetFloat("_seed", num3);
+		glitchMaterial.SetFloat("_seed", seed);
 		glitchMaterial.SetFloat("_distortion_x", UnityEngine.Random.value);
 		glitchMaterial.SetFloat("_distortion_y", UnityEngine.Random.value);
 		// Angle is uniform in roughly -π to π.
 		glitchMaterial.SetFloat("_angle", UnityEngine.Random.value * 3.14159f * 2f - 3.14159f);
-		glitchMaterial.SetFloat("_amount", UnityEngine.Random.value * num2 * 0.01f);
+		glitchMaterial.SetFloat("_amount", UnityEngine.Random.value * scaledAmount * 0.01f);
 		glitchMaterial.SetFloat("_intensityMultiplier", intensityMultiplier);
 		glitchMaterial.SetFloat("_blocksize", blockSize);
 		glitchMaterial.SetVector("_hueshift", new Vector2(hueShift * (UnityEngine.Random.value * 2f - 1f), hueShift * (UnityEngine.Random.value * 2f - 1f)));
