@@ -11,15 +11,15 @@ public class BenchmarkUIText : MonoBehaviour
     {
         QualitySettings.vSyncCount = 0;
         Application.targetFrameRate = -1;
-        int num = 2000;
-        objectPool = new GameObject[num];
+        int objectCount = 2000;
+        objectPool = new GameObject[objectCount];
         objectParent = gameObject;
         double realtimeSinceStartup = PreciseTime.realtimeSinceStartup;
-        float num2 = 0;
+        float yOffset = 0;
         // Spreads the 2000 items down 1920 units, about 0.96 apart.
-        float num3 = 1920f/num;
+        float spacing = 1920f/objectCount;
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < objectCount; i++)
         {
             objectPool[i] = Instantiate(benchmarkObject);
             objectPool[i].transform.parent = objectParent.transform;
@@ -30,14 +30,14 @@ public class BenchmarkUIText : MonoBehaviour
             {
                 var rectTransform = componentsInChildren[j] as RectTransform;
                 rectTransform.offsetMin = new Vector2(0, 0);
-                rectTransform.offsetMax = new Vector2(0, -num2);
+                rectTransform.offsetMax = new Vector2(0, -yOffset);
             }
 
-            num2 += num3;
+            yOffset += spacing;
         }
 
         double realtimeSinceStartup2 = PreciseTime.realtimeSinceStartup;
-        Debug.Log(num + " objects instantiated in " + (realtimeSinceStartup2 - realtimeSinceStartup) + " seconds.");
+        Debug.Log(objectCount + " objects instantiated in " + (realtimeSinceStartup2 - realtimeSinceStartup) + " seconds.");
         lastCountTime = PreciseTime.unscaledTime;
     }
 
