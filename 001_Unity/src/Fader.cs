@@ -197,9 +197,9 @@ public class Fader : MonoBehaviour
 		{
 			blackFadeGUI.color = fadeColorTemp;
 			// Alpha is halved, so a full fade reaches 0.5 on the GUITexture.
-			float num = fadeAmount * 0.5f;
+			float fadeAlpha = fadeAmount * 0.5f;
 			Color color = blackFadeGUI.color;
-			float num2 = color.a = num;
+			float num2 = color.a = fadeAlpha;
 			Color color2 = blackFadeGUI.color = color;
 		}
 		if (flashFade.activeSelf)
@@ -207,9 +207,9 @@ public class Fader : MonoBehaviour
 			flashFadeGUI.color = flashColor;
 			// Flash alpha falls linearly from flashOpacity*0.5 to 0; defaults give 0.375 at
 			// pickup.
-			float num3 = flashRem / flashFor * flashOpacity * 0.5f;
+			float flashAlpha = flashRem / flashFor * flashOpacity * 0.5f;
 			Color color3 = flashFadeGUI.color;
-			float num4 = color3.a = num3;
+			float num4 = color3.a = flashAlpha;
 			Color color2 = flashFadeGUI.color = color3;
 		}
 	}
