@@ -162,9 +162,9 @@ public class ScaleText : MonoBehaviour
 		{
 			return (Text)sourceObj.GetComponent(typeof(Text));
 		}
-		Text[] array = (Text[])sourceObj.GetComponentsInChildren(typeof(Text));
-		Text[] array2 = array;
-		foreach (Text candidate in array2)
+		Text[] childTexts = (Text[])sourceObj.GetComponentsInChildren(typeof(Text));
+		Text[] candidates = childTexts;
+		foreach (Text candidate in candidates)
 		{
 			if (candidate.gameObject == sourceObj)
 			{
@@ -185,9 +185,9 @@ public class ScaleText : MonoBehaviour
 		{
 			return (TextMeshProUGUI)sourceObj.GetComponent(typeof(TextMeshProUGUI));
 		}
-		TextMeshProUGUI[] array = (TextMeshProUGUI[])sourceObj.GetComponentsInChildren(typeof(TextMeshProUGUI));
-		TextMeshProUGUI[] array2 = array;
-		foreach (TextMeshProUGUI candidate in array2)
+		TextMeshProUGUI[] childTexts = (TextMeshProUGUI[])sourceObj.GetComponentsInChildren(typeof(TextMeshProUGUI));
+		TextMeshProUGUI[] candidates = childTexts;
+		foreach (TextMeshProUGUI candidate in candidates)
 		{
 			if (candidate.gameObject == sourceObj)
 			{
