@@ -225,10 +225,10 @@ public class Communications : MonoBehaviour
 
     public virtual void NetLog(string logtext, string stacktrace, LogType type)
     {
-        string text = (type.ToString() + " | " + PreciseTime.realtimeSinceStartup + " | " + DateTime.Now.ToString("MM/dd/yy H:mm:ss zzz") + " | " + stacktrace);
+        string logHeader = (type.ToString() + " | " + PreciseTime.realtimeSinceStartup + " | " + DateTime.Now.ToString("MM/dd/yy H:mm:ss zzz") + " | " + stacktrace);
         if (!logtext.Contains("Did not find target for sync message for"))
         {
-            FileLog.Add(text + ": " + logtext);
+            FileLog.Add(logHeader + ": " + logtext);
         }
         if (GlobalVars.debugMode)
         {
@@ -239,14 +239,14 @@ public class Communications : MonoBehaviour
                 debugList.RemoveAt(0);
             }
             GlobalVars.instance.debugText.text = string.Empty;
-            foreach (string text2 in debugList)
+            foreach (string debugEntry in debugList)
             {
-                GlobalVars.instance.debugText.text = GlobalVars.instance.debugText.text + text2;
+                GlobalVars.instance.debugText.text = GlobalVars.instance.debugText.text + debugEntry;
             }
         }
         if (!logtext.Contains("LOG_ONLY"))
         {
-            StartCoroutine(SendError(logtext, text));
+            StartCoroutine(SendError(logtext, logHeader));
         }
     }
 
