@@ -441,8 +441,8 @@ public class Service : MonoBehaviour
 
 	public void MobileCalibration()
 	{
-		SceneManager.LoadScene(5);
-		SceneManager.LoadScene(6);
+		SceneManager.LoadScene(HelperConsts.TRANSITION_SCENE);
+		SceneManager.LoadScene(HelperConsts.CALIBRATION_SCENE);
 	}
 
 	public virtual void OnDestroy()
@@ -1923,8 +1923,8 @@ public class Service : MonoBehaviour
 		SoundManager.instance.StopAllMusic();
 		StartCoroutine(SoundManager.instance.RestartSoundSystem());
 		yield return StartCoroutine(GlobalVars.instance.ShowLoadingScreen(LoadScreenType.Loading));
-		SceneManager.LoadScene(5);
-		SceneManager.LoadScene(2);
+		SceneManager.LoadScene(HelperConsts.TRANSITION_SCENE);
+		SceneManager.LoadScene(HelperConsts.SELECT_SCENE);
 	}
 
 	/// <summary>
