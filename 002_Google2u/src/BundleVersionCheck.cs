@@ -16,13 +16,6 @@ public class BundleVersionCheck : MonoBehaviour {
     [SerializeField] private string localBundleVersion = string.Empty;
     [SerializeField] private float versionCheckTimeout = 5f;
 
-    /// <summary>
-    /// Static caches: once parsed, the codes are never recomputed, even if the version strings
-    /// change later.
-    /// </summary>
-    private static int localBundleVersionCode = -1;
-    private static int onlineBundleVersionCode = -1;
-
     private string onlineBundleVersion = string.Empty;
 
     private string checkVersionURL = "https://game-server.example/neonfm/access/unsecure/check_latest_version.php?";
@@ -82,13 +75,6 @@ public class BundleVersionCheck : MonoBehaviour {
         if(Ready()) {
             if(instance.localBundleVersion == instance.onlineBundleVersion) {
                 return true;
-            }
-
-            if(localBundleVersionCode == -1) {
-                localBundleVersionCode = GetVersionCode(instance.localBundleVersion);
-            }
-            if(onlineBundleVersionCode == -1) {
-                onlineBundleVersionCode = GetVersionCode(instance.onlineBundleVersion);
             }
 
             // Versions are compared part by part, so "1.2.10" is older than "1.3.0".
