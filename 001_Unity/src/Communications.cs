@@ -666,15 +666,10 @@ public class Communications : MonoBehaviour
             }
             if (GlobalVars.online)
             {
-                timeToWait = GlobalVars.instance.timeBetweenOnlineConnectionChecks;
                 if (lastConnectionAttempt > 0.0)
                 {
                     UNETClient.instance.ConnectToServer();
                 }
-            }
-            else
-            {
-                timeToWait = GlobalVars.instance.timeBetweenOfflineConnectionChecks;
             }
             yield return new WaitForSeconds(10f);
         }
