@@ -212,13 +212,12 @@ public partial class RenderOptions : MonoBehaviour {
 			touchInputSelect.SetActive(false);
 			if (GlobalVars.debugRecordGameFPS) Invoke("StartRecordGameFPS", 5f);
 		}
-		var noteHasBeenSwitched = false;
+		// With no notes the walk starts at the holds.
+		var noteHasBeenSwitched = Notefield.noteInfo.Count == 0;
 		var connectorHasBeenSwitched = false;
-		var totalItems = Notefield.noteInfo.Count;
-		var checkEach = Notefield.noteInfo;
-		var currentForm = noteform.note;
-		// If the note list is empty this loop never runs, so holds and connectors are skipped as
-		// well.
+		var totalItems = noteHasBeenSwitched ? Notefield.holdInfo.Count : Notefield.noteInfo.Count;
+		var checkEach = noteHasBeenSwitched ? Notefield.holdInfo : Notefield.noteInfo;
+		var currentForm = noteHasBeenSwitched ? noteform.hold : noteform.note;
 		for (var i = 0; i < totalItems; i++) {
 			//Snap every note, hold and connector to its spawn position and rotation: to be updated by UpdateNoteDisplay() as the song ticks.
 			if (currentForm == noteform.note) noteComGR = Notefield.noteInfo[i].com;
@@ -252,8 +251,7 @@ public partial class RenderOptions : MonoBehaviour {
 					noteHasBeenSwitched = true;
 					checkEach = Notefield.holdInfo;
 					currentForm = noteform.hold;
-					// An empty hold list ends the pass here, so connectors are never reset or
-					// snapped when a chart has no holds.
+					// An empty hold list ends the pass here: connectors only come between hold notes.
 					if (checkEach.Count == 0 || checkEach[0] == null) {
 						break;
 					}
@@ -270,11 +268,11 @@ public partial class RenderOptions : MonoBehaviour {
 				totalItems = checkEach.Count;
 			}
 		}
-		noteHasBeenSwitched = false;
+		noteHasBeenSwitched = Notefield.noteInfo.Count == 0;
 		connectorHasBeenSwitched = false;
-		totalItems = Notefield.noteInfo.Count;
-		checkEach = Notefield.noteInfo;
-		currentForm = noteform.note;
+		totalItems = noteHasBeenSwitched ? Notefield.holdInfo.Count : Notefield.noteInfo.Count;
+		checkEach = noteHasBeenSwitched ? Notefield.holdInfo : Notefield.noteInfo;
+		currentForm = noteHasBeenSwitched ? noteform.hold : noteform.note;
 		// This second pass repeats the same note, hold, connector walk, but only after every item
 		// has been reset by the first pass, so culling sees fresh state.
 		for(var i = 0; i < totalItems; i++) {	

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -25,10 +27,10 @@ public static class GameplaySong
 	/// select, after settings (the options a player or the service menu would set; offsets are 0), chooses the chart at
 	/// its upper difficulty (level 5, shown as 45). Returns once the music plays.
 	/// </summary>
-	public static void Start(Action settings = null)
+	public static void Start(Action settings = null, string data = null)
 	{
 		GlobalVars.firstStartupValue = 1;
-		TestGame.StartToSongSelect(TestGame.Data("gameplay"));
+		TestGame.StartToSongSelect(data ?? TestGame.Data("gameplay"));
 		EngineHost.frameStep = 1f / Second;
 		GlobalVars.instance.inputOffset = 0;
 		GlobalVars.instance.videoOffset = 0;
@@ -36,6 +38,21 @@ public static class GameplaySong
 			settings();
 		SongSelectScene.PlaySelectedSong(5);
 		TestGame.RunUntil(() => Render != null && Render.ready, 30 * Second, "the song to start");
+	}
+
+	/// <summary>A copy of data/gameplay whose chart keeps its hold and has no taps.</summary>
+	public static string HoldOnly()
+	{
+		string source = TestGame.Data("gameplay"), copy = TestGame.NewPersistentFolder();
+		foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+		{
+			string target = Path.Combine(copy, Path.GetRelativePath(source, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			File.Copy(file, target);
+		}
+		string chart = Path.Combine(copy, "all_song_instructions.nfmbundle", "gameplaytest.sm.txt");
+		File.WriteAllText(chart, Regex.Replace(File.ReadAllText(chart), "^[0-3]{5}", row => row.Value.Replace('1', '0'), RegexOptions.Multiline));
+		return copy;
 	}
 
 	/// <summary>Runs frames until the judged song time reaches seconds.</summary>
@@ -153,10 +170,16 @@ public class GameplayTests
 	}
 
 	// (Held to its end, a hold scores all five ticks: PerfectGameScoresTheMaximumAndKeepsLife.)
-	[Fact]
-	public void HoldScoresTheTicksHeld()
+	// Also in a chart of holds alone.
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void HoldScoresTheTicksHeld(bool holdOnly)
 	{
-		GameplaySong.Start();
+		GameplaySong.Start(null, holdOnly ? GameplaySong.HoldOnly() : null);
+		// The hold shows on its way to the hit line.
+		GameplaySong.RunTo(Notefield.holdInfo[0].com.existOnSec - 0.25);
+		Assert.True(Notefield.holdInfo[0].trans.gameObject.activeSelf);
 		// Let go between the second tick (2.625 s) and the third (2.75 s).
 		GameplaySong.Hold(2.65);
 		GameplaySong.RunTo(3.5);
