@@ -195,8 +195,7 @@ public partial class SongSelect : MonoBehaviour
 					{
 						// orderListIndex resets for each category, so each category's songs are
 						// inserted at the front of the list. The last category ends up first. A
-						// song in several categories appears more than once, and songs in none do
-						// not appear.
+						// song in several categories goes in with the first listed one it has.
 						int orderListIndex = 0;
 						for (int songI = 0; songI < originalSongTransforms.Count; songI++)
 						{
@@ -211,13 +210,17 @@ public partial class SongSelect : MonoBehaviour
 									hasCategory = true;
 							}
 
-							if (hasCategory)
+							if (hasCategory && !orderList.Contains(songI))
 							{
 								orderList.Insert(orderListIndex, songI);
 								orderListIndex++;
 							}
 						}
 					}
+					// Songs in none of the categories follow at the end.
+					for (int songI = 0; songI < originalSongTransforms.Count; songI++)
+						if (!orderList.Contains(songI))
+							orderList.Add(songI);
 				}
 				else
 					Debug.Log("There are no categories.");

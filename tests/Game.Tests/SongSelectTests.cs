@@ -130,7 +130,8 @@ public class SongSelectTests
 	{
 		// The popularity list as the server last gave it (upper-case short titles, most popular first).
 		SongSelectScene.Start(() => File.WriteAllLines(Path.Combine(Application.persistentDataPath, "popularSongs"), new[] { "CHARLIE", "ALPHA", "BRAVO" }));
-		// Six charts: the four selectable ones, padded to 30 items (five of each), in category order (last category first).
+		// Six charts: the four selectable ones, padded to 30 items (five of each), in category order (last category first;
+		// BRAVO, in pump and jpop, once under pump).
 		Assert.Equal(30, SongSelect.instance.originalSongTransforms.Count);
 		Assert.Equal(20, SongSelect.instance.songTransforms.Count);
 		Assert.Equal(new[] { "FOXTROT", "CHARLIE", "BRAVO", "ALPHA" }, SongSelectScene.Wheel());
