@@ -1016,10 +1016,10 @@ public class Helpers : MonoBehaviour {
 
 			//----------------------
 
-	public static IEnumerator HammerWWW(WWW wwwInput) {
+	public static IEnumerator HammerWWW(WWW wwwInput, System.Action<WWW> result) {
 
 		// Tries at most twice: the first request, plus one retry made only when the error text
-		// starts with "couldn" in any letter case.
+		// starts with "couldn" in any letter case. result is handed the last request.
 		int attempts = 1;
 		const int maxAttempts = 2;
 
@@ -1031,14 +1031,14 @@ public class Helpers : MonoBehaviour {
 
 			if (string.IsNullOrEmpty(wwwInput.error)) {
 
-				yield break;
+				break;
 
 			} else if (string.Equals(wwwInput.error.ToLower().Substring(0,6),"couldn")) {
 
 				attempts++;
-				// The retry is a new WWW for the same URL, and the caller's reference still points
-				// at the first request.
-				wwwInput = new WWW(wwwInput.url);
+				// The retry is a new WWW for the same URL, made only while an attempt is left.
+				if (attempts <= maxAttempts)
+					wwwInput = new WWW(wwwInput.url);
 
 			} else {
 
@@ -1050,6 +1050,7 @@ public class Helpers : MonoBehaviour {
 
 		}
 
+		result(wwwInput);
 		yield break;
 
 	}
